@@ -1,0 +1,6 @@
+namespace OpenLayers.Base
+{
+    public partial class AmpModuleDeviceChannelProperties
+    {
+    }
+}

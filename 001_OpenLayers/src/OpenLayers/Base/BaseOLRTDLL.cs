@@ -1,0 +1,9 @@
+using System.Security;
+
+namespace OpenLayers.Base
+{
+    public partial class BaseOLRTDLL
+    {
+    
+    }
+}
