@@ -3,7 +3,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Threading;
 using OpenLayers.Base;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 
 namespace Acquisition
 {

@@ -75,6 +75,15 @@ namespace Acquisition
             public int HighPart;
         }
 
+        /// <summary>
+        /// The driver's filter settings block: 144 bytes, 8-byte aligned.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Size = 144)]
+        public struct FilterValue
+        {
+            public long LongValue;
+        }
+
         [StructLayout(LayoutKind.Sequential)]
         public struct LongRecord
         {

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using OpenLayers.ZenreLia;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 
         
         /// <summary>
@@ -735,7 +735,7 @@ using OpenLayers.ZenreLia.DtIoctl;
             /// <summary>
             /// Reset the subsystem in the kernel driver.
             /// </summary>
-            internal override void Reset()
+            internal override void Resume()
             {
                 logger.BeginScope(StringTable.ReadString(1026));
 
@@ -759,7 +759,7 @@ using OpenLayers.ZenreLia.DtIoctl;
             /// <summary>
             /// Clears the buffers of this subsystem in the driver.
             /// </summary>
-            internal override void ClearBuffers()
+            internal override void Flush()
             {
                 logger.BeginScope(StringTable.ReadString(1051));
 

@@ -612,7 +612,7 @@ namespace OpenLayers.Base
             return duplicateChannel;
         }
 
-        internal override void Reset()
+        internal override void Resume()
         {
             mLogger.BeginScope(StringTable.ReadString(1026));
             DtIoctl.DriverMessageInterop OlReset = new DtIoctl.DriverMessageInterop();

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using OpenLayers.ZenreLia;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 using Acquisition;
 
 namespace OpenLayers.Base

@@ -2,7 +2,7 @@ namespace OpenLayers.Base
 {
     using System;
     using OpenLayers.ZenreLia;
-    using OpenLayers.ZenreLia.DtIoctl;
+    using static OpenLayers.ZenreLia.DtIoctl;
 
     /// <summary>
     /// The CounterTimer subsystem provides access to the functionality 
@@ -332,7 +332,7 @@ namespace OpenLayers.Base
         /// <summary>
         /// Calls the driver to arm the counter.
         /// </summary>
-        internal override void ArmCounter()
+        internal override void Resume()
         {
             mLogger.BeginScope( Acquisition.StringTable.ReadString( 1026 ) );
             DriverMessageInterop driverMessage = new DriverMessageInterop();
@@ -356,7 +356,7 @@ namespace OpenLayers.Base
         /// <summary>
         /// Calls the driver to disarm the counter.
         /// </summary>
-        internal override void DisarmCounter()
+        internal override void Flush()
         {
             mLogger.BeginScope( Acquisition.StringTable.ReadString( 1051 ) );
             DriverMessageInterop driverMessage = new DriverMessageInterop();

@@ -438,7 +438,7 @@ namespace OpenLayers.Base
         /// <summary>
         /// Configure digital input subsytem.
         /// </summary>
-        internal override void Reset()
+        internal override void Resume()
         {
             logger.BeginScope("Config");
             DtIoctl.DriverMessageInterop driverMessage = new DtIoctl.DriverMessageInterop();
@@ -462,7 +462,7 @@ namespace OpenLayers.Base
         /// <summary>
         /// Unconfigure diigital input subsytem.
         /// </summary>
-        internal override void Release()
+        internal override void Flush()
         {
             logger.BeginScope("Unconfig");
             DtIoctl.DriverMessageInterop driverMessage = new DtIoctl.DriverMessageInterop();

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 using Acquisition;
 
 namespace OpenLayers.Base {

@@ -1,7 +1,7 @@
 using System;
 
 using Acquisition;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 using OpenLayers.ZenreLia;
 
 namespace OpenLayers.Base
@@ -132,7 +132,7 @@ namespace OpenLayers.Base
         /// Returns the total element count
         /// </summary>
         /// <returns>Counter element plus Decoder element</returns>
-        internal override int GetTotalElementCount()
+        internal override int GetNumElements()
         {
             // Counter/timer and decoder elements share one numbering range, with decoders placed
             // after the counter/timers.
@@ -322,7 +322,7 @@ namespace OpenLayers.Base
         /// <exception cref="OlException">
         /// An OpenLayers error occurred.
         /// </exception>
-        internal override void ClearCount()
+        internal override void Resume()
         {
             mLogger.BeginScope(StringTable.ReadString(1026));
 
@@ -349,7 +349,7 @@ namespace OpenLayers.Base
         /// <exception cref="OlException">
         /// An OpenLayers error occurred.
         /// </exception>
-        internal override void Reload()
+        internal override void Flush()
         {
             mLogger.BeginScope(StringTable.ReadString(1051));
 

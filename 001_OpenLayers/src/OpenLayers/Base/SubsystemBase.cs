@@ -629,6 +629,10 @@ namespace OpenLayers.Base
 			return retCode; 
 		}
 
+		public virtual void Config()
+		{
+		}
+
 		/// <summary>
 		/// Starts all Subsystems
 		/// </summary>

@@ -5,7 +5,7 @@ using Acquisition;
 using OpenLayers.ZenreLia;
 using OpenLayers.ZenreLia.DtAds;
 using OpenLayers.ZenreLia.DtEnums;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 
 namespace OpenLayers.Base
 {

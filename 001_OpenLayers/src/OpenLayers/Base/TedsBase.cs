@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using Acquisition;
 using OpenLayers.Base;
 using OpenLayers.ZenreLia;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 
 #endregion
 

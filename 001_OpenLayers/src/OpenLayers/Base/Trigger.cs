@@ -1,5 +1,5 @@
 using System;
-using OpenLayers.ZenreLia.DtIoctl;
+using static OpenLayers.ZenreLia.DtIoctl;
 using Acquisition;
 
 namespace OpenLayers.Base {

@@ -637,6 +637,23 @@ namespace OpenLayers.ZenreLia
         internal enum DTBUS_TYPE : int { DTUSB_BUS, DTPCI_BUS, DTPCMCIA_BUS, DTISA_BUS };
 
         /// <summary>
+        /// Board-level requests sent on the board handle; they share the element request codes.
+        /// </summary>
+        internal enum CBO_COMMAND_CODE : uint
+        {
+            CBO_SET_BOARD_INFO = DTOL_IRP_MN_SET_HW_INFO,
+            CBO_GET_BOARD_INFO = DTOL_IRP_MN_GET_HW_INFO,
+            CBO_WRITE_REGISTER = DTOL_IRP_MN_WRITEREG,
+            CBO_READ_REGISTER = DTOL_IRP_MN_READREG,
+            CBO_WRITE_CAL_POT = DTOL_IRP_MN_WRITE_CAL_POT,
+            CBO_READ_CAL_POT = DTOL_IRP_MN_READ_CAL_POT,
+            CBO_GET_HARDWARE_PARAM = DTOL_IRP_MN_READ_HW_PARAM,
+            CBO_SET_HARDWARE_PARAM = DTOL_IRP_MN_WRITE_HW_PARAM
+        }
+
+        internal enum RETRIG_MODE : ushort { RETRIG_IMMEDIATE }
+
+        /// <summary>
         /// Buffer carrying a HARDWARE_INFO block after the 16-byte common header.
         /// </summary>
         internal class HardwareInfoInterop : OlApiInterop

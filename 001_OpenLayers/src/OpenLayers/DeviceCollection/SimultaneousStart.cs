@@ -1,0 +1,9 @@
+namespace OpenLayers.DeviceCollection
+{
+	public sealed class SimultaneousStart
+	{
+		internal SimultaneousStart(Device device)
+		{
+		}
+	}
+}

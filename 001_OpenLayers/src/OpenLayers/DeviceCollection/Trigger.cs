@@ -1,0 +1,9 @@
+namespace OpenLayers.DeviceCollection
+{
+	public sealed class Trigger
+	{
+		internal Trigger(SubsystemBase owner)
+		{
+		}
+	}
+}
