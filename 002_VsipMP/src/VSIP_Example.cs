@@ -18,7 +18,6 @@ using Microsoft.VisualStudio.VSIP.Helper ;
 using OLECMD = Microsoft.VisualStudio.OLE.Interop.OLECMD ;
 using System.Drawing.Design;
 using System.Drawing;
-using OpenLayersPackage;
 
 
 namespace Vsip.MP
