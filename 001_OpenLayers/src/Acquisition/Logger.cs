@@ -119,8 +119,8 @@ namespace Acquisition {
 
         public bool IsTraceEnabled {
             get {
-                // Scope tracing needs the Verbose bit.
-                if((SwitchSetting & (int)OpenLayers.ZenreLia.LoggerLevel.Verbose)>0)
+                // Scope tracing needs the EnterExit bit.
+                if((SwitchSetting & (int)OpenLayers.ZenreLia.LoggerLevel.EnterExit)>0)
                     return !IsOff;
                 else
                     return false;

@@ -99,8 +99,8 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 SetDefaultConfig();
 
                 // Dispose of device capabilities object
-                PropertyReader.Dispose();
-                PropertyReader = null;
+                driverHandle.Dispose();
+                driverHandle = null;
 
                 logger.EndScope(StringTable.ReadString(1476));
             }
@@ -123,13 +123,13 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 {
                     try
                     {
-                        if (BufferQueues != null)
+                        if (streamController != null)
                         {
-                            BufferQueues.Dispose();
+                            streamController.Dispose();
                         }
                         // Set to null even when it already was, so later access finds no disposed
                         // queues.
-                        BufferQueues = null;
+                        streamController = null;
                         mDisposed = true;
                     }
                     finally
@@ -217,7 +217,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 TemperatureSensorConfigInfo configInfo = new TemperatureSensorConfigInfo();
                 configInfo.ssType = SubsystemType;
                 configInfo.ssElement = mElement;
-                configInfo.ssState = mState;
+                configInfo.ssState = state;
                 configInfo.ssErrStatus = 0;
                 configInfo.ReturnCjcVoltageInStream = mReturnCjcTemperaturesInStream;
                 configInfo.DoRead = doRead ? 1 : 0;
@@ -272,7 +272,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 ThermocoupleConfigInterop thermocoupleConfigInterop = new ThermocoupleConfigInterop(configInfo);
                 // A driver status is not checked here, so the change flags below are cleared even
                 // if the driver call did not succeed.
-                NativeDriver.SyncDeviceIo(mDeviceHandle, 2237572u, thermocoupleConfigInterop);
+                NativeDriver.DeviceIoControl(DeviceHandle, 2237572u, thermocoupleConfigInterop);
 
                 // The change flags are cleared only for the sensor families the device supports.
                 if (SupportsThermocouple)
@@ -299,8 +299,8 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 // The excitation settings are stored in the hardware configuration, which is
                 // applied later. They are not part of the strain gage parameter block.
-                mHardwareConfig.excitationVoltageValue = mExcitationVoltageValue;
-                mHardwareConfig.excitationVoltageSource = (uint)mExcitationVoltageSource;
+                deviceConfigEx.excitationVoltageValue = mExcitationVoltageValue;
+                deviceConfigEx.excitationVoltageSource = (uint)mExcitationVoltageSource;
 
                 // Two bytes per channel: the bridge configuration, then the shunt calibration
                 // enable. For example, channel 3 uses bytes 6 and 7.
@@ -335,7 +335,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 HardwareParamInterop hardwareParamInterop = new HardwareParamInterop
                     (HW_PARAM_TYPE.HW_STRAIN_GAGE, ref parameters, 0, SubsystemType, Element);
-                olStatus = NativeDriver.SyncDeviceIo(mDevice.Handle, 2237596u, hardwareParamInterop, ref bytesReturned);
+                olStatus = NativeDriver.DeviceIoControl(mDevice.DriverHandle, 2237596u, hardwareParamInterop, ref bytesReturned);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -363,7 +363,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 HardwareParamInterop hardwareParamInterop = new HardwareParamInterop
                     (HW_PARAM_TYPE.HW_INPUT_TERMINATION, ref parameters, 0, SubsystemType, Element);
-                olStatus = NativeDriver.SyncDeviceIo(mDevice.Handle, 2237596u, hardwareParamInterop, ref bytesReturned);
+                olStatus = NativeDriver.DeviceIoControl(mDevice.DriverHandle, 2237596u, hardwareParamInterop, ref bytesReturned);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -381,9 +381,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 // The retrigger frequency limit is stored in both driver fields: the converted
                 // form and the plain float.
-                ValueConverter.ToDriverFloat(mTriggeredScan.MinRetriggerFreq, ref ChannelLimits.liRetriggerFrequency);
-                ChannelLimits.ulRetriggerFrequency = default(ValueConverter.FrequencyField);
-                ChannelLimits.ulRetriggerFrequency.Value = (float)mTriggeredScan.MinRetriggerFreq;
+                ValueConverter.SplitDouble(mTriggeredScan.MinRetriggerFreq, ref deviceConfig.liRetriggerFrequency);
+                deviceConfig.ulRetriggerFrequency = default(ValueConverter.FrequencyField);
+                deviceConfig.ulRetriggerFrequency.FloatValue = (float)mTriggeredScan.MinRetriggerFreq;
 
                 // The retrigger source defaults to Software. The frequency is set only when
                 // retriggering is supported, because otherwise the setter would be refused.
@@ -393,11 +393,11 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     mTriggeredScan.RetriggerFrequency = mTriggeredScan.MinRetriggerFreq;
                 }
 
-                ChannelLimits.usRetriggerFreqMode = OpenLayers.Base.Clock.InternalSource;
+                deviceConfig.usRetriggerFreqMode = OpenLayers.Base.Clock.InternalSource;
                 // The multi-scan count starts at 1 when the device allows multi-scan at all, and
                 // at 0 otherwise. The same value is kept in the limits and in TriggeredScan.
-                ChannelLimits.usCount = (ushort)(mTriggeredScan.MaxMultiScanCount != 0 ? 1 : 0);
-                mTriggeredScan.MultiScanCount = (short)ChannelLimits.usCount;
+                deviceConfig.usCount = (ushort)(mTriggeredScan.MaxMultiScanCount != 0 ? 1 : 0);
+                mTriggeredScan.MultiScanCount = (short)deviceConfig.usCount;
             }
 
             #endregion Configuration Methods
@@ -411,27 +411,27 @@ using static OpenLayers.ZenreLia.DtIoctl;
             {
                 // Must run while PropertyReader still exists. The constructor disposes the reader
                 // right after this method and SetDefaultConfig.
-                mTriggeredScan.SyncState(PropertyReader);
+                mTriggeredScan.SyncState(driverHandle);
 
-                PropertyReader.ReadRegister(RegisterAddress.Register54, ref mSupportsSimultaneousSampleHold);
-                PropertyReader.ReadRegister(RegisterAddress.Register52, ref mSupportsInProcessFlush);
-                PropertyReader.ReadRegister(RegisterAddress.Register23, ref mSupportsTriggeredScan);
+                driverHandle.ReadIndexFlag(RegisterAddress.Register54, ref mSupportsSimultaneousSampleHold);
+                driverHandle.ReadIndexFlag(RegisterAddress.Register52, ref mSupportsInProcessFlush);
+                driverHandle.ReadIndexFlag(RegisterAddress.Register23, ref mSupportsTriggeredScan);
 
                 // The thermocouple and RTD capabilities are read first, because the CJC
                 // capabilities depend on the thermocouple flag.
                 QueryAdvancedCapabilities();
 
-                PropertyReader.GetCapabilityArray((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadDoubleArray((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel4, out mSupportedExcitationCurrentValues);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel18, out mSupportsAutoCalibrate);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel22, out mSupportsTemperatureFilters);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel47, out mSupportsCurrent);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel50, out mSupportsMultiSensor);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel54, out mSupportsMultiRecordAcquisition);
             }
 
@@ -440,35 +440,35 @@ using static OpenLayers.ZenreLia.DtIoctl;
             /// </summary>
             internal void QueryAdvancedCapabilities()
             {
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel5, out mSupportsThermocouple);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel19, out mSupportsRtd);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel20, out mSupportsResistance);
-                PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                     ChannelIndex.Channel46, out mSupportsThermistor);
 
                 // The CJC and stream capabilities are read only for thermocouple devices.
                 // Otherwise they keep their default false, 0 and null.
                 if (mSupportsThermocouple)
                 {
-                    PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                    driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                         ChannelIndex.Channel6, out temperatureDataInStreamSupported);
-                    PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                    driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                         ChannelIndex.Channel7, out cjcSourceChannelSupported);
-                    PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                    driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                         ChannelIndex.Channel8, out cjcSourceInternalSupported);
-                    PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                    driverHandle.TryReadDouble((uint)mDevice.BoardSerial, SubsystemType, mElement,
                         ChannelIndex.Channel10, out mCjcResistorValue);
-                    PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                    driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                         ChannelIndex.Channel12, out interleavedCjcSupported);
 
                     // The CJC channel map is read only when CJC channels are supported. Otherwise
                     // CjcChannels throws NotSupported.
                     if (cjcSourceChannelSupported)
                     {
-                        PropertyReader.GetCapabilityArray((uint)mDevice.DeviceId, SubsystemType, mElement,
+                        driverHandle.TryReadIntArray((uint)mDevice.BoardSerial, SubsystemType, mElement,
                             ChannelIndex.Channel9, out mCjcChannels);
                     }
                 }
@@ -477,7 +477,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 // both, the second read overwrites the first.
                 if (mSupportsRtd)
                 {
-                    PropertyReader.GetCapability((uint)mDevice.DeviceId, SubsystemType, mElement,
+                    driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement,
                         ChannelIndex.Channel6, out temperatureDataInStreamSupported);
                 }
             }
@@ -504,16 +504,16 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 DriverMessageInterop olDriverMessageInterop = new DriverMessageInterop();
                 olDriverMessageInterop.ssType = SubsystemType;
                 olDriverMessageInterop.ssElement = mElement;
-                olDriverMessageInterop.ssState = mState;
+                olDriverMessageInterop.ssState = state;
                 ErrorCode olStatus = ErrorCode.NoError;
 
                 // The state is checked in a fixed order: stopping, then running, then capability,
                 // so a busy subsystem reports its state before NotSupported.
-                if (InProcess())
+                if (IsStopping())
                 {
                     olStatus = ErrorCode.SubsystemStopping;
                 }
-                else if (IsRunning())
+                else if (IsRunningState())
                 {
                     olStatus = ErrorCode.AlreadyRunning;
                 }
@@ -530,7 +530,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 // Calibration is a blocking driver call. It is only reached when the subsystem is
                 // idle and supports calibration.
-                olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237580u, olDriverMessageInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237580u, olDriverMessageInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -562,7 +562,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 DriverMessageInterop olDriverMessageInterop = new DriverMessageInterop();
                 olDriverMessageInterop.ssType = SubsystemType;
                 olDriverMessageInterop.ssElement = mElement;
-                olDriverMessageInterop.ssState = mState;
+                olDriverMessageInterop.ssState = state;
 
                 // The first failing check decides the error. The buffer check comes last, so a
                 // subsystem that is not configured reports that before NoQueuedBuffers.
@@ -570,15 +570,15 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 {
                     olStatus = ErrorCode.NotSupported;
                 }
-                else if (!this.DataFlowOK())
+                else if (!this.IsContinuousFlow())
                 {
                     olStatus = ErrorCode.DataFlowMismatch;
                 }
-                else if (InProcess())
+                else if (IsStopping())
                 {
                     olStatus = ErrorCode.SubsystemStopping;
                 }
-                else if (IsRunning())
+                else if (IsRunningState())
                 {
                     olStatus = ErrorCode.AlreadyRunning;
                 }
@@ -607,20 +607,20 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 // The state is set to Running before the driver call so that driver events seen
                 // during the start find the subsystem running. It is rolled back if the start
                 // fails.
-                SubsystemBase.States previousSubsystemState = mState;
-                this.mState = SubsystemBase.States.Running;
+                SubsystemBase.States previousSubsystemState = state;
+                this.state = SubsystemBase.States.Running;
 
                 // The run-time error handler is armed before the driver starts, so errors raised
                 // immediately are caught.
-                BufferQueues.DriverRunTimeErrorEventHandlerSupport(16488);
+                streamController.PostCommand(16488);
 
-                olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237464u, olDriverMessageInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237464u, olDriverMessageInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
                     logger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
                     //reset the state after the Sync call is done
-                    this.mState = previousSubsystemState;
+                    this.state = previousSubsystemState;
                     throw new OlException(new OlError(olStatus), this);
                 }
 
@@ -650,15 +650,15 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 {
                     olStatus = ErrorCode.NotSupported;
                 }
-                else if (!this.DataFlowOK())
+                else if (!this.IsContinuousFlow())
                 {
                     olStatus = ErrorCode.DataFlowMismatch;
                 }
-                else if (InProcess())
+                else if (IsStopping())
                 {
                     olStatus = ErrorCode.SubsystemStopping;
                 }
-                else if (!IsRunning())
+                else if (!IsRunningState())
                 {
                     olStatus = ErrorCode.NotRunning;
                 }
@@ -670,9 +670,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 // Stop only marks the subsystem as Stopping and signals the queue. The state
                 // becomes final only when the queue reports that it stopped.
-                this.mState = SubsystemBase.States.Stopping;
+                this.state = SubsystemBase.States.Stopping;
 
-                BufferQueues.DriverRunTimeErrorEventHandlerSupport(16489);
+                streamController.PostCommand(16489);
                 mBufferQueue.SetQueuedBuffersToInitialState();
 
                 logger.EndScope(StringTable.ReadString(1006));
@@ -703,11 +703,11 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 {
                     olStatus = ErrorCode.NotSupported;
                 }
-                else if (InProcess())
+                else if (IsStopping())
                 {
                     olStatus = ErrorCode.SubsystemStopping;
                 }
-                else if (!IsRunning())
+                else if (!IsRunningState())
                 {
                     olStatus = ErrorCode.NotRunning;
                 }
@@ -719,9 +719,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 // Abort does not check data flow, unlike Stop, so it can end any running
                 // acquisition.
-                this.mState = SubsystemBase.States.Aborting;
+                this.state = SubsystemBase.States.Aborting;
 
-                BufferQueues.DriverRunTimeErrorEventHandlerSupport(16493);
+                streamController.PostCommand(16493);
                 // The queued buffers are reset at once, as in Stop.
                 mBufferQueue.SetQueuedBuffersToInitialState();
 
@@ -742,10 +742,10 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 DriverMessageInterop olDriverMessageInterop = new DriverMessageInterop();
                 olDriverMessageInterop.ssType = SubsystemType;
                 olDriverMessageInterop.ssElement = mElement;
-                olDriverMessageInterop.ssState = mState;
+                olDriverMessageInterop.ssState = state;
 
-                ErrorCode olStatus = NativeDriver.SyncDeviceIo
-					(mDeviceHandle, 2237468u, olDriverMessageInterop);
+                ErrorCode olStatus = NativeDriver.DeviceIoControl
+					(DeviceHandle, 2237468u, olDriverMessageInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -766,9 +766,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 DriverMessageInterop olDriverMessageInterop = new DriverMessageInterop();
                 olDriverMessageInterop.ssType = SubsystemType;
                 olDriverMessageInterop.ssElement = mElement;
-                olDriverMessageInterop.ssState = mState;
+                olDriverMessageInterop.ssState = state;
 
-                ErrorCode olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237484u, olDriverMessageInterop);
+                ErrorCode olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237484u, olDriverMessageInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -795,7 +795,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
             /// </exception>
             public double GetSingleValueAsVolts(int physicalChannel, double gain)
             {
-                if (!mSupportsFloatData)
+                if (!returnsFloats)
                 {
 
                     // Devices without float data return a raw code, which is scaled to volts with
@@ -902,19 +902,19 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 SINGLE_VALUE_INFO single_value = new SINGLE_VALUE_INFO();
                 single_value.Channel = (uint)channel;
 
-                ValueConverter.ToDriverFloat(gain, ref single_value.Gain);
+                ValueConverter.SplitDouble(gain, ref single_value.Gain);
                 // Auto ranging is always off, so the reading uses the gain given.
                 single_value.bAutoRange = false;
                 // Unsupported channel or gain combinations are rejected before any driver call.
-                olStatus = CheckFeatureSupport(single_value);
+                olStatus = ValidateSingleValue(single_value);
                 if (olStatus == ErrorCode.NoError)
                 {
                     SingleValueInterop olSingleValueInterop = new SingleValueInterop(ref single_value);
                     olSingleValueInterop.ssType = SubsystemType.AnalogInput;
                     olSingleValueInterop.ssElement = mElement;
-                    olSingleValueInterop.ssState = mState;
+                    olSingleValueInterop.ssState = state;
 
-                    olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237456u, olSingleValueInterop);
+                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237456u, olSingleValueInterop);
                 }
 
                 if (olStatus != ErrorCode.NoError)
@@ -944,9 +944,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 SINGLE_FLOAT_INFO single_value = new SINGLE_FLOAT_INFO();
                 single_value.Channel = (uint)channel;
 
-                ValueConverter.ToDriverFloat(gain, ref single_value.Gain);
+                ValueConverter.SplitDouble(gain, ref single_value.Gain);
 
-                olStatus = CheckFeatureSupport(single_value);
+                olStatus = ValidateSingleFloat(single_value);
 
                 if (olStatus == ErrorCode.NoError)
                 {
@@ -954,9 +954,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     SingleFloatInterop olSingleFloatInterop = new SingleFloatInterop(ref single_value);
                     olSingleFloatInterop.ssType = SubsystemType.AnalogInput;
                     olSingleFloatInterop.ssElement = mElement;
-                    olSingleFloatInterop.ssState = mState;
+                    olSingleFloatInterop.ssState = state;
 
-                    olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237556u, olSingleFloatInterop);
+                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237556u, olSingleFloatInterop);
                 }
 
                 if (olStatus != ErrorCode.NoError)
@@ -985,9 +985,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 SINGLE_FLOAT_INFO single_value = new SINGLE_FLOAT_INFO();
                 single_value.Channel = (uint)channel;
 
-                ValueConverter.ToDriverFloat(gain, ref single_value.Gain);
+                ValueConverter.SplitDouble(gain, ref single_value.Gain);
 
-                olStatus = CheckFeatureSupport(single_value);
+                olStatus = ValidateSingleFloat(single_value);
 
                 if (olStatus == ErrorCode.NoError)
                 {
@@ -995,9 +995,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     SingleFloatInterop olSingleFloatInterop = new SingleFloatInterop(ref single_value);
                     olSingleFloatInterop.ssType = SubsystemType.AnalogInput;
                     olSingleFloatInterop.ssElement = mElement;
-                    olSingleFloatInterop.ssState = mState;
+                    olSingleFloatInterop.ssState = state;
 
-                    olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237564u, olSingleFloatInterop);
+                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237564u, olSingleFloatInterop);
                 }
 
                 if (olStatus != ErrorCode.NoError)
@@ -1023,7 +1023,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 // The channel count follows the current channel type. It must not exceed the
                 // length of the array returned by the driver.
                 int noOfChannels = ChannelType == ChannelType.Differential ? MaxDifferentialChannels : MaxSingleEndedChannels;
-                if (!mSupportsFloatData)
+                if (!returnsFloats)
                 {
                     int[] values = GetSingleValuesAsRaw(gain);
                     double[] convertedVoltValue = new double[noOfChannels];
@@ -1066,7 +1066,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     throw new OlException(err);
                 }
                 else if (!this.SupportsTemperatureDataInStream ||
-                        !mSupportsFloatData)
+                        !returnsFloats)
                 {
                     err.Code = ErrorCode.NotSupported;
                     err.PrependDetail = StringTable.ReadString(1078);
@@ -1124,7 +1124,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     }
                 }
                 if (!this.SupportsTemperatureDataInStream ||
-                        !mSupportsFloatData)
+                        !returnsFloats)
                 {
                     err.Code = ErrorCode.NotSupported;
                     throw new OlException(err);
@@ -2184,7 +2184,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 // A single-values read cannot share the hardware with a running or stopping
                 // acquisition.
-                if (IsRunning())
+                if (IsRunningState())
                 {
                     OlError err = new OlError(ErrorCode.AlreadyRunning);
                     err.PrependDetail = StringTable.ReadString(1184);
@@ -2192,7 +2192,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     throw new OlException(err, this);
                 }
 
-                if (InProcess())
+                if (IsStopping())
                 {
                     OlError err = new OlError(ErrorCode.SubsystemStopping);
                     err.PrependDetail = StringTable.ReadString(1184);
@@ -2201,15 +2201,15 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 }
 
                 SINGLE_VALUES_INFO single_values = new SINGLE_VALUES_INFO();
-                ValueConverter.ToDriverFloat(gain, ref single_values.Gain);
+                ValueConverter.SplitDouble(gain, ref single_values.Gain);
 
                 // The interop fills value in place. The array returned is the one given here.
                 SingleValuesInterop olSingleValuesInterop = new SingleValuesInterop(ref single_values, ref value, NumberOfChannels);
                 olSingleValuesInterop.ssType = SubsystemType.AnalogInput;
                 olSingleValuesInterop.ssElement = mElement;
-                olSingleValuesInterop.ssState = mState;
+                olSingleValuesInterop.ssState = state;
 
-                olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237548u, olSingleValuesInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237548u, olSingleValuesInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -2248,7 +2248,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     }
                 }
 
-                if (IsRunning())
+                if (IsRunningState())
                 {
                     OlError err = new OlError(ErrorCode.AlreadyRunning);
                     err.PrependDetail = StringTable.ReadString(1184);
@@ -2256,7 +2256,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     throw new OlException(err, this);
                 }
 
-                if (InProcess())
+                if (IsStopping())
                 {
                     OlError err = new OlError(ErrorCode.SubsystemStopping);
                     err.PrependDetail = StringTable.ReadString(1184);
@@ -2265,14 +2265,14 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 }
 
                 SINGLE_FLOATS_INFO single_values = new SINGLE_FLOATS_INFO();
-                ValueConverter.ToDriverFloat(gain, ref single_values.Gain);
+                ValueConverter.SplitDouble(gain, ref single_values.Gain);
 
                 SingleFloatsInterop olSingleValuesInterop = new SingleFloatsInterop(ref single_values, ref value, NumberOfChannels);
                 olSingleValuesInterop.ssType = SubsystemType.AnalogInput;
                 olSingleValuesInterop.ssElement = mElement;
-                olSingleValuesInterop.ssState = mState;
+                olSingleValuesInterop.ssState = state;
 
-                olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237560u, olSingleValuesInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237560u, olSingleValuesInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -2309,14 +2309,14 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 }
 
                 // CJC values exist only through the float temperature path.
-                if (!SupportsTemperatureDataInStream || !mSupportsFloatData)
+                if (!SupportsTemperatureDataInStream || !returnsFloats)
                 {
                     OlError err = new OlError(ErrorCode.NotSupported);
                     err.PrependDetail = StringTable.ReadString(1215);
                     throw new OlException(err, this);
                 }
 
-                if (IsRunning())
+                if (IsRunningState())
                 {
                     OlError err = new OlError(ErrorCode.AlreadyRunning);
                     err.PrependDetail = StringTable.ReadString(1215);
@@ -2324,7 +2324,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     throw new OlException(err, this);
                 }
 
-                if (InProcess())
+                if (IsStopping())
                 {
                     OlError err = new OlError(ErrorCode.SubsystemStopping);
                     err.PrependDetail = StringTable.ReadString(1215);
@@ -2333,14 +2333,14 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 }
 
                 SINGLE_FLOATS_INFO single_values = new SINGLE_FLOATS_INFO();
-                ValueConverter.ToDriverFloat(gain, ref single_values.Gain);
+                ValueConverter.SplitDouble(gain, ref single_values.Gain);
 
                 SingleFloatsInterop olSingleValuesInterop = new SingleFloatsInterop(ref single_values, ref value, NumberOfChannels);
                 olSingleValuesInterop.ssType = SubsystemType.AnalogInput;
                 olSingleValuesInterop.ssElement = mElement;
-                olSingleValuesInterop.ssState = mState;
+                olSingleValuesInterop.ssState = state;
 
-                olStatus = NativeDriver.SyncDeviceIo(mDeviceHandle, 2237568u, olSingleValuesInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237568u, olSingleValuesInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -2379,13 +2379,13 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 // matching data flow and no wrap mode.
                 if (!SupportsContinuous || !SupportsInProcessFlush)
                     olStatus = ErrorCode.NotSupported;
-                else if (InProcess())
+                else if (IsStopping())
                     olStatus = ErrorCode.SubsystemStopping;
-                else if (!IsRunning())
+                else if (!IsRunningState())
                     olStatus = ErrorCode.NotRunning;
-                else if (!this.DataFlowOK())
+                else if (!this.IsContinuousFlow())
                     olStatus = ErrorCode.DataFlowMismatch;
-                else if (WrapMode != WrapMode.None)
+                else if (WrapSetting != WrapMode.None)
                     olStatus = ErrorCode.WrapModeMismatch;
 
                 if (olStatus != ErrorCode.NoError)
@@ -2398,7 +2398,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 mNumFlushSamples = numberOfSamples;
                 mFlushBuffer = dtBuffer;
 
-                BufferQueues.QueueDoneEventHandlerSupport(16499);
+                streamController.PostCommand(16499);
 
                 logger.EndScope(StringTable.ReadString(1266));
             }
@@ -2442,11 +2442,11 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     ErrorCode olStatus = ErrorCode.NoError;
                     // The filter cannot change while running or stopping. It is stored in the
                     // hardware configuration and applied by the next Config.
-                    if (InProcess())
+                    if (IsStopping())
                     {
                         olStatus = ErrorCode.SubsystemStopping;
                     }
-                    else if (IsRunning())
+                    else if (IsRunningState())
                     {
                         olStatus = ErrorCode.AlreadyRunning;
                     }
@@ -2462,7 +2462,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     }
 
                     mTemperatureFilterType = value;
-                    mHardwareConfig.FilterType = (int)mTemperatureFilterType;
+                    deviceConfigEx.FilterType = (int)mTemperatureFilterType;
                 }
             }
 
@@ -2480,11 +2480,11 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 set
                 {
                     ErrorCode olStatus = ErrorCode.NoError;
-                    if (InProcess())
+                    if (IsStopping())
                     {
                         olStatus = ErrorCode.SubsystemStopping;
                     }
-                    else if (IsRunning())
+                    else if (IsRunningState())
                     {
                         olStatus = ErrorCode.AlreadyRunning;
                     }
@@ -2500,7 +2500,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     }
 
                     mTemperatureFilterType = (OpenLayers.Base.TemperatureFilterType)value;
-                    mHardwareConfig.FilterType = (int)mTemperatureFilterType;
+                    deviceConfigEx.FilterType = (int)mTemperatureFilterType;
                 }
             }
 
@@ -2511,11 +2511,11 @@ using static OpenLayers.ZenreLia.DtIoctl;
             {
                 add
                 {
-                    DriverEvents.PreTriggerBufferDone += value;
+                    Events.PreTriggerBufferDone += value;
                 }
                 remove
                 {
-                    DriverEvents.PreTriggerBufferDone -= value;
+                    Events.PreTriggerBufferDone -= value;
                 }
             }
 

@@ -43,9 +43,9 @@ namespace OpenLayers.Base
             // Defaults must be loaded before the property reader is released two lines below.
             SetDefaultConfig();
             // The property reader is used only while the default configuration is loaded. It is
-            // released here, and any later use of PropertyReader will see null.
-            PropertyReader.Dispose();
-            PropertyReader = null;
+            // released here, and any later use of driverHandle will see null.
+            driverHandle.Dispose();
+            driverHandle = null;
             mLogger.EndScope(StringTable.ReadString(1669));
         }
         #endregion
@@ -76,7 +76,7 @@ namespace OpenLayers.Base
                 {
                     // Buffer queues are disposed before the base class, and the base dispose runs
                     // even if this throws.
-                    if (BufferQueues != null) BufferQueues.Dispose();
+                    if (streamController != null) streamController.Dispose();
                     // The flag is set only after the queues are disposed without error, so a
                     // failed dispose is attempted again on the next call.
                     mDisposed = true;
@@ -101,17 +101,17 @@ namespace OpenLayers.Base
         /// </remarks>
         public bool WrapSingleBuffer
         {
-            get { return this.mWrapMode == WrapMode.Single; }
+            get { return this.WrapSetting == WrapMode.Single; }
             // Any false value maps to WrapMode.None and true to WrapMode.Single, so no other wrap
             // mode can be set through this property.
-            set { this.mWrapMode = ((value == false) ? WrapMode.None : WrapMode.Single); }
+            set { this.WrapSetting = ((value == false) ? WrapMode.None : WrapMode.Single); }
         }
 
         /// <summary> 
         /// Indicates whether the subsystem driver supports the Wraparound mode. 
         /// </summary>
         /// <remarks> For more information on wrapping around, see the WrapSingleBuffer property description. </remarks>
-        public bool SupportsWrapSingle { get { return mWrapModeSupported; } }
+        public bool SupportsWrapSingle { get { return SupportsSingleWrap; } }
 
         /// <summary> 
         /// Indicates whether the subsystem driver supports muting. 
@@ -146,20 +146,20 @@ namespace OpenLayers.Base
             DtIoctl.DriverMessageInterop OlStart = new DtIoctl.DriverMessageInterop();
             OlStart.ssType = this.SubsystemType;
             OlStart.ssElement = mElement;
-            OlStart.ssState = mGlobalState;
+            OlStart.ssState = state;
             ErrorCode error = ErrorCode.NoError;
 
             if(!this.SupportsContinuous )
                 error = ErrorCode.NotSupported;
             // The state checks form an else-if chain, so only the first failing condition sets the
             // error. Their order sets which error the caller sees when several conditions apply.
-            if (!StreamingSetup())
+            if (!IsContinuousFlow())
                 error = ErrorCode.DataFlowMismatch;
-            else if (IsRunning())
+            else if (IsRunningState())
                 error = ErrorCode.AlreadyRunning;
-            else if (StoppingRequested())   //i.e. stopping
+            else if (IsStopping())   //i.e. stopping
                 error = ErrorCode.SubsystemStopping;
-            else if (!Configured())
+            else if (!IsConfigured())
                 error = ErrorCode.NotConfigured;
             else if (mBufferQueue.QueuedCount == 0)
                 error = ErrorCode.NoQueuedBuffers;
@@ -171,11 +171,11 @@ namespace OpenLayers.Base
             }
 
             //All's ok, lets start the subsystem
-            BufferQueues.PostRequest(0x4068);
+            streamController.PostCommand(0x4068);
 
-            // The start request sends the state as it was before starting, because mGlobalState is
+            // The start request sends the state as it was before starting, because state is
             // updated only after this call succeeds.
-            error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_START, OlStart);
+            error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_START, OlStart);
             if (error != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -184,7 +184,7 @@ namespace OpenLayers.Base
     
             // The state becomes Running only after the driver accepts the start. If the start
             // request is refused, the exception leaves the previous state in place.
-            mGlobalState = States.Running;
+            state = States.Running;
     
             mLogger.EndScope(StringTable.ReadString(995));
         }
@@ -206,11 +206,11 @@ namespace OpenLayers.Base
             //Complete error checking first
             if (!this.SupportsContinuous)
                 error = ErrorCode.NotSupported;
-            if (!StreamingSetup())
+            if (!IsContinuousFlow())
                 error = ErrorCode.DataFlowMismatch;
-            else if (!IsRunning())
+            else if (!IsRunning)
                 error = ErrorCode.NotRunning;
-            else if (StoppingRequested())
+            else if (IsStopping())
                 error = ErrorCode.SubsystemStopping;
 
             if (error != ErrorCode.NoError)
@@ -220,8 +220,8 @@ namespace OpenLayers.Base
             }
 
             //Request a stop
-            mGlobalState = States.Stopping;
-            BufferQueues.PostRequest(0x4069);
+            state = States.Stopping;
+            streamController.PostCommand(0x4069);
     
             mLogger.EndScope(StringTable.ReadString(1006));
         }
@@ -242,9 +242,9 @@ namespace OpenLayers.Base
             // Complete error checking first
             if(!this.SupportsContinuous)
                 error = ErrorCode.NotSupported;
-            else if (!IsRunning())
+            else if (!IsRunning)
                 error = ErrorCode.NotRunning;
-            else if (StoppingRequested())
+            else if (IsStopping())
                 error = ErrorCode.SubsystemStopping;
 
             if (error != ErrorCode.NoError)
@@ -254,8 +254,8 @@ namespace OpenLayers.Base
             }
 
             //Request an abort
-            mGlobalState = States.Aborting;
-            BufferQueues.PostRequest(0x406D);
+            state = States.Aborting;
+            streamController.PostCommand(0x406D);
     
             mLogger.EndScope(StringTable.ReadString(1015));
         }
@@ -284,9 +284,9 @@ namespace OpenLayers.Base
             OlMute.ssElement = mElement;
             // The driver message carries the subsystem type, element and current state, and every
             // request in this class fills it the same way.
-            OlMute.ssState = mGlobalState;
+            OlMute.ssState = state;
 
-            error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_MUTE, OlMute);
+            error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_MUTE, OlMute);
             if (error != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -316,9 +316,9 @@ namespace OpenLayers.Base
             DtIoctl.DriverMessageInterop OlUnMute = new DtIoctl.DriverMessageInterop();
             OlUnMute.ssType = this.SubsystemType;
             OlUnMute.ssElement = mElement;
-            OlUnMute.ssState = mGlobalState;
+            OlUnMute.ssState = state;
 
-            error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_UNMUTE, OlUnMute);
+            error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_UNMUTE, OlUnMute);
             if (error != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -362,21 +362,21 @@ namespace OpenLayers.Base
             SingleValue.Channel = (UInt32)channel;
             // The gain is fixed at 1.0 and auto-ranging is turned off, so the raw value is sent
             // unchanged.
-            ValueConverter.CopyGain(1.0, ref SingleValue.Gain);
+            ValueConverter.SplitDouble(1.0, ref SingleValue.Gain);
             SingleValue.bAutoRange = false;
             SingleValue.Value = inRawValue;
 
             // The driver is called only if validation passes. Either failure is reported through
             // the single throw below.
-            ErrorCode error = ValidateSingleValueInfo(SingleValue);
+            ErrorCode error = ValidateSingleValue(SingleValue);
             if (error == ErrorCode.NoError)
             {
                 DtIoctl.SingleValueInterop SetSingleValue = new DtIoctl.SingleValueInterop(ref SingleValue);
                 SetSingleValue.ssType = SubsystemType.AnalogOutput;
                 SetSingleValue.ssElement = mElement;
-                SetSingleValue.ssState = mGlobalState;
+                SetSingleValue.ssState = state;
             
-                error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_SET_SINGLE_VALUE, SetSingleValue);
+                error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_SET_SINGLE_VALUE, SetSingleValue);
             }
 
             // Unlike Start and Stop, this path throws without writing to the error log.
@@ -396,11 +396,11 @@ namespace OpenLayers.Base
         public void SetSingleValuesAsRaw(SingleValuesInfoRaw[] singleValuesInfo)
         {
             DtIoctl.SINGLE_VALUES_INFO singleValuesInt = new DtIoctl.SINGLE_VALUES_INFO();
-            ValueConverter.CopyGain(1.0, ref singleValuesInt.Gain);
+            ValueConverter.SplitDouble(1.0, ref singleValuesInt.Gain);
 
             // The validated header carries only the unity gain; the per-channel values are checked
             // by the helpers that follow.
-            ErrorCode error = ValidateSingleValuesInfo(singleValuesInt);
+            ErrorCode error = ValidateSingleValues(singleValuesInt);
             // A device that cannot set several values at once is refused here, not by the driver.
             if (!SupportsSetSingleValues)
                 error = ErrorCode.SetSingleValuesNotSupported;
@@ -444,9 +444,9 @@ namespace OpenLayers.Base
                 DtIoctl.SetSingleValuesInterop SetSingleValues = new DtIoctl.SetSingleValuesInterop(ref singleValuesInt, singleValues);
                 SetSingleValues.ssType = SubsystemType.AnalogOutput;
                 SetSingleValues.ssElement = mElement;
-                SetSingleValues.ssState = mGlobalState;
+                SetSingleValues.ssState = state;
 
-                error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_SET_SINGLE_VALUES, SetSingleValues);
+                error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_SET_SINGLE_VALUES, SetSingleValues);
             }
 
             if (error != ErrorCode.NoError)
@@ -465,9 +465,9 @@ namespace OpenLayers.Base
         public void SetSingleValuesAsVolts(SingleValuesInfoVolts[] singleValuesInfo)
         {
             DtIoctl.SINGLE_VALUES_INFO singleValuesInt = new DtIoctl.SINGLE_VALUES_INFO();
-            ValueConverter.CopyGain(1.0, ref singleValuesInt.Gain);
+            ValueConverter.SplitDouble(1.0, ref singleValuesInt.Gain);
 
-            ErrorCode error = ValidateSingleValuesInfo(singleValuesInt);
+            ErrorCode error = ValidateSingleValues(singleValuesInt);
             if (!SupportsSetSingleValues)
                 error = ErrorCode.SetSingleValuesNotSupported;
             if (SingleValuesDuplicateChannelOrInvalidGain(singleValuesInfo))
@@ -504,9 +504,9 @@ namespace OpenLayers.Base
                 DtIoctl.SetSingleValuesInterop SetSingleValues = new DtIoctl.SetSingleValuesInterop(ref singleValuesInt, singleValues);
                 SetSingleValues.ssType = SubsystemType.AnalogOutput;
                 SetSingleValues.ssElement = mElement;
-                SetSingleValues.ssState = mGlobalState;
+                SetSingleValues.ssState = state;
 
-                error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_SET_SINGLE_VALUES, SetSingleValues);
+                error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_SET_SINGLE_VALUES, SetSingleValues);
             }
 
             if (error != ErrorCode.NoError)
@@ -618,11 +618,11 @@ namespace OpenLayers.Base
             DtIoctl.DriverMessageInterop OlReset = new DtIoctl.DriverMessageInterop();
             OlReset.ssType = this.SubsystemType;
             OlReset.ssElement = mElement;
-            OlReset.ssState = mGlobalState;
+            OlReset.ssState = state;
 
             // Reset is sent directly to the driver with no state checks here, and any driver error
             // is thrown.
-            ErrorCode error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_RESET, OlReset);
+            ErrorCode error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_RESET, OlReset);
             if (error != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -638,10 +638,10 @@ namespace OpenLayers.Base
             DtIoctl.DriverMessageInterop OlFlush = new DtIoctl.DriverMessageInterop();
             OlFlush.ssType = this.SubsystemType;
             OlFlush.ssElement = mElement;
-            OlFlush.ssState = mGlobalState;
+            OlFlush.ssState = state;
 
-            // Flush passes the current state to the driver and leaves mGlobalState unchanged.
-            ErrorCode error = NativeDriver.IssueIoctl(mT3OlDaqHandle, IOCTL_OLDA_FLUSH, OlFlush);
+            // Flush passes the current state to the driver and leaves state unchanged.
+            ErrorCode error = NativeDriver.DeviceIoControl(DeviceHandle, IOCTL_OLDA_FLUSH, OlFlush);
             if (error != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));

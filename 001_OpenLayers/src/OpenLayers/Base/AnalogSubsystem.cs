@@ -77,11 +77,11 @@ namespace OpenLayers.Base
             {
                 // Handlers are held by DriverEvents, not by this subsystem. Removing a handler
                 // must go through the same event.
-                DriverEvents.IoComplete += value;
+                Events.IOComplete += value;
             }
             remove
             {
-                DriverEvents.IoComplete -= value;
+                Events.IOComplete -= value;
             }
         }
 
@@ -91,11 +91,11 @@ namespace OpenLayers.Base
             add
             {
                 // This is stored in DriverEvents, the same as IOCompleteEvent.
-                DriverEvents.DriverRunTimeError += value;
+                Events.DriverRunTimeError += value;
             }
             remove
             {
-                DriverEvents.DriverRunTimeError -= value;
+                Events.DriverRunTimeError -= value;
             }
         }
 
@@ -128,8 +128,8 @@ namespace OpenLayers.Base
             // setup current range
             if (numberOfRanges >= 1)
             {
-                ValueConverter.MarshalDouble(supportedRangesMin[0], ref ChannelLimits.liRangeMin1);
-                ValueConverter.MarshalDouble(supportedRangesMax[0], ref ChannelLimits.liRangeMax1);
+                ValueConverter.SplitDouble(supportedRangesMin[0], ref deviceConfig.liRangeMin1);
+                ValueConverter.SplitDouble(supportedRangesMax[0], ref deviceConfig.liRangeMax1);
                 currentRangeMin = supportedRangesMin[0];
                 currentRangeMax = supportedRangesMax[0];
             }
@@ -137,8 +137,8 @@ namespace OpenLayers.Base
             // setup user ranges
             if (numberOfRanges == 2)
             {
-                ValueConverter.MarshalDouble(supportedRangesMin[1], ref ChannelLimits.liRangeMin2);
-                ValueConverter.MarshalDouble(supportedRangesMax[1], ref ChannelLimits.liRangeMax2);
+                ValueConverter.SplitDouble(supportedRangesMin[1], ref deviceConfig.liRangeMin2);
+                ValueConverter.SplitDouble(supportedRangesMax[1], ref deviceConfig.liRangeMax2);
             }
 
             for (int i = 0; i < numberOfRanges; i++)
@@ -554,7 +554,7 @@ namespace OpenLayers.Base
             set
             {
                 // if running
-                if (!IsStopped())
+                if (!IsConfigurable())
                 {
                     lastError.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(lastError, this);
@@ -574,8 +574,8 @@ namespace OpenLayers.Base
                 if (validRange)
                 {
                     currentRangeMin = value;
-                    ValueConverter.MarshalDouble(currentRangeMin,
-                        ref ChannelLimits.liRangeMin1);
+                    ValueConverter.SplitDouble(currentRangeMin,
+                        ref deviceConfig.liRangeMin1);
                     // After a range change the subsystem goes back to Initialized, so a later
                     // start works with the new limits.
                     state = SubsystemBase.States.Initialized;
@@ -618,7 +618,7 @@ namespace OpenLayers.Base
             set
             {
                 // if running
-                if (!IsStopped())
+                if (!IsConfigurable())
                 {
                     lastError.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(lastError, this);
@@ -637,8 +637,8 @@ namespace OpenLayers.Base
                 if (validRange)
                 {
                     currentRangeMax = value;
-                    ValueConverter.MarshalDouble(currentRangeMax,
-                        ref ChannelLimits.liRangeMax1);
+                    ValueConverter.SplitDouble(currentRangeMax,
+                        ref deviceConfig.liRangeMax1);
                     // The state returns to Initialized, the same as in the MinVoltage setter.
                     state = SubsystemBase.States.Initialized;
                 }// if (validRange)
@@ -690,7 +690,7 @@ namespace OpenLayers.Base
             get
             {
                 // This counts the completion cookies queued so far for doAsync buffers.
-                return BufferQueues.asyncCookies.Count;
+                return streamController.asyncCookies.Count;
             }
         } // QueuedBufferDones
 
@@ -721,18 +721,18 @@ namespace OpenLayers.Base
         private void InitializeLocalData()
         {
             // query the number of supported gains for this subsystem
-            PropertyReader.ReadInt32(RegisterAddress.Register4,
+            driverHandle.ReadIndexValue(RegisterAddress.Register4,
                 ref numberOfSupportedGains);
 
             // query the list of supported gains for this subsystem
             supportedGains = new double[numberOfSupportedGains];
             // The count must be read before this call, because it sizes the array the values are
             // read into.
-            PropertyReader.ReadDoubles(ref supportedGains,
+            driverHandle.CopyPrimaryValues(ref supportedGains,
                 numberOfSupportedGains);
 
             // query the number of ranges this subsystem supports
-            PropertyReader.ReadInt32(RegisterAddress.Register5,
+            driverHandle.ReadIndexValue(RegisterAddress.Register5,
                 ref numberOfRanges);
 
             // query the range arrays
@@ -740,7 +740,7 @@ namespace OpenLayers.Base
             supportedRangesMax = new double[numberOfRanges];
             // Both arrays are sized from numberOfRanges, which is read just above. Index i of the
             // two arrays describes the same range.
-            PropertyReader.ReadMinMax(
+            driverHandle.CopySeriesPair(
             ref supportedRangesMin, ref supportedRangesMax, numberOfRanges);
 
             // create the voltage ranges array

@@ -14,6 +14,7 @@ namespace OpenLayers.Base {
 
     SynchronizedQueue mQueue;
     int mWriteOffset;
+    int mIdleBufferCount;
     SubsystemBase mOwner;
 
     private static Logger mLog = new Logger(StringTable.ReadString(3130));
@@ -30,7 +31,7 @@ namespace OpenLayers.Base {
     /// The number of buffers that are currently in the process of playback,
     /// running on a subsystem.
     /// </summary>
-    public int InProcessCount { get { return mOwner.mPlayingRecordingEngine.mInProcessCount; } }
+    public int InProcessCount { get { return mOwner.streamController.mInProcessCount; } }
     #endregion
     
     #region Public Methods
@@ -76,7 +77,7 @@ namespace OpenLayers.Base {
       }
       //test whether the size of the buffer is compatible with the fifo size
       int lFifoSizeInBytes;
-      if ( mOwner.IsInputSubsystem ) {
+      if ( mOwner.SubsystemType == SubsystemType.AnalogInput ) {
         // FifoSize is multiplied by 1024 and compared directly against the buffer's sample count;
         // this size check applies only to input subsystems.
         lFifoSizeInBytes = mOwner.FifoSize*1024;
@@ -88,7 +89,7 @@ namespace OpenLayers.Base {
         }
       }
       //calculate the correct offset
-      inBuffer.Offset = mWriteOffset;
+      inBuffer.listOffset = mWriteOffset;
       // An empty channel list counts as one channel so the modulo never divides by zero; every
       // offset is then 0.
       int lChCount = mOwner.ChannelList.Count == 0 ? 1 : mOwner.ChannelList.Count;
@@ -105,7 +106,7 @@ namespace OpenLayers.Base {
 
       // The state changes only after a successful enqueue, so a failed enqueue leaves the buffer
       // in its prior state.
-      inBuffer.State = OlBuffer.BufferState.Queued;
+      inBuffer.CurrentState = OlBuffer.BufferState.Queued;
         mLog.EndScope(StringTable.ReadString(3083));
     }
     
@@ -124,7 +125,7 @@ namespace OpenLayers.Base {
 
       OlBuffer lBuffer = (OlBuffer)mQueue.Dequeue();
       // Marks the buffer Idle so it passes QueueBuffer's state checks and can be queued again.
-      lBuffer.State = OlBuffer.BufferState.Idle;
+      lBuffer.CurrentState = OlBuffer.BufferState.Idle;
       return lBuffer;
     }
     
@@ -166,10 +167,24 @@ namespace OpenLayers.Base {
         IEnumerator lEnum = mQueue.GetEnumerator();
         while ( lEnum.MoveNext() ) {
           OlBuffer lBuffer = (OlBuffer)lEnum.Current;
-          lBuffer.Offset = mWriteOffset;
+          lBuffer.listOffset = mWriteOffset;
           mWriteOffset = ( mWriteOffset + lBuffer.BufferSizeInSamples ) % lChCount;
         }
       }
+    }
+
+    /// <summary>
+    /// Puts every queued buffer back to the state QueueBuffer gave it: Queued, with its offset
+    /// counted again from channel-list entry 0, as a new run starts there.
+    /// </summary>
+    internal void SetQueuedBuffersToInitialState() {
+      lock ( this ) {
+        IEnumerator lEnum = mQueue.GetEnumerator();
+        while ( lEnum.MoveNext() ) {
+          ( (OlBuffer)lEnum.Current ).CurrentState = OlBuffer.BufferState.Queued;
+        }
+      }
+      RecalculateOffsets();
     }
 
     #endregion
@@ -177,6 +192,11 @@ namespace OpenLayers.Base {
     #region Internal properties
 
     internal SynchronizedQueue Buffers { get { return mQueue; } }
+
+    internal int IdleBufferCount {
+      get { return mIdleBufferCount; }
+      set { mIdleBufferCount = value; }
+    }
 
     internal int WritePosition {
       get { return mWriteOffset; }

@@ -62,7 +62,7 @@ namespace OpenLayers.Base
 				// A new gain value is made and its field copied, so the copy shares no gain object
 				// with rhs.
 				vChannelList[j].liGain = new ValueConverter.FrequencyValue();
-				vChannelList[j].liGain.dwListEntry = rhs.vChannelList[j].liGain.dwListEntry;
+				vChannelList[j].liGain.LongValue = rhs.vChannelList[j].liGain.LongValue;
 				vChannelList[j].bInhibit = rhs.vChannelList[j].bInhibit;
 				vChannelList[j].usSynchDioValue = rhs.vChannelList[j].usSynchDioValue;
 				gains[j] = rhs.gains[j];
@@ -354,8 +354,8 @@ namespace OpenLayers.Base
 			{
 				// A ce not in the list is ignored without an error, and so is one passed to
 				// SetInhibit.
-				ValueConverter.Encode(gain, ref vChannelList[i].liGain);
-				ValueConverter.Decode(vChannelList[i].liGain, ref gains[i]);
+				ValueConverter.SplitDouble(gain, ref vChannelList[i].liGain);
+				ValueConverter.CombineDouble(vChannelList[i].liGain, ref gains[i]);
 			}
 		}
 
@@ -366,6 +366,11 @@ namespace OpenLayers.Base
 			{
 				vChannelList[i].bInhibit = newState;
 			}
+		}
+
+		internal void SetEntryState(ChannelListEntry ce, bool newState)
+		{
+			ce.Inhibit = newState;
 		}
 
 		//deletes the list entry at index k and shrinks the list appropriately
@@ -403,7 +408,7 @@ namespace OpenLayers.Base
 			Count--;
 
 			//Restore the subsystem to the Initialized state.
-			parentSS.State = SubsystemBase.States.Initialized;
+			parentSS.state = SubsystemBase.States.Initialized;
 		}
 
 		// inserts a new entry at index, or overwrites the entry at index if insert is false.
@@ -418,7 +423,7 @@ namespace OpenLayers.Base
 			short s = 0;
 
 			// Find Physical Channel corresponding to the type, paralle/single ended, and channel number.
-			if(!parentSS.SupportedChannels.Contains(subsystemType, logicalChannelNumber, logicalChannelWord, ref s))
+			if(!parentSS.SupportedChannels.TryGetPhysicalChannelByWord(subsystemType, logicalChannelNumber, logicalChannelWord, ref s))
 			{
 				error.Code = ErrorCode.InvalidChannel;
 				logger.WriteLineIfEnabled(LoggerLevel.Error, "Channel list operation failed");
@@ -440,7 +445,7 @@ namespace OpenLayers.Base
 
 			// Encode the user gain into the PD2 format
 			ValueConverter.FrequencyValue gainValue = new ValueConverter.FrequencyValue();
-			ValueConverter.Encode(gain, ref gainValue);
+			ValueConverter.SplitDouble(gain, ref gainValue);
 			
 			// Some basic error checking first
 			if(depth == 0)
@@ -464,7 +469,7 @@ namespace OpenLayers.Base
 				throw new OlException(error, parentSS);
 			}			
 			// The list cannot change while the subsystem runs.
-			if(!parentSS.IsStopped())
+			if(!parentSS.IsConfigurable())
 			{
 				error.Code = ErrorCode.AlreadyRunning;
 				logger.WriteLineIfEnabled(LoggerLevel.Error, "Channel list operation failed");
@@ -478,7 +483,7 @@ namespace OpenLayers.Base
 				// Without programmable gain the new gain must match the gain already stored at the
 				// target slot, so every entry keeps one shared gain; after ApplyConfig that stored
 				// value is what clearEntry left.
-				if(!ValueConverter.AreEqual(gainValue, vChannelList[index].liGain))
+				if(!ValueConverter.BitsEqual(gainValue, vChannelList[index].liGain))
 				{
 					error.Code = ErrorCode.InvalidGain;
 					logger.WriteLineIfEnabled(LoggerLevel.Error, "Channel list operation failed");
@@ -505,11 +510,11 @@ namespace OpenLayers.Base
 			vChannelList[index].bInhibit = inhibit;
 			// Gain is encoded and decoded again rather than copied, so gains[index] holds the
 			// value the driver format can represent, not the raw request.
-			ValueConverter.Encode(gain, ref vChannelList[index].liGain);
-			ValueConverter.Decode(vChannelList[index].liGain, ref gains[index]);
+			ValueConverter.SplitDouble(gain, ref vChannelList[index].liGain);
+			ValueConverter.CombineDouble(vChannelList[index].liGain, ref gains[index]);
 
 			// Restore the subsystem to the Initialized state.
-			parentSS.State = SubsystemBase.States.Initialized;
+			parentSS.state = SubsystemBase.States.Initialized;
 
 			// Update channel list size differently for clgl, appending entries, and inserting entries.
 			if(index >= currentlistsize)
@@ -526,8 +531,8 @@ namespace OpenLayers.Base
 		// resets a channel list entry to default: no gain, zero channel, no inhibit.
 		private void clearEntry(uint k)
 		{
-			vChannelList[k].liGain.dwScanList = 1;
-			vChannelList[k].liGain.dwUserGain = 0;
+			vChannelList[k].liGain.HighPart = 1;
+			vChannelList[k].liGain.LowPart = 0;
 			vChannelList[k].usChannelNumber = 0;
 			vChannelList[k].bInhibit = false;
 			vChannelList[k].usSynchDioValue = 0;
@@ -581,7 +586,7 @@ namespace OpenLayers.Base
 					throw new OlException(olError);
 				}
 
-				if(!parentSS.IsStopped())
+				if(!parentSS.IsConfigurable())
 				{
 					olError.Code = ErrorCode.AlreadyRunning;
 					throw new OlException(olError);
@@ -589,7 +594,7 @@ namespace OpenLayers.Base
 				currentlistsize = value;
 				// The new size is copied into the subsystem's device info so the driver config
 				// matches the list.
-				this.parentSS.DeviceInfo.usChannelListSize = (ushort)currentlistsize;
+				this.parentSS.deviceConfig.usChannelListSize = (ushort)currentlistsize;
 			}
 		}
 
@@ -597,7 +602,7 @@ namespace OpenLayers.Base
 		{
 			// depth comes from the driver register; it must be read before ApplyConfig or any list
 			// change, because with depth 0 every insert throws NotSupported.
-			session.Read(RegisterAddress.Register2, ref depth);
+			session.ReadIndexValue(RegisterAddress.Register2, ref depth);
 		}
 
 		/// <summary>

@@ -83,7 +83,7 @@ namespace OpenLayers.Base
                     this.mGain = analogSubsystem.FindClosestGain(value);
                     // The snapped gain, not the requested one, is what gets passed on to the
                     // channel list.
-                    analogSubsystem.ChannelList.DoSetGain(this, this.mGain);
+                    analogSubsystem.ChannelList.SetGain(this, this.mGain);
                 }
             }
         }
@@ -102,7 +102,7 @@ namespace OpenLayers.Base
             {
                 this.mInhibit = value;
                 // Unlike Gain, this setter forwards the value for every subsystem type.
-                this.mSupportedChannelInfo.Subsystem.ChannelList.DoSetInhibit(this, this.mInhibit);
+                this.mSupportedChannelInfo.Subsystem.ChannelList.SetInhibit(this, this.mInhibit);
             }
         }
         

@@ -41,12 +41,12 @@ namespace OpenLayers.Base
         
         internal void ApplyFrequency(ValueConverter.FrequencyValue value)
         {
-            ValueConverter.DeserializeInt64ToDouble(value, ref this.mFreq);
+            ValueConverter.CombineDouble(value, ref this.mFreq);
         }
 
         internal void ApplyFrequency(ValueConverter.FrequencyField field)
         {
-            this.mFreq = field.dValue;
+            this.mFreq = field.FloatValue;
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace OpenLayers.Base
             set
             {
                 // The clock settings can only be changed while the subsystem is stopped.
-                if (!this.mSubsystem.IsStopped())
+                if (!this.mSubsystem.IsConfigurable())
                 {
                     this.mError.Code = ErrorCode.AlreadyRunning;
 					throw new OlException(this.mError, this.mSubsystem);
@@ -102,11 +102,11 @@ namespace OpenLayers.Base
 
                 // The frequency is stored in two forms, a float field and a serialized 64-bit
                 // value, and both must be written so that they match.
-                this.mConfig.ulClockFrequency.dValue = (float)this.mFreq;
-                ValueConverter.SerializeDoubleToInt64(this.mFreq, ref this.mConfig.liClockFrequency);
+                this.mConfig.ulClockFrequency.FloatValue = (float)this.mFreq;
+                ValueConverter.SplitDouble(this.mFreq, ref this.mConfig.liClockFrequency);
                 // Any accepted change moves the subsystem back to Initialized, so it has to be
                 // configured again before it can run.
-                this.mSubsystem.State = SubsystemBase.States.Initialized;
+                this.mSubsystem.state = SubsystemBase.States.Initialized;
             }
         }
 
@@ -136,7 +136,7 @@ namespace OpenLayers.Base
 
             set
             {
-                if (!this.mSubsystem.IsStopped())
+                if (!this.mSubsystem.IsConfigurable())
                 {
                     this.mError.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(this.mError, this.mSubsystem);
@@ -153,7 +153,7 @@ namespace OpenLayers.Base
                 // The value written to the device config is the numeric value of the enum, so
                 // ClockSource must keep its numeric mapping.
                 this.mConfig.usClockSource = (ushort)this.mSource;
-                this.mSubsystem.State = SubsystemBase.States.Initialized;
+                this.mSubsystem.state = SubsystemBase.States.Initialized;
             }
         }
 
@@ -169,7 +169,7 @@ namespace OpenLayers.Base
             }
             set
             {
-                if (!this.mSubsystem.IsStopped())
+                if (!this.mSubsystem.IsConfigurable())
                 {
                     this.mError.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(this.mError, this.mSubsystem);
@@ -194,29 +194,29 @@ namespace OpenLayers.Base
 
                 // The divider is written to the config even while the source is Internal.
                 this.mConfig.ulExternClockDivider = this.mClockDivider;
-                this.mSubsystem.State = SubsystemBase.States.Initialized;
+                this.mSubsystem.state = SubsystemBase.States.Initialized;
             }
         }
         
         internal void LoadSettings(DriverSession session)
         {
-            session.ReadDouble(MonthOfYear.Month1, ref this.mMinFreq);
-            session.ReadDouble(MonthOfYear.Month0, ref this.mMaxFreq);
-            session.ReadDouble(MonthOfYear.Month5, ref this.mMinExtClockDivider);
-            session.ReadDouble(MonthOfYear.Month4, ref this.mMaxExtClockDivider);
-            session.ReadDouble(MonthOfYear.Month6, ref this.mBaseFreq);
+            session.GetSampleValue(MonthOfYear.Month1, ref this.mMinFreq);
+            session.GetSampleValue(MonthOfYear.Month0, ref this.mMaxFreq);
+            session.GetSampleValue(MonthOfYear.Month5, ref this.mMinExtClockDivider);
+            session.GetSampleValue(MonthOfYear.Month4, ref this.mMaxExtClockDivider);
+            session.GetSampleValue(MonthOfYear.Month6, ref this.mBaseFreq);
             // Until a divider is set, it defaults to the device minimum, truncated to an integer.
             this.mClockDivider = (uint)MinExtClockDivider;
 
-            session.ReadBool(RegisterAddress.Register24, ref this.mSupportsInt);
-            session.ReadBool(RegisterAddress.Register25, ref this.mSupportsExt);
-            session.ReadBool(RegisterAddress.Register87, ref this.mSupportsSimultaneousClocking);
+            session.ReadIndexFlag(RegisterAddress.Register24, ref this.mSupportsInt);
+            session.ReadIndexFlag(RegisterAddress.Register25, ref this.mSupportsExt);
+            session.ReadIndexFlag(RegisterAddress.Register87, ref this.mSupportsSimultaneousClocking);
 
             // Use the stored frequency if present, then keep it within MinFreq-MaxFreq
             double dFreq = 0.0;
             // A stored frequency replaces the default of 1000 Hz, but only after it has been
             // clamped to the device limits.
-            if (session.TryReadDouble((uint)this.mSubsystem.Device.DeviceId, this.mSubsystem.SubsystemType,
+            if (session.TryReadDouble((uint)this.mSubsystem.Device.BoardSerial, this.mSubsystem.SubsystemType,
                 this.mSubsystem.Element, ChannelIndex.Channel45, out dFreq)) 
             {
                 this.mFreq = dFreq;
@@ -351,9 +351,9 @@ namespace OpenLayers.Base
             // This replaces any existing frequency field and then writes the current frequency in
             // both config forms.
             this.mConfig.ulClockFrequency = new ValueConverter.FrequencyField();
-            this.mConfig.ulClockFrequency.dValue = (float)this.mFreq;
+            this.mConfig.ulClockFrequency.FloatValue = (float)this.mFreq;
             
-            ValueConverter.SerializeDoubleToInt64(mFreq, ref this.mConfig.liClockFrequency);
+            ValueConverter.SplitDouble(mFreq, ref this.mConfig.liClockFrequency);
         }
     }
 }

@@ -65,8 +65,8 @@ namespace OpenLayers.Base
             SetDefaultConfig();
             // The property reader is released and nulled once the defaults are set, so
             // LoadCapabilities cannot be called again on this instance without a new reader.
-            PropertyReader.Dispose();
-            PropertyReader = null;
+            driverHandle.Dispose();
+            driverHandle = null;
             mLogger.EndScope( Acquisition.StringTable.ReadString( 4550 ) );
         }
 
@@ -92,9 +92,9 @@ namespace OpenLayers.Base
                 // throws.
                 try
                 {
-                    if( BufferQueues != null)
+                    if( streamController != null)
                     {
-                        BufferQueues.Dispose();
+                        streamController.Dispose();
                     }
                     mDisposed = true;
                 }
@@ -130,7 +130,7 @@ namespace OpenLayers.Base
             DriverMessageInterop driverMessage = new DriverMessageInterop();
             driverMessage.ssType = SubsystemType;
             driverMessage.ssElement = mElement;
-            driverMessage.ssState = mState;
+            driverMessage.ssState = state;
 
             ErrorCode errorCode = ErrorCode.NoError;
 
@@ -142,11 +142,11 @@ namespace OpenLayers.Base
             }
             // Only one of these state errors is reported, and the else-if chain checks them in
             // this order: data flow, running, stopping, configuration.
-            if( IsContinuous() == false )
+            if( IsContinuousFlow() == false )
             {
                 errorCode = ErrorCode.DataFlowMismatch;
             }
-            else if( IsRunning() == true )
+            else if( IsRunningState() == true )
             {
                 errorCode = ErrorCode.AlreadyRunning;
             }
@@ -165,8 +165,8 @@ namespace OpenLayers.Base
                 throw new OlException( new OlError( errorCode ), this );
             }
 
-            errorCode = Acquisition.NativeDriver.Ioctl( 
-                mDeviceHandle, 
+            errorCode = Acquisition.NativeDriver.DeviceIoControl( 
+                DeviceHandle, 
                 0x222418u, 
                 driverMessage );
 
@@ -178,7 +178,7 @@ namespace OpenLayers.Base
 
             // The state becomes Running only after the driver call succeeds. A failed call leaves
             // the previous state in place.
-            mState = States.Running;
+            state = States.Running;
             mLogger.EndScope( Acquisition.StringTable.ReadString( 995 ) );
         }
 
@@ -202,7 +202,7 @@ namespace OpenLayers.Base
             {
                 errorCode = ErrorCode.NotSupported;
             }
-            if( IsContinuous() == false )
+            if( IsContinuousFlow() == false )
             {
                 errorCode = ErrorCode.DataFlowMismatch;
             }
@@ -210,7 +210,7 @@ namespace OpenLayers.Base
             {
                 errorCode = ErrorCode.SubsystemStopping;
             }
-            else if( IsRunning() != true )
+            else if( IsRunningState() != true )
             {
                 errorCode = ErrorCode.NotRunning;
             }
@@ -224,8 +224,8 @@ namespace OpenLayers.Base
             // The state is set to Stopping before the command is posted, so a second Stop, or a
             // Start, made meanwhile sees IsStopping and is rejected. The stop itself completes
             // through the buffer queue, not in this call.
-            mState = States.Stopping;
-            BufferQueues.PostCommand( 16489 );
+            state = States.Stopping;
+            streamController.PostCommand( 16489 );
             mLogger.EndScope( Acquisition.StringTable.ReadString( 1006 ) );
         }
 
@@ -248,7 +248,7 @@ namespace OpenLayers.Base
             {
                 errorCode = ErrorCode.SubsystemStopping;
             }
-            else if( IsRunning() != true )
+            else if( IsRunningState() != true )
             {
                 errorCode = ErrorCode.NotRunning;
             }
@@ -261,8 +261,8 @@ namespace OpenLayers.Base
                 }
 
                 // Aborting is set before the command is posted, for the same reason as in Stop.
-                mState = States.Aborting;
-                BufferQueues.PostCommand( 16493 );
+                state = States.Aborting;
+                streamController.PostCommand( 16493 );
             }
             mLogger.EndScope( Acquisition.StringTable.ReadString( 1015 ) );
         }
@@ -309,10 +309,10 @@ namespace OpenLayers.Base
             readEventsInfo.ssType = SubsystemType.CounterTimer;
             readEventsInfo.ssElement = mElement;
             // The current state is passed along so that the driver receives it with the request.
-            readEventsInfo.ssState = mState;
+            readEventsInfo.ssState = state;
 
-            nativeError = Acquisition.NativeDriver.Ioctl( 
-                mDeviceHandle, 
+            nativeError = Acquisition.NativeDriver.DeviceIoControl( 
+                DeviceHandle, 
                 0x222408u, 
                 readEventsInfo );
 
@@ -338,10 +338,10 @@ namespace OpenLayers.Base
             DriverMessageInterop driverMessage = new DriverMessageInterop();
             driverMessage.ssType = SubsystemType;
             driverMessage.ssElement = mElement;
-            driverMessage.ssState = mState;
+            driverMessage.ssState = state;
 
- 			ErrorCode nativeError = Acquisition.NativeDriver.Ioctl( 
-				mDeviceHandle, 
+ 			ErrorCode nativeError = Acquisition.NativeDriver.DeviceIoControl( 
+				DeviceHandle, 
 				0x22241Cu,
 				driverMessage );
 
@@ -362,10 +362,10 @@ namespace OpenLayers.Base
             DriverMessageInterop driverMessage = new DriverMessageInterop();
             driverMessage.ssType = SubsystemType;
             driverMessage.ssElement = mElement;
-            driverMessage.ssState = mState;
+            driverMessage.ssState = state;
 
-             ErrorCode nativeError = Acquisition.NativeDriver.Ioctl( 
-				mDeviceHandle, 
+             ErrorCode nativeError = Acquisition.NativeDriver.DeviceIoControl( 
+				DeviceHandle, 
 				0x22242Cu, 
 				driverMessage );
 
@@ -451,15 +451,15 @@ namespace OpenLayers.Base
             // Configure pulse mode
             if( SupportsLowToHighPulse == true )
             {
-                ChannelLimits.usPulseType = (ushort)PulseType.LowToHigh;
+                deviceConfig.usPulseType = (ushort)PulseType.LowToHigh;
             }
             else
             {
-                ChannelLimits.usPulseType = (ushort)PulseType.HighToLow;
+                deviceConfig.usPulseType = (ushort)PulseType.HighToLow;
             }
             // The field is read back from the channel limits so that it and the stored value
             // always match.
-            mPulseType = (PulseType)ChannelLimits.usPulseType;
+            mPulseType = (PulseType)deviceConfig.usPulseType;
 
             // Configure edges.
             // Get edge types.
@@ -490,7 +490,7 @@ namespace OpenLayers.Base
             {
                 mStartEdge = (EdgeSelect)mSupportedEdges[ 0 ];
             }
-            ChannelLimits.usStartEdge = (ushort)mStartEdge;
+            deviceConfig.usStartEdge = (ushort)mStartEdge;
             // Stop Edge
             mStopEdge = EdgeSelect.GateFalling;
             if ( mSupportedEdges.Count != 0 &&
@@ -498,27 +498,27 @@ namespace OpenLayers.Base
             {
                 mStopEdge = (EdgeSelect)mSupportedEdges[ 1 ];
             }
-            ChannelLimits.usStopEdge = (ushort)mStopEdge;
+            deviceConfig.usStopEdge = (ushort)mStopEdge;
 
             // Configure gate type
             mGateType = GateType.None;
-            ChannelLimits.usGateType = (ushort)mGateType;
+            deviceConfig.usGateType = (ushort)mGateType;
 
             // Configure pulse width
             mPulseWidth = 50.0;
             // The stored width is the whole-number form of mPulseWidth, which is 50.0 here.
-            ChannelLimits.usPulseWidth = 50;
+            deviceConfig.usPulseWidth = 50;
 
             // Configure mode
             mMode = CurrentCounterMode;
             // The clock source must be set along with the mode, because it is part of the default
             // configuration.
             Clock.Source = ClockMode;
-            ChannelLimits.usCounterMode = (ushort)mMode;
+            deviceConfig.usCounterMode = (ushort)mMode;
 
             // Configure cascade mode
             mCascadeMode = CascadeMode.Single;
-            ChannelLimits.usCascadeMode = (ushort)mCascadeMode;
+            deviceConfig.usCascadeMode = (ushort)mCascadeMode;
         }
         #endregion protected
 
@@ -532,24 +532,24 @@ namespace OpenLayers.Base
         internal void LoadCapabilities()
         {
             // Determine the available modes
-            PropertyReader.Read( Acquisition.RegisterAddress.Register42, ref mSupportsCount );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register43, ref mSupportsRateGenerate );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register44, ref mSupportsOneShot );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register45, ref mSupportsOneShotRepeat );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register83, ref mSupportsUpDown );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register84, ref mSupportsMeasure );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register90, ref mSupportsContinuousMeasure );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register42, ref mSupportsCount );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register43, ref mSupportsRateGenerate );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register44, ref mSupportsOneShot );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register45, ref mSupportsOneShotRepeat );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register83, ref mSupportsUpDown );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register84, ref mSupportsMeasure );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register90, ref mSupportsContinuousMeasure );
 
             // Determine the ouput pulse type
-            PropertyReader.Read( Acquisition.RegisterAddress.Register61, ref mSupportsHighToLowPulse );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register62, ref mSupportsLowToHighPulse );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register61, ref mSupportsHighToLowPulse );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register62, ref mSupportsLowToHighPulse );
 
             // Determine edge type modes
             int edgeMask = 0;
             // Bits 0 to 3 of this mask mark gate rising, gate falling, clock rising and clock
             // falling. A mask of 5 sets GateRising and ClockRising. The full mask is also kept for
             // building the supported edge list.
-            PropertyReader.Read( Acquisition.RegisterAddress.Register84, ref edgeMask );
+            driverHandle.ReadIndexValue( Acquisition.RegisterAddress.Register84, ref edgeMask );
             mSupportsClockFalling = 
                 ( ( edgeMask & 8L ) > 0 ? true : false );
             mSupportsClockRising = 
@@ -561,19 +561,19 @@ namespace OpenLayers.Base
             mEnableMask = (uint)edgeMask;
 
             // Determine the gate types
-            PropertyReader.Read( Acquisition.RegisterAddress.Register63, ref mSupportsGateNone );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register64, ref mSupportsGateHighLevel );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register65, ref mSupportsGateLowLevel );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register66, ref mSupportsGateHighEdge );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register67, ref mSupportsGateLowEdge );
-            PropertyReader.Read( Acquisition.RegisterAddress.Register68, ref mSupportsGateLevel );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register63, ref mSupportsGateNone );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register64, ref mSupportsGateHighLevel );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register65, ref mSupportsGateLowLevel );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register66, ref mSupportsGateHighEdge );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register67, ref mSupportsGateLowEdge );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register68, ref mSupportsGateLevel );
 
             // Determine additional flags
-            PropertyReader.Read( Acquisition.RegisterAddress.Register88, ref mSupportsVariablePulseWidth );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register88, ref mSupportsVariablePulseWidth );
             // The flag holds the negation of the value read, and the PulseWidth setter tests this
             // negated value.
             mSupportsVariablePulseWidth = !mSupportsVariablePulseWidth;
-            PropertyReader.Read( Acquisition.RegisterAddress.Register41, ref mSupportsCascading );
+            driverHandle.ReadIndexFlag( Acquisition.RegisterAddress.Register41, ref mSupportsCascading );
         }
         #endregion private
 
@@ -866,7 +866,7 @@ namespace OpenLayers.Base
                 }
                 // Unlike the other setters, this one does not set the state back to Initialized.
                 mCascadeMode = value;
-                ChannelLimits.usCascadeMode = (ushort)mCascadeMode;
+                deviceConfig.usCascadeMode = (ushort)mCascadeMode;
             }
         }
 
@@ -905,9 +905,9 @@ namespace OpenLayers.Base
 					throw new OlException( mError, this );
 				}
 				mGateType = value;
-                ChannelLimits.usGateType = (ushort)mGateType;
+                deviceConfig.usGateType = (ushort)mGateType;
                 // Each accepted change sets the state back to Initialized.
-                mState = States.Initialized;
+                state = States.Initialized;
 			}
 		}
 
@@ -945,8 +945,8 @@ namespace OpenLayers.Base
 					throw new OlException( mError, this );
 				}
 				mStartEdge = value;
-                ChannelLimits.usStartEdge = (ushort)mStartEdge;
-                mState = States.Initialized;
+                deviceConfig.usStartEdge = (ushort)mStartEdge;
+                state = States.Initialized;
 			}
 		}
 
@@ -1005,8 +1005,8 @@ namespace OpenLayers.Base
                     throw new OlException( mError, this );
                 }
                 mStopEdge = value;
-                ChannelLimits.usStopEdge = (ushort)mStopEdge;
-                mState = States.Initialized;
+                deviceConfig.usStopEdge = (ushort)mStopEdge;
+                state = States.Initialized;
             }
         }
 
@@ -1037,9 +1037,9 @@ namespace OpenLayers.Base
                 mPulseWidth = value;
                 // The cast to ushort drops the fraction, so 37.9 is stored as 37 while mPulseWidth
                 // keeps 37.9.
-                ChannelLimits.usPulseWidth =
+                deviceConfig.usPulseWidth =
                     (ushort)mPulseWidth;
-                mState = States.Initialized;
+                state = States.Initialized;
             }
 		}
 
@@ -1070,8 +1070,8 @@ namespace OpenLayers.Base
                     throw new OlException( mError, this );
                 }
                 mPulseType = value;
-                ChannelLimits.usPulseType = (ushort)mPulseType;
-                mState = States.Initialized;
+                deviceConfig.usPulseType = (ushort)mPulseType;
+                state = States.Initialized;
             }
         }
 
@@ -1113,8 +1113,8 @@ namespace OpenLayers.Base
 					throw new OlException( mError, this );
 				}
 				mMode = value;
-                ChannelLimits.usCounterMode = (ushort)mMode;
-                mState = States.Initialized;
+                deviceConfig.usCounterMode = (ushort)mMode;
+                state = States.Initialized;
 			}
 		}
         /// <summary>
@@ -1141,11 +1141,11 @@ namespace OpenLayers.Base
 			{
 				// Handlers are stored on the shared driver event source, not on this object.
 				// Handlers must be removed through the remove accessor to release them.
-				DriverEvents.EventDone += value;
+				Events.EventDone += value;
 			}
 			remove
 			{
-				DriverEvents.EventDone -= value;
+				Events.EventDone -= value;
 			}
 		}
 
@@ -1158,11 +1158,11 @@ namespace OpenLayers.Base
 			add
 			{
 				// As with EventDoneEvent, subscriptions are held by the driver event source.
-				DriverEvents.MeasureDone += value;
+				Events.MeasureDone += value;
 			}
 			remove
 			{
-				DriverEvents.MeasureDone -= value;
+				Events.MeasureDone -= value;
 			}
 		}
         #endregion events

@@ -338,12 +338,12 @@ namespace OpenLayers.Base
 		internal ErrorCode ReadCouplingParam(ref byte[] param)
 		{
 			// Unlike the public methods, the four coupling and current-source methods return the
-			// driver status instead of throwing, so callers must check it. Reads pass 0 as the
-			// input size.
+			// driver status instead of throwing, so callers must check it. Reads pass the array
+			// length as the read count, so the driver's value comes back in param.
 			int returnedCount = 0;
 
 			DtIoctl.HardwareParamInterop paramInterOp = new DtIoctl.HardwareParamInterop(
-				DtIoctl.HW_PARAM_TYPE.HW_COUPLING, ref param, 0);
+				DtIoctl.HW_PARAM_TYPE.HW_COUPLING, ref param, param.Length);
 
 			//execture the control
 			ErrorCode status = NativeDriver.DeviceIoControl(_handle, 
@@ -359,7 +359,7 @@ namespace OpenLayers.Base
 			int returnedCount = 0;
 
 			DtIoctl.HardwareParamInterop paramInterOp = new DtIoctl.HardwareParamInterop(
-				DtIoctl.HW_PARAM_TYPE.HW_CURRENT_SOURCE, ref param, 0);
+				DtIoctl.HW_PARAM_TYPE.HW_CURRENT_SOURCE, ref param, param.Length);
 
 			//execture the control
 			ErrorCode status = NativeDriver.DeviceIoControl(_handle, 
@@ -937,7 +937,7 @@ namespace OpenLayers.Base
 				ref readData, readData.Length, ss.SubsystemType, ss.Element);
 
 			ErrorCode status = NativeDriver.DeviceIoControl(_handle, 
-				(uint)DtIoctl.CBO_COMMAND_CODE.CBO_SET_HARDWARE_PARAM, paramInterOp, ref returnedCount);
+				(uint)DtIoctl.CBO_COMMAND_CODE.CBO_GET_HARDWARE_PARAM, paramInterOp, ref returnedCount);
 
 			if (status !=0 )
 			{
@@ -1084,7 +1084,7 @@ namespace OpenLayers.Base
 
 					//execture the control
 					ErrorCode status = NativeDriver.DeviceIoControl(_handle,
-						(uint)DtIoctl.CBO_COMMAND_CODE.CBO_SET_HARDWARE_PARAM, paramInterOp, ref retVal);
+						(uint)DtIoctl.CBO_COMMAND_CODE.CBO_GET_HARDWARE_PARAM, paramInterOp, ref retVal);
 					if (status == 0)
 					{
 						returnVal = (PowerSource)returnByte[0];

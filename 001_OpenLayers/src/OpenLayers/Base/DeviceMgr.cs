@@ -59,7 +59,7 @@ namespace OpenLayers.Base
 
                 // The name buffer starts at a capacity of 100 characters.
                 StringBuilder tmpStr = new StringBuilder(100);
-                int res = devInfo.GetProperty(StringTable.ReadString(5073), ref tmpStr);
+                int res = devInfo.ReadInterfaceValue(StringTable.ReadString(5073), ref tmpStr);
                 if (res == 0)
                 {
                     bHardwareFound = true;
@@ -98,7 +98,7 @@ namespace OpenLayers.Base
                 if (err == 259) break;
 
                 StringBuilder tmpStr = new StringBuilder(100);
-                int res = devInfo.GetProperty(StringTable.ReadString(5073), ref tmpStr);
+                int res = devInfo.ReadInterfaceValue(StringTable.ReadString(5073), ref tmpStr);
                 // A failed property read stops the enumeration, so devices after that one are left
                 // out of the list.
                 if (res != 0) break;

@@ -45,8 +45,8 @@ namespace OpenLayers.Base
             // config object outlives construction.
             logger.BeginScope("DigitalInputSubsystem Constructor");
             SetDefaultConfig();
-            defaultConfig.Dispose();
-            defaultConfig = null;
+            driverHandle.Dispose();
+            driverHandle = null;
             logger.EndScope("DigitalInputSubsystem Constructor");
         }
 
@@ -60,9 +60,9 @@ namespace OpenLayers.Base
             {
                 try
                 {
-                    if (controlHandle != null)
+                    if (streamController != null)
                     {
-                        controlHandle.Dispose();
+                        streamController.Dispose();
                     }
                     mbDisposed = true;
                 }
@@ -138,22 +138,22 @@ namespace OpenLayers.Base
                 status = ErrorCode.NotSupported;
             }
             // Check whether subsystem does not support continuous start
-            else if (CheckSubsystemDataFlowSettings() == false)
+            else if (IsContinuousFlow() == false)
             {
                 status = ErrorCode.DataFlowMismatch;
             }
             // Check if attempting to start a subsystem that is currently in the process of stopping
-            else if (IsStopPending())
+            else if (IsStopping())
             {
                 status = ErrorCode.SubsystemStopping;
             }
             // Check if attempting to start a subsystem that is currently running
-            else if (IsRunning())
+            else if (IsRunningState())
             {
                 status = ErrorCode.AlreadyRunning;
             }
             // Check that the subsystem is already configured
-            else if (!Validate())
+            else if (!IsConfigured())
             {
                 status = ErrorCode.NotConfigured;
             }
@@ -168,7 +168,7 @@ namespace OpenLayers.Base
 
             // The state changes to Running only after the driver accepts the start request; if the
             // call fails, the state is left unchanged.
-            status = NativeDriver.CallDriver(deviceHandle, 2237464u, driverMessage);
+            status = NativeDriver.DeviceIoControl(DeviceHandle, 2237464u, driverMessage);
             if ((int)status != 0)
             {
                 logger.WriteLineIfEnabled(LoggerLevel.Error, "Throwing OlException for unexpected error");
@@ -201,18 +201,18 @@ namespace OpenLayers.Base
                 status = ErrorCode.NotSupported;
             }
 
-            if (CheckSubsystemDataFlowSettings() == false)
+            if (IsContinuousFlow() == false)
             {
                 status = ErrorCode.DataFlowMismatch;
 
             }
             // Check if attempting to start a subsystem that is currently in the process of stopping
-            else if (IsStopPending())
+            else if (IsStopping())
             {
                 status = ErrorCode.SubsystemStopping;
             }
             // Check that the subsystem is already running
-            else if (!IsRunning())
+            else if (!IsRunningState())
             {
                 status = ErrorCode.NotRunning;
             }
@@ -226,7 +226,7 @@ namespace OpenLayers.Base
             // Update the state
             state = States.Stopping;
 
-            controlHandle.SendCommand(16489);
+            streamController.PostCommand(16489);
             logger.EndScope("Stop");
         }
         /// <summary>
@@ -247,12 +247,12 @@ namespace OpenLayers.Base
             }
 
             // Check if attempting to start a subsystem that is currently in the process of stopping
-            else if (IsStopPending())
+            else if (IsStopping())
             {
                 status = ErrorCode.SubsystemStopping;
             }
             // Check that the subsystem is already running
-            else if (!IsRunning())
+            else if (!IsRunningState())
             {
                 status = ErrorCode.NotRunning;
             }
@@ -268,7 +268,7 @@ namespace OpenLayers.Base
                 // Update the state
                 state = States.Aborting;
 
-                controlHandle.SendCommand(16493);
+                streamController.PostCommand(16493);
             }
             logger.EndScope("Abort");
         }
@@ -285,7 +285,7 @@ namespace OpenLayers.Base
             sv.ssType = SubsystemType.DigitalInput;
             sv.ssElement = mElement;
             sv.ssState = state;
-            ErrorCode status = NativeDriver.CallDriver(deviceHandle, 2237456u, sv);
+            ErrorCode status = NativeDriver.DeviceIoControl(DeviceHandle, 2237456u, sv);
 
             if ((int)status != 0)
             {
@@ -318,7 +318,7 @@ namespace OpenLayers.Base
             ErrorCode status = ErrorCode.NoError;
 
             // The mask can only be changed while the subsystem is not running.
-            if (!IsNotRunning())
+            if (!IsConfigurable())
                 throw new OlException(new OlError(ErrorCode.AlreadyRunning), this);
 
             // This checks it it's possible to configure interrupt on change
@@ -335,7 +335,7 @@ namespace OpenLayers.Base
                 }
                 else if (Device.DriverName == "n1203as" || Device.DriverName == "iotiny-d4" || Device.DriverName == "iotiny-d8" || Device.DriverName == "iotinye")
                 {
-                    DtIoctl.HARDWARE_INFO hwInfo = Device.GetHardwareInfo();
+                    DtIoctl.HARDWARE_INFO hwInfo = Device.ReadHardwareInfo();
                     uint mask = 0xFF;
 
                     // This driver takes a 16-bit mask and the others here take 8 bits, so 0x12345
@@ -347,7 +347,7 @@ namespace OpenLayers.Base
                     // The rest of the hardware info is read first and written back unchanged, so
                     // only the first driver-specific slot changes.
                     hwInfo.DriverSpecificInfo[0] = interruptOnChangeMask;
-                    Device.SetHardwareInfo(hwInfo);
+                    Device.WriteHardwareInfo(hwInfo);
 
                 }
                 else if (Device.DriverName == "dipdaq")
@@ -407,7 +407,7 @@ namespace OpenLayers.Base
                     if (Device.DriverName == "n1203as")
                         mask1 = 0xFFFF;
 
-                    DtIoctl.HARDWARE_INFO hwInfo = Device.GetHardwareInfo();
+                    DtIoctl.HARDWARE_INFO hwInfo = Device.ReadHardwareInfo();
                     // The same width mask used when writing is applied, so stray upper bits in the
                     // stored value are not returned.
                     mask = hwInfo.DriverSpecificInfo[0] & mask1;
@@ -449,7 +449,7 @@ namespace OpenLayers.Base
             ErrorCode status = ErrorCode.NoError;
             // No error situations to check for in this function
 
-            status = NativeDriver.CallDriver(deviceHandle, 2237468u, driverMessage);
+            status = NativeDriver.DeviceIoControl(DeviceHandle, 2237468u, driverMessage);
 
             if ((int)status != 0)
             {
@@ -473,7 +473,7 @@ namespace OpenLayers.Base
             ErrorCode status = ErrorCode.NoError;
             // No error situations to check for in this function
 
-            status = NativeDriver.CallDriver(deviceHandle, 2237484u, driverMessage);
+            status = NativeDriver.DeviceIoControl(DeviceHandle, 2237484u, driverMessage);
 
             if ((int)status != 0)
             {
@@ -492,11 +492,11 @@ namespace OpenLayers.Base
             {
                 // Handlers are attached to the shared DriverEvents source, not kept on this
                 // instance.
-                DriverEvents.InterruptOnChangeEvent += value;
+                Events.InterruptOnChange += value;
             }
             remove
             {
-                DriverEvents.InterruptOnChangeEvent -= value;
+                Events.InterruptOnChange -= value;
             }
         }
     }  // end class DigitalInputSubsystem

@@ -39,8 +39,8 @@ namespace OpenLayers.Base
         {
             logger.BeginScope("DigitalOutputSubsystem Constructor");
             SetDefaultConfig();
-            defaultConfig.Dispose();
-            defaultConfig = null;
+            driverHandle.Dispose();
+            driverHandle = null;
             logger.EndScope("DigitalOutputSubsystem Constructor");
         }
 
@@ -52,9 +52,9 @@ namespace OpenLayers.Base
             {
                 try
                 {
-                    if (controlHandle != null)
+                    if (streamController != null)
                     {
-                        controlHandle.Dispose();
+                        streamController.Dispose();
                     }
                     mbDisposed = true;
                 }
@@ -84,7 +84,7 @@ namespace OpenLayers.Base
             svi.Channel = 0;
             // The gain is fixed at 1 and only channel 0 is written, so the whole port is set to
             // inCodeValue at once.
-            ValueConverter.ConvertGain(1d, ref svi.Gain);
+            ValueConverter.SplitDouble(1d, ref svi.Gain);
             svi.bAutoRange = false;
             svi.Value = inCodeValue;
             DtIoctl.SingleValueInterop sv = new DtIoctl.SingleValueInterop(ref svi);
@@ -93,7 +93,7 @@ namespace OpenLayers.Base
             sv.ssState = state;
             // The driver's status is the only check made; the subsystem state is not tested before
             // writing.
-            ErrorCode status = NativeDriver.CallDriver(deviceHandle, 2237452u, sv);
+            ErrorCode status = NativeDriver.DeviceIoControl(DeviceHandle, 2237452u, sv);
 
             if ((int)status != 0)
             {

@@ -132,8 +132,8 @@ namespace OpenLayers.Base {
                 ref samples, samples.Length, owner.SubsystemType, owner.Element);
             // The driver fills the same array that was passed by reference in cmd, so the buffer
             // is read only after this call returns NoError.
-            ErrorCode errCode = NativeDriver.DeviceIoctl(
-                owner.Device.InteropDevice, 2237592u, cmd, ref bytesReceived);
+            ErrorCode errCode = NativeDriver.DeviceIoControl(
+                owner.Device.DriverHandle, 2237592u, cmd, ref bytesReceived);
             if (errCode != ErrorCode.NoError) {
                 throw new OlException(new OlError(errCode), owner);
             }
@@ -171,14 +171,14 @@ namespace OpenLayers.Base {
                         throw new OlException(error, owner);
                     }
                 }
-                if (!owner.IsIdle()) {
+                if (!owner.IsConfigurable()) {
                     error.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(error, owner);
                 }
                 enabled = value;
                 // The flag is mirrored into the extended trigger info, which is what the driver
                 // receives.
-                owner.ExtendedTrigInfo.multiRecordAcquisitionEnabled = enabled;
+                owner.deviceConfigEx.multiRecordAcquisitionEnabled = enabled;
             }
         }
 
@@ -196,7 +196,7 @@ namespace OpenLayers.Base {
                     throw new OlException(error, owner);
                 }
                 numBlocksToAcquire = value;
-                owner.ExtendedTrigInfo.numRecordsToAcquire = numBlocksToAcquire;
+                owner.deviceConfigEx.numRecordsToAcquire = numBlocksToAcquire;
             }
         }
 
@@ -213,7 +213,7 @@ namespace OpenLayers.Base {
                     throw new OlException(error, owner);
                 }
                 triggerDelayInSamples = value;
-                owner.ExtendedTrigInfo.triggerDelayInSamples = triggerDelayInSamples;
+                owner.deviceConfigEx.triggerDelayInSamples = triggerDelayInSamples;
             }
         }
 
@@ -230,7 +230,7 @@ namespace OpenLayers.Base {
                     throw new OlException(error, owner);
                 }
                 retriggerDelayInSamples = value;
-                owner.ExtendedTrigInfo.retriggerDelayInSamples = retriggerDelayInSamples;
+                owner.deviceConfigEx.retriggerDelayInSamples = retriggerDelayInSamples;
             }
         }
 

@@ -55,8 +55,8 @@ namespace OpenLayers.Base
             SetDefaultConfig();
             // After this line propertyStore is null, so RegisterConfigFlag must not run again on
             // this object.
-            propertyStore.Dispose();
-            propertyStore = null;
+            driverHandle.Dispose();
+            driverHandle = null;
             mLogger.EndScope(StringTable.ReadString(5208));
         }
 
@@ -80,7 +80,7 @@ namespace OpenLayers.Base
                 try
                 {
                     // worker may be null.
-                    if (worker != null) worker.Dispose();
+                    if (streamController != null) streamController.Dispose();
 
                     // mDisposed is set only when the worker disposes without throwing. The base
                     // class Dispose runs in either case.
@@ -170,7 +170,7 @@ namespace OpenLayers.Base
             // the offset element number.
             di.ssType = SubsystemType.CounterTimer;
             di.ssElement = mElement;
-            di.ssState = subsystemState;
+            di.ssState = state;
 
             ErrorCode ec = ErrorCode.NoError;
             if (!SupportsContinuous)
@@ -179,11 +179,11 @@ namespace OpenLayers.Base
             }
             // The data flow, running, stopping and configured checks form an else-if chain, so
             // only the first failing check sets the error code.
-            if (!CheckDataFlow())
+            if (!IsContinuousFlow())
             {
                 ec = ErrorCode.DataFlowMismatch;
             }
-            else if (IsRunning())
+            else if (IsRunningState())
             {
                 ec = ErrorCode.AlreadyRunning;
             }
@@ -203,7 +203,7 @@ namespace OpenLayers.Base
             }
 
             // The driver is called only after every state check has passed.
-            ec = NativeDriver.DeviceIoControl(deviceHandle, 2237464u, di);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237464u, di);
             if (ec != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -212,7 +212,7 @@ namespace OpenLayers.Base
 
             // State becomes Running only after the driver accepts the start. A failed request
             // leaves the previous state in place.
-            subsystemState = SubsystemBase.States.Running;
+            state = SubsystemBase.States.Running;
 
             mLogger.EndScope(StringTable.ReadString(995));
         }
@@ -232,7 +232,7 @@ namespace OpenLayers.Base
             {
                 ec = ErrorCode.NotSupported;
             }
-            if (!CheckDataFlow())
+            if (!IsContinuousFlow())
             {
                 ec = ErrorCode.DataFlowMismatch;
             }
@@ -240,7 +240,7 @@ namespace OpenLayers.Base
             {
                 ec = ErrorCode.SubsystemStopping;
             }
-            else if (!IsRunning())
+            else if (!IsRunningState())
             {
                 ec = ErrorCode.NotRunning;
             }
@@ -252,10 +252,10 @@ namespace OpenLayers.Base
 
             // The state is set to Stopping before the worker is notified, so the waiter sees the
             // new state when it wakes.
-            subsystemState = SubsystemBase.States.Stopping;
+            state = SubsystemBase.States.Stopping;
             // Stop and Abort pass different values to NotifyWaiter, which lets the waiter tell the
             // two requests apart.
-            worker.NotifyWaiter(16489);
+            streamController.PostCommand(16489);
             mLogger.EndScope(StringTable.ReadString(1006));
         }
 
@@ -276,15 +276,15 @@ namespace OpenLayers.Base
             {
                 ec = ErrorCode.SubsystemStopping;
             }
-            else if (!IsRunning())
+            else if (!IsRunningState())
             {
                 ec = ErrorCode.NotRunning;
             }
             else
             {
                 // As in Stop, the state changes to Aborting before the worker is signalled.
-                subsystemState = SubsystemBase.States.Aborting;
-                worker.NotifyWaiter(16493);
+                state = SubsystemBase.States.Aborting;
+                streamController.PostCommand(16493);
             }
 
             mLogger.EndScope(StringTable.ReadString(1015));
@@ -306,10 +306,10 @@ namespace OpenLayers.Base
             ReadEventsInterop re = new ReadEventsInterop(ref ri);
             re.ssType = SubsystemType.CounterTimer;
             re.ssElement = mElement;
-            re.ssState = subsystemState;
+            re.ssState = state;
 
             // This read carries the current subsystem state but does not check or change it.
-            ec = NativeDriver.DeviceIoControl(deviceHandle, 2237448u, re);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237448u, re);
             if (ec != ErrorCode.NoError)
                 throw new OlException(new OlError(ec), this);
 
@@ -329,11 +329,11 @@ namespace OpenLayers.Base
             DriverMessageInterop di = new DriverMessageInterop();
             di.ssType = SubsystemType.CounterTimer;
             di.ssElement = mElement;
-            di.ssState = subsystemState;
+            di.ssState = state;
 
             ErrorCode ec = ErrorCode.NoError;
             // This method clears both the event count and the index count in one driver request.
-            ec = NativeDriver.DeviceIoControl(deviceHandle, 2237468u, di);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237468u, di);
             if (ec != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -356,10 +356,10 @@ namespace OpenLayers.Base
             DriverMessageInterop di = new DriverMessageInterop();
             di.ssType = SubsystemType.CounterTimer;
             di.ssElement = mElement;
-            di.ssState = subsystemState;
+            di.ssState = state;
 
             ErrorCode ec = ErrorCode.NoError;
-            ec = NativeDriver.DeviceIoControl(deviceHandle, 2237484u, di);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237484u, di);
             if (ec != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -384,11 +384,11 @@ namespace OpenLayers.Base
             mIndexMode = QuadratureIndexMode.Disabled;
 
             // Configure the device
-            hardwareConfig.ClockPreScale = (UInt16)mClockPreScale;
+            deviceConfig.ClockPreScale = (UInt16)mClockPreScale;
             // Each field is copied to hardwareConfig immediately, because the driver configuration
             // is built from hardwareConfig rather than from these fields.
-            hardwareConfig.X4Scaling = mX4Scaling;
-            hardwareConfig.IndexMode = (UInt16)mIndexMode;
+            deviceConfig.X4Scaling = mX4Scaling;
+            deviceConfig.IndexMode = (UInt16)mIndexMode;
 
             // Set counter to count clock
             mClock.Source = ClockSource.External;
@@ -402,7 +402,7 @@ namespace OpenLayers.Base
         {
             // The flag is tied to Register89 through a ref, so mConfigurationChanged follows
             // writes to that register while the store exists.
-            propertyStore.RegisterFlag(RegisterAddress.Register89, ref mConfigurationChanged);
+            driverHandle.ReadIndexFlag(RegisterAddress.Register89, ref mConfigurationChanged);
         }
 
         internal bool IsConfigDirty
@@ -437,7 +437,7 @@ namespace OpenLayers.Base
             {
                 // A false result from CheckRunning is reported as AlreadyRunning, and the value is
                 // left unchanged.
-                if (!CheckRunning())
+                if (!IsConfigurable())
                 {
                     mInvalidConfigErr.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(mInvalidConfigErr, this);
@@ -451,9 +451,9 @@ namespace OpenLayers.Base
                 if (value > 255) value = 255;
                 mClockPreScale = value;
 
-                hardwareConfig.ClockPreScale = (UInt16)mClockPreScale;
+                deviceConfig.ClockPreScale = (UInt16)mClockPreScale;
                 // Any configuration change returns the state to Initialized.
-                subsystemState = SubsystemBase.States.Initialized;
+                state = SubsystemBase.States.Initialized;
             }
         }
         #endregion
@@ -479,7 +479,7 @@ namespace OpenLayers.Base
             {
                 // As with ClockPreScale, a configuration change is rejected while the subsystem is
                 // running.
-                if (!CheckRunning())
+                if (!IsConfigurable())
                 {
                     mInvalidConfigErr.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(mInvalidConfigErr, this);
@@ -488,9 +488,9 @@ namespace OpenLayers.Base
                 mLogger.AssertIf(mConfigurationChanged);
                 mX4Scaling = value;
 
-                hardwareConfig.X4Scaling = mX4Scaling;
+                deviceConfig.X4Scaling = mX4Scaling;
                 // Changing the scaling mode puts the subsystem back into the Initialized state.
-                subsystemState = SubsystemBase.States.Initialized;
+                state = SubsystemBase.States.Initialized;
             }
         }
         #endregion
@@ -515,7 +515,7 @@ namespace OpenLayers.Base
             {
                 // Index mode follows the same running check and the same Initialized reset as the
                 // other settings.
-                if (!CheckRunning())
+                if (!IsConfigurable())
                 {
                     mInvalidConfigErr.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(mInvalidConfigErr, this);
@@ -525,8 +525,8 @@ namespace OpenLayers.Base
                 mIndexMode = value;
 
                 // The enum is stored as its numeric value in hardwareConfig.
-                hardwareConfig.IndexMode = (UInt16)mIndexMode;
-                subsystemState = SubsystemBase.States.Initialized;
+                deviceConfig.IndexMode = (UInt16)mIndexMode;
+                state = SubsystemBase.States.Initialized;
             }
         }
         #endregion

@@ -34,7 +34,7 @@ namespace OpenLayers.Base
 
 		#region Instance variables
 		/// <summary>
-		/// Owning subsystem. Every setter writes into its nidaqLibraryParameters, so it must be set
+		/// Owning subsystem. Every setter writes into its deviceConfigEx, so it must be set
 		/// before any property is used. The constructor sets it through Initialize_.
 		/// </summary>
 		private SubsystemBase	owningSSPtr = null;
@@ -105,8 +105,8 @@ namespace OpenLayers.Base
         /// </summary>
         internal void ApplyDefaults()
         {
-            owningSSPtr.nidaqLibraryParameters.stopTriggerTriggerType = 300;
-            owningSSPtr.nidaqLibraryParameters.stopTrigThresholdTriggerSource = (ushort)0;
+            owningSSPtr.deviceConfigEx.stopTriggerTriggerType = 300;
+            owningSSPtr.deviceConfigEx.stopTrigThresholdTriggerSource = (ushort)0;
             if (owningSSPtr.Device.DriverName == StringTable.ReadString(5336))
             {
                 userDefinedMaximumSystemRange = 10.0;
@@ -133,7 +133,7 @@ namespace OpenLayers.Base
             }
             set
             {
-                if (!owningSSPtr.IsRunning())
+                if (!owningSSPtr.IsConfigurable())
                 {
                     ebInfo.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(ebInfo, owningSSPtr);
@@ -157,10 +157,10 @@ namespace OpenLayers.Base
                 triggerType  = value;
 
                 // The driver parameter holds the numeric enum value, cast to ushort.
-                owningSSPtr.nidaqLibraryParameters.stopTriggerTriggerType = (ushort)triggerType;
-                // Changing the trigger type sets the subsystem's pre-start state back to
-                // Initialized, so it has to be pre-started again before a start.
-                owningSSPtr.beenPreStarted = SubsystemBase.States.Initialized;
+                owningSSPtr.deviceConfigEx.stopTriggerTriggerType = (ushort)triggerType;
+                // Changing the trigger type sets the subsystem's state back to Initialized, so it
+                // has to be configured again before a start.
+                owningSSPtr.state = SubsystemBase.States.Initialized;
             }
         }
 
@@ -240,7 +240,7 @@ namespace OpenLayers.Base
             }
             set
             {
-                if (!owningSSPtr.IsRunning())
+                if (!owningSSPtr.IsConfigurable())
                 {
                     ebInfo.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(ebInfo, owningSSPtr);
@@ -271,7 +271,7 @@ namespace OpenLayers.Base
                 level = value;
                 // The driver receives the level straight away. It only has an effect when a
                 // threshold trigger type is selected.
-                owningSSPtr.nidaqLibraryParameters.stoptTrigLevel = level;
+                owningSSPtr.deviceConfigEx.stoptTrigLevel = level;
             }
         }
 
@@ -391,7 +391,7 @@ namespace OpenLayers.Base
             }
             set
             {
-                if (!owningSSPtr.IsRunning())
+                if (!owningSSPtr.IsConfigurable())
                 {
                     ebInfo.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(ebInfo, owningSSPtr);
@@ -426,7 +426,7 @@ namespace OpenLayers.Base
 
                 thresholdTriggerChannel = value;
                 // Only values found in the supported list reach this cast to ushort.
-                owningSSPtr.nidaqLibraryParameters.stopTrigThresholdTriggerSource = (ushort)thresholdTriggerChannel;
+                owningSSPtr.deviceConfigEx.stopTrigThresholdTriggerSource = (ushort)thresholdTriggerChannel;
             }
         }
 
@@ -463,7 +463,7 @@ namespace OpenLayers.Base
             }
             set
             {
-                if (!owningSSPtr.IsRunning())
+                if (!owningSSPtr.IsConfigurable())
                 {
                     ebInfo.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(ebInfo, owningSSPtr);
@@ -472,7 +472,7 @@ namespace OpenLayers.Base
                 // Stored as given, with no range or capability check. The driver receives it even
                 // when SupportsPostTriggerScanCount is false.
                 postTriggerScanCount  = value;
-                owningSSPtr.nidaqLibraryParameters.stopTrigPostTriggerScanCount = postTriggerScanCount;
+                owningSSPtr.deviceConfigEx.stopTrigPostTriggerScanCount = postTriggerScanCount;
             }
         }
 
@@ -483,38 +483,38 @@ namespace OpenLayers.Base
         internal void LoadCapabilities(DriverSession rtd)
 		{
 			// Positive external TTL Trigger Support
-			rtd.GetAttributeValue((uint)owningSSPtr.Device.DeviceHandle,
+			rtd.TryReadBool((uint)owningSSPtr.Device.BoardSerial,
                 owningSSPtr.SubsystemType, owningSSPtr.Element, 
 				ChannelIndex.Channel29, out supportsPosExternalTTLTrigger);
 				
 			// Negative external TTL Trigger Support
-			rtd.GetAttributeValue((uint)owningSSPtr.Device.DeviceHandle,
+			rtd.TryReadBool((uint)owningSSPtr.Device.BoardSerial,
                 owningSSPtr.SubsystemType, owningSSPtr.Element, 
 				ChannelIndex.Channel30, out supportsNegExternalTTLTrigger);
 
 			// Does the device support positive level based triggering?
-			rtd.GetAttributeValue((uint)owningSSPtr.Device.DeviceHandle,
+			rtd.TryReadBool((uint)owningSSPtr.Device.BoardSerial,
                 owningSSPtr.SubsystemType, owningSSPtr.Element, 
 				ChannelIndex.Channel31, out supportsPosThresholdTrigger);
 
 			// Does the device support negative level based triggering?
-			rtd.GetAttributeValue((uint)owningSSPtr.Device.DeviceHandle,
+			rtd.TryReadBool((uint)owningSSPtr.Device.BoardSerial,
 				owningSSPtr.SubsystemType, owningSSPtr.Element, 
 				ChannelIndex.Channel32, out supportsNegThresholdTrigger);
 
 			// Post trigger scan count support
-			rtd.GetAttributeValue((uint)owningSSPtr.Device.DeviceHandle,
+			rtd.TryReadBool((uint)owningSSPtr.Device.BoardSerial,
                 owningSSPtr.SubsystemType, owningSSPtr.Element, 
 				ChannelIndex.Channel34, out supportsPostTriggerScanCount);
 
 			// Threshold channel list. The out parameter replaces any earlier array and may leave
 			// it null or empty, which disables the threshold members.
-			rtd.GetAttributeValue((uint)owningSSPtr.Device.DeviceHandle,
+			rtd.TryReadIntArray((uint)owningSSPtr.Device.BoardSerial,
                 owningSSPtr.SubsystemType, owningSSPtr.Element, 
 				ChannelIndex.Channel33, out supportedThresholdTriggerChannels);
 
 			// Does the device have a trigger bus connector?
-			rtd.GetAttributeValue((uint)owningSSPtr.Device.DeviceHandle,
+			rtd.TryReadBool((uint)owningSSPtr.Device.BoardSerial,
                 owningSSPtr.SubsystemType, owningSSPtr.Element, 
 				ChannelIndex.Channel43, out supportsSyncBusTrigger);
 
@@ -532,15 +532,15 @@ namespace OpenLayers.Base
                     {
                         // Queries the last analog output element, whose index is the element count
                         // minus one.
-                        dmx.InitializeAndMapAIQueriesForDevice((uint)owningSSPtr.Device.DeviceHandle, owningSSPtr.Device.DeviceName, SubsystemType.AnalogOutput, (numOfSSElements - 1));
+                        dmx.LoadTableLayout((uint)owningSSPtr.Device.BoardSerial, owningSSPtr.Device.DeviceName, SubsystemType.AnalogOutput, (numOfSSElements - 1));
                         int numOfDevRanges = 0;
-                        dmx.GetAvailableSubsystemRanges(RegisterAddress.Register5, ref numOfDevRanges);
+                        dmx.ReadIndexValue(RegisterAddress.Register5, ref numOfDevRanges);
                         double[] maxRange = new double[numOfDevRanges];
                         double[] minRange = new double[numOfDevRanges];
                         // The arrays are sized from the reported count. Reading index 0 below
                         // requires at least one range; otherwise it throws
                         // IndexOutOfRangeException.
-                        dmx.LoadRangeValueRangeForRange(ref minRange, ref maxRange, numOfDevRanges);
+                        dmx.CopySeriesPair(ref minRange, ref maxRange, numOfDevRanges);
                         // Only the first reported range is kept as the system range.
                         userDefinedMinimumSystemRange = minRange[0];
                         userDefinedMaximumSystemRange = maxRange[0];

@@ -120,7 +120,7 @@ namespace OpenLayers.Base
 			while (ie.MoveNext())
 			{
 				SubsystemBase	temp = (SubsystemBase)ie.Current;
-				temp.PreStartSubsystem();
+				temp.PrepareStart();
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace OpenLayers.Base
 			while (ie.MoveNext())
 			{
 				SubsystemBase	temp = (SubsystemBase)ie.Current;
-				temp.AssertTruePreStart();
+				temp.BeginRun();
 			}
 
 			// The same enumerator is reused for the second pass. The list must not change in
@@ -157,7 +157,7 @@ namespace OpenLayers.Base
 				SubsystemBase	temp = (SubsystemBase)ie.Current;
 				// Subsystems are started one after another in list order. A throw here leaves the
 				// earlier ones running.
-				temp.StartSubsystem();
+				temp.Prime();
 			}
 		}
 

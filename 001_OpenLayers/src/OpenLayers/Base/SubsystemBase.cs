@@ -76,6 +76,7 @@ namespace OpenLayers.Base
 		protected bool mSupportsBridgeBasedSensors;
 		protected bool mSupportsIepe;
 		protected bool mSupportsRemoteSense;
+		protected bool mSetLastValueSupported;
 		internal StreamController streamController;
 		internal DriverSession driverHandle;
 		internal States state;
@@ -117,6 +118,7 @@ namespace OpenLayers.Base
 		internal bool returnsFloats;
 		internal bool supportsCurrentOutput;
 		internal bool supportsSetSingleValues;
+		internal bool supportsInterruptOnChange;
 		private bool mSupportsSynchronization;
 
 		/// <summary>
@@ -622,7 +624,7 @@ namespace OpenLayers.Base
 			DtIoctl.IepeConfigInterop cReq = new DtIoctl.IepeConfigInterop(pConfig);
 
 			// The driver's error code is returned rather than thrown, so callers must check it.
-			retCode = NativeDriver.SendRequest(DeviceHandle,
+			retCode = NativeDriver.DeviceIoControl(DeviceHandle,
 													2237552u,
 													cReq);
 
@@ -631,6 +633,41 @@ namespace OpenLayers.Base
 
 		public virtual void Config()
 		{
+			ErrorCode retCode = ErrorCode.NoError;
+			if(IsRunningState())
+			{
+				retCode = ErrorCode.AlreadyRunning;
+			}
+			else if(IsStopping())
+			{
+				retCode = ErrorCode.SubsystemStopping;
+			}
+			else if((IsContinuousFlow() && !SupportsContinuous) || (IsSingleValueFlow() && !SupportsSingleValue))
+			{
+				retCode = ErrorCode.NotSupported;
+			}
+
+			// IEPE settings are sent before the configuration itself.
+			if(retCode == ErrorCode.NoError && IsIepeInput)
+			{
+				retCode = ConfigureIepe();
+			}
+			if(retCode == ErrorCode.NoError)
+			{
+				deviceConfig.ssType = this.SubsystemType; // Value of acquisition subsystem
+				deviceConfig.ssElement = mElement; //Subsystem element
+				deviceConfig.ssState = state; //Subsystem state
+				deviceConfig.ssErrStatus = 0; //ERROR_INFO
+				// Only the channel list entries in use are sent after DEVICE_CFG.
+				DtIoctl.DeviceConfigInterop cReq = new DtIoctl.DeviceConfigInterop(deviceConfig, deviceConfigEx, mChannelList, mChannelList.Count);
+				retCode = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_CONFIG, cReq);
+			}
+			if(retCode != ErrorCode.NoError)
+			{
+				logger.WriteLineIfEnabled(LoggerLevel.Error, "Function call error");
+				throw new OlException(new OlError(retCode),this);
+			}
+			state = IsContinuousFlow() ? States.ConfiguredForContinuous : States.ConfiguredForSingleValue;
 		}
 
 		/// <summary>
@@ -686,9 +723,9 @@ namespace OpenLayers.Base
 
 			// The stream controller is told about the prestart before the driver request is sent;
 			// if the request fails, the state stays unchanged and PreStarted is never set.
-			streamController.BeginPrestart(16495);
+			streamController.PostCommand(16495);
 
-			retCode = NativeDriver.SendRequest(DeviceHandle, 2237492u, drvMessage);
+			retCode = NativeDriver.DeviceIoControl(DeviceHandle, 2237492u, drvMessage);
 			if(retCode != ErrorCode.NoError)
 			{
 				logger.WriteLineIfEnabled(LoggerLevel.Error, "Function call error");
@@ -708,7 +745,7 @@ namespace OpenLayers.Base
 			ErrorCode retCode = ErrorCode.NoError;
 			// No state checks are made and the state is not changed; only the driver result
 			// decides whether this throws.
-			retCode = NativeDriver.SendRequest(DeviceHandle, 2237496u, drvMessage);
+			retCode = NativeDriver.DeviceIoControl(DeviceHandle, 2237496u, drvMessage);
 			if(retCode != ErrorCode.NoError)
 			{
 				logger.WriteLineIfEnabled(LoggerLevel.Error, "Function call error");
@@ -797,7 +834,7 @@ namespace OpenLayers.Base
 			// behind.
 			drvMessage.ssState = state; //Subsystem state
 
-			ErrorCode retCode = NativeDriver.SendRequest(DeviceHandle,
+			ErrorCode retCode = NativeDriver.DeviceIoControl(DeviceHandle,
 															 2237480u,
 															 drvMessage);
 			if(retCode != ErrorCode.NoError)
@@ -1194,6 +1231,14 @@ namespace OpenLayers.Base
 			// Getting if AO allows setting single values
 			bOut = driverHandle.TryReadBool((uint) mDevice.BoardSerial, this.SubsystemType,
 											mElement, ChannelIndex.Channel15, out this.supportsSetSingleValues);
+
+			// Getting if AO can mute (keep outputting the last value)
+			bOut = driverHandle.TryReadBool((uint) mDevice.BoardSerial, this.SubsystemType,
+											mElement, ChannelIndex.Channel23, out this.mSetLastValueSupported);
+
+			// Getting if DI can interrupt on change
+			bOut = driverHandle.TryReadBool((uint) mDevice.BoardSerial, this.SubsystemType,
+											mElement, ChannelIndex.Channel24, out this.supportsInterruptOnChange);
 			
 			// Getting Sync support
 			bOut = driverHandle.TryReadBool((uint) mDevice.BoardSerial, this.SubsystemType,

@@ -201,7 +201,7 @@ namespace OpenLayers.Base
 			{
 				// Renaming to the current name also counts as a duplicate, because the old entry
 				// is still present when ContainsKey runs.
-				if (this.subsystem.SupportedChannels.c29af23fb07b770983bcd81edb9559f09.ContainsKey(value))
+				if (this.subsystem.SupportedChannels.ChannelTable.ContainsKey(value))
 				{
 					OlError olError = new OlError(ErrorCode.DuplicateChannelName);
 					throw new OlException(olError, this.subsystem);
@@ -209,12 +209,12 @@ namespace OpenLayers.Base
 				// The physical channel number stored under the old name is carried over to the new
 				// key; this indexer assumes the current name is still registered, which the
 				// constructor guarantees.
-				int value2 = (int)this.subsystem.SupportedChannels.c29af23fb07b770983bcd81edb9559f09[this.name];
+				int value2 = (int)this.subsystem.SupportedChannels.ChannelTable[this.name];
 				// Remove must come before changing the field, because it looks the entry up by the
 				// old name.
-				this.subsystem.SupportedChannels.c29af23fb07b770983bcd81edb9559f09.Remove(this.name);
+				this.subsystem.SupportedChannels.ChannelTable.Remove(this.name);
 				this.name = value;
-				this.subsystem.SupportedChannels.c29af23fb07b770983bcd81edb9559f09.Add(this.name, value2);
+				this.subsystem.SupportedChannels.ChannelTable.Add(this.name, value2);
 			}
 		}
 
@@ -906,7 +906,7 @@ namespace OpenLayers.Base
 			{
 				this.name = this.name + StringTable.ReadString(4215) + logical_chan_word;
 			}
-			this.subsystem.SupportedChannels.c29af23fb07b770983bcd81edb9559f09.Add(this.name, phys_chan_num);
+			this.subsystem.SupportedChannels.ChannelTable.Add(this.name, phys_chan_num);
 			this.excitationCurrentSource = OpenLayers.Base.ExcitationCurrentSource.Disabled;
 			this.excitationCurrentValue = 0.0;
 			this.coupling = CouplingType.DC;
@@ -914,8 +914,8 @@ namespace OpenLayers.Base
 			// The multi-sensor types and input-termination support are read per physical channel;
 			// the returned success flags are not consulted, so the out values are whatever the
 			// call leaves in them.
-			bool flag = this.subsystem.ca2b06a5f7f43304d0907bf10fd5f5af1.cd6adf29f21d67f8ce4809c72f137737c((uint)this.subsystem.Device.c15a93eaff898f251ee73a5d13da7696c, this.subsystem.SubsystemType, this.subsystem.Element, this.physicalChannelNumber, ChannelIndex.Channel51, out this.supportedMultiSensorTypes);
-			bool flag2 = this.subsystem.ca2b06a5f7f43304d0907bf10fd5f5af1.c15676a5a605d67898ea8816e518c67eb((uint)this.subsystem.Device.c15a93eaff898f251ee73a5d13da7696c, this.subsystem.SubsystemType, this.subsystem.Element, this.physicalChannelNumber, ChannelIndex.Channel53, out this.supportsInputTermination);
+			bool flag = this.subsystem.driverHandle.TryReadIndexedIntArray((uint)this.subsystem.Device.BoardSerial, this.subsystem.SubsystemType, this.subsystem.Element, this.physicalChannelNumber, ChannelIndex.Channel51, out this.supportedMultiSensorTypes);
+			bool flag2 = this.subsystem.driverHandle.TryReadIndexedBool((uint)this.subsystem.Device.BoardSerial, this.subsystem.SubsystemType, this.subsystem.Element, this.physicalChannelNumber, ChannelIndex.Channel53, out this.supportsInputTermination);
 			int channelCounterTimerOffset = 0;
 			// The base clock frequency is the default; it is replaced below only when the logical
 			// and physical channel numbers differ on a device that reports elements of this
@@ -934,8 +934,8 @@ namespace OpenLayers.Base
 				// The session is disposed by the using block even if either driver call throws.
 				using (DriverSession driverSession = new DriverSession(this.subsystem.Device.DriverName + StringTable.ReadString(549)))
 				{
-					int physicalChannel = driverSession.c5d0cdc9072af7e5e19447e2833c30950((uint)this.subsystem.Device.c15a93eaff898f251ee73a5d13da7696c, this.subsystem.Device.DeviceName, subsystemType, channelCounterTimerOffset);
-					driverSession.c327a60e58bba6e51adb461b071be3ae2(MonthOfYear.Month6, ref this.clockFrequency);
+					int physicalChannel = driverSession.LoadTableLayout((uint)this.subsystem.Device.BoardSerial, this.subsystem.Device.DeviceName, subsystemType, channelCounterTimerOffset);
+					driverSession.GetSampleValue(MonthOfYear.Month6, ref this.clockFrequency);
 				}
 			}
 			// The TEDS objects are created last so they receive a channel whose name, subsystem
@@ -954,14 +954,13 @@ namespace OpenLayers.Base
 			AnalogInputSubsystem analogInputSubsystem = this.subsystem as AnalogInputSubsystem;
 			if (analogInputSubsystem != null)
 			{
-				int num = 0;
 				byte[] array = new byte[1];
 				ErrorCode errorCode = ErrorCode.NoError;
 				array[0] = (byte)this.physicalChannelNumber;
 				// The byte array carries the physical channel number in and the device's value
 				// out; a GeneralFailure result, or a value other than 0 or 1, falls back to DC
 				// coupling.
-				errorCode = this.subsystem.Device.c95f0535989546791f8cfaeea16213276(ref array, ref num);
+				errorCode = this.subsystem.Device.ReadCouplingParam(ref array);
 				if (errorCode == ErrorCode.GeneralFailure)
 				{
 					this.coupling = CouplingType.DC;
@@ -978,7 +977,7 @@ namespace OpenLayers.Base
 					}
 				}
 				array[0] = (byte)this.physicalChannelNumber;
-				errorCode = this.subsystem.Device.c62ad63c4a8df753784fec3da3022edd4(ref array, ref num);
+				errorCode = this.subsystem.Device.ReadCurrentSourceParam(ref array);
 				// Only raw values 0, 1 and 2 are cast to ExcitationCurrentSource; anything else,
 				// or a failure, leaves the source Disabled.
 				if (errorCode == ErrorCode.GeneralFailure)
@@ -1072,7 +1071,7 @@ namespace OpenLayers.Base
 						this.ioType = IOType.Rtd;
 						return;
 					}
-					if (analogInputSubsystem.c3b8d2cc484e8ce14a26c02c844c69cf9)
+					if (analogInputSubsystem.SupportsIepe)
 					{
 						this.ioType = IOType.Accelerometer;
 						return;

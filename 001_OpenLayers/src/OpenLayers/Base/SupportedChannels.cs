@@ -114,19 +114,19 @@ namespace OpenLayers.Base
 
                                     m_SupportedChannels[thermocoupleChannel].RtdACoefficient =
                                         temperatureSensorConfigInfo.sensorConfigEntryList[
-                                        thermocoupleChannel].A;
+                                        thermocoupleChannel].CoefficientA;
 
                                     m_SupportedChannels[thermocoupleChannel].RtdBCoefficient =
                                         temperatureSensorConfigInfo.sensorConfigEntryList[
-                                        thermocoupleChannel].B;
+                                        thermocoupleChannel].CoefficientB;
 
                                     m_SupportedChannels[thermocoupleChannel].RtdCCoefficient =
                                         temperatureSensorConfigInfo.sensorConfigEntryList[
-                                        thermocoupleChannel].C;
+                                        thermocoupleChannel].CoefficientC;
 
                                     m_SupportedChannels[thermocoupleChannel].RtdR0 =
                                         temperatureSensorConfigInfo.sensorConfigEntryList[
-                                        thermocoupleChannel].R0;
+                                        thermocoupleChannel].NominalResistance;
                                 }
 
                                 if (m_SupportedChannels[thermocoupleChannel].IOType ==
@@ -134,15 +134,15 @@ namespace OpenLayers.Base
                                 {
                                     m_SupportedChannels[thermocoupleChannel].
                                         ThermistorACoefficient = temperatureSensorConfigInfo.
-                                        sensorConfigEntryList[thermocoupleChannel].A;
+                                        sensorConfigEntryList[thermocoupleChannel].CoefficientA;
 
                                     m_SupportedChannels[thermocoupleChannel].
                                         ThermistorBCoefficient = temperatureSensorConfigInfo.
-                                        sensorConfigEntryList[thermocoupleChannel].B;
+                                        sensorConfigEntryList[thermocoupleChannel].CoefficientB;
 
                                     m_SupportedChannels[thermocoupleChannel].
                                         ThermistorCCoefficient = temperatureSensorConfigInfo.
-                                        sensorConfigEntryList[thermocoupleChannel].C;
+                                        sensorConfigEntryList[thermocoupleChannel].CoefficientC;
                                 }
                             }
                             catch(Exception)
@@ -207,7 +207,7 @@ namespace OpenLayers.Base
 			{
 				// When this query throws or returns false, the channels keep the one-to-one
 				// defaults set below and IsValidated reports false.
-				m_detailedChannelInfoAvailable = enumerator.isSupported((uint)m_device.DriverHandle, m_device.DeviceName,  subsystem.SubsystemType, subsystem.Element);
+				m_detailedChannelInfoAvailable = enumerator.TryQueryChannel((uint)m_device.BoardSerial, m_device.DeviceName,  subsystem.SubsystemType, subsystem.Element);
 			}
 			catch(Exception) // Ads driver and older ads driver
 			{
@@ -231,7 +231,7 @@ namespace OpenLayers.Base
 			{
 				// The driver callback is given only channelCount, not the full array length, and
 				// may replace or refine the default entries.
-				enumerator.Callback(this, channelCount);
+				enumerator.FillSupportedChannels(this, channelCount);
 			}
 		}
 

@@ -30,10 +30,10 @@ namespace OpenLayers.Base
             ReadCapabilities();
             SetDefaultConfig();
             
-            // PropertyReader is disposed here and set to null, so any later call to
+            // driverHandle is disposed here and set to null, so any later call to
             // ReadCapabilities on this instance would fail.
-            PropertyReader.Dispose();
-            PropertyReader = null;
+            driverHandle.Dispose();
+            driverHandle = null;
 
             mCallid.EndScope(StringTable.ReadString(5449));
         }
@@ -41,7 +41,7 @@ namespace OpenLayers.Base
         private static Logger mCallid = new Logger(StringTable.ReadString(5486));
         /// <summary>
         /// Only the first call does work; mDisposed is set before the base call so a repeated
-        /// Dispose skips BufferQueues, and base.Dispose runs even if disposing the queues throws.
+        /// Dispose skips streamController, and base.Dispose runs even if disposing the queues throws.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -49,9 +49,9 @@ namespace OpenLayers.Base
             {
                 try
                 {
-                    if (BufferQueues != null)
+                    if (streamController != null)
                     {
-                        BufferQueues.Dispose();
+                        streamController.Dispose();
                     }
                     mDisposed = true;
                 }
@@ -98,10 +98,10 @@ namespace OpenLayers.Base
                 // The read is tagged CounterTimer rather than Tachometer, while the element and
                 // state are this subsystem's own.
                 readEvents.ssElement = mElement;    /* subsystem element being read */
-                readEvents.ssState = mSubsystemState;
+                readEvents.ssState = state;
 
                 /* Invoke driver call to read event information */
-                error = NativeDriver.Invoke(mSubsystemHandle, 2237448u, readEvents);
+                error = NativeDriver.DeviceIoControl(DeviceHandle, 2237448u, readEvents);
 
                 /* On error, throw Exception */
                 if (error != ErrorCode.NoError)
@@ -131,7 +131,7 @@ namespace OpenLayers.Base
             mEdgeType = (SupportsRisingEdge? EdgeType.Rising: EdgeType.Falling);
             // The edge type is sent to the driver as its numeric enum value, so the EdgeType enum
             // values must match what the driver expects for usPulseType.
-            ChannelLimits.usPulseType = (ushort)mEdgeType;
+            deviceConfig.usPulseType = (ushort)mEdgeType;
         }
         
         // This is called within the constructor
@@ -139,9 +139,9 @@ namespace OpenLayers.Base
         {
             // Edge support flags come from device registers; both stay false if the reads leave
             // them unset.
-            PropertyReader.Get(RegisterAddress.Register61, ref mFallSupported);
-            PropertyReader.Get(RegisterAddress.Register62, ref mRiseSupported);
-            Boolean result = PropertyReader.Get((uint)mDevice.mHandle, SubsystemType, mElement, ChannelIndex.Channel26, out mSupportsStaleDataFlag);
+            driverHandle.ReadIndexFlag(RegisterAddress.Register61, ref mFallSupported);
+            driverHandle.ReadIndexFlag(RegisterAddress.Register62, ref mRiseSupported);
+            Boolean result = driverHandle.TryReadBool((uint)mDevice.BoardSerial, SubsystemType, mElement, ChannelIndex.Channel26, out mSupportsStaleDataFlag);
         }
 
         private EdgeType mEdgeType;
@@ -184,7 +184,7 @@ namespace OpenLayers.Base
             {
                 // Settings may change only while CanChangeSetting allows it; otherwise
                 // AlreadyRunning is thrown and nothing is changed.
-                if (!CanChangeSetting())
+                if (!IsConfigurable())
                 {
                     // mCheckErr is one shared error object per instance, so its Code (and detail)
                     // are overwritten by each failed setter before it is thrown.
@@ -201,9 +201,9 @@ namespace OpenLayers.Base
                     throw new OlException(mCheckErr, this);
                 }
                 mEdgeType = value;
-                ChannelLimits.usPulseType = (UInt16)mEdgeType;
+                deviceConfig.usPulseType = (UInt16)mEdgeType;
                 // Applying a new edge moves the subsystem back to Initialized.
-                mSubsystemState = SubsystemBase.States.Initialized;
+                state = SubsystemBase.States.Initialized;
             }
         }	/* EdgeType EdgeType { ... } */
 
@@ -220,7 +220,7 @@ namespace OpenLayers.Base
             }
             set 
             {
-                if (!CanChangeSetting())
+                if (!IsConfigurable())
                 {
                     mCheckErr.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(mCheckErr, this);
@@ -236,7 +236,7 @@ namespace OpenLayers.Base
 
                 mStaleDataFlagEnabled = value;
                 // Enabling the flag stores SubId (1) in the config flags; disabling stores 0.
-                mConfigInfo.flags = mStaleDataFlagEnabled ? SubId : 0;
+                deviceConfigEx.flags = mStaleDataFlagEnabled ? SubId : 0;
             }
         }	/* Boolean StaleDataFlagEnabled { ... } */
 

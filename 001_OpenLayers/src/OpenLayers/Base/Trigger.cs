@@ -81,7 +81,7 @@ namespace OpenLayers.Base {
             set {
                 // The trigger type cannot change while the subsystem is running, because the start
                 // trigger info has already been handed to the driver.
-                if (!owner.IsIdle()) {
+                if (!owner.IsConfigurable()) {
                     error.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(error, owner);
                 }
@@ -101,10 +101,10 @@ namespace OpenLayers.Base {
                 a_firstPointTriggerType = value;
                 // The enum value is written as a numeric code into the start trigger info, so the
                 // TriggerType values must stay in line with the driver's trigger codes.
-                owner.StartTrigInfo.usTrigger = (ushort)a_firstPointTriggerType;
+                owner.deviceConfig.usTrigger = (ushort)a_firstPointTriggerType;
                 // Putting the subsystem back to Initialized makes the changed trigger part of the
                 // configuration that is applied next.
-                owner.m_State = SubsystemBase.States.Initialized;
+                owner.state = SubsystemBase.States.Initialized;
             }
         }                          
 
@@ -114,7 +114,7 @@ namespace OpenLayers.Base {
         public TriggerType PreTriggerSource { 
             get { return m_PreTriggerType; }
             set {
-                if (!owner.IsIdle()) {
+                if (!owner.IsConfigurable()) {
                     error.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(error, owner);
                 }
@@ -132,8 +132,8 @@ namespace OpenLayers.Base {
                     throw new OlException(error, owner);
                 }
                 m_PreTriggerType = value;
-                owner.StartTrigInfo.usPreTrigger = (ushort)m_PreTriggerType;
-                owner.m_State = SubsystemBase.States.Initialized;
+                owner.deviceConfig.usPreTrigger = (ushort)m_PreTriggerType;
+                owner.state = SubsystemBase.States.Initialized;
             }
         }
 
@@ -163,7 +163,7 @@ namespace OpenLayers.Base {
                 return m_Level; 
             }
             set {
-                if (!owner.IsIdle()) {
+                if (!owner.IsConfigurable()) {
                     error.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(error, owner);
                 }
@@ -183,7 +183,7 @@ namespace OpenLayers.Base {
                 // The level is stored as given and goes into the extended trigger info as the
                 // start trigger level.
                 m_Level = value;
-                owner.ExtendedTrigInfo.startTrigLevel = m_Level;
+                owner.deviceConfigEx.startTrigLevel = m_Level;
             }
         }
 
@@ -220,7 +220,7 @@ namespace OpenLayers.Base {
                 return m_ThresholdTrigerChannel;
             }
             set {
-                if (!owner.IsIdle()) {
+                if (!owner.IsConfigurable()) {
                     error.Code = ErrorCode.AlreadyRunning;
                     throw new OlException(error, owner);
                 }
@@ -247,7 +247,7 @@ namespace OpenLayers.Base {
                 m_ThresholdTrigerChannel = value;
                 // The channel is narrowed to ushort for the extended trigger info. Only channel
                 // numbers from the device list reach this point.
-                owner.ExtendedTrigInfo.startTrigThresholdTriggerSource = (ushort)m_ThresholdTrigerChannel;
+                owner.deviceConfigEx.startTrigThresholdTriggerSource = (ushort)m_ThresholdTrigerChannel;
             }
         }
 
@@ -314,23 +314,23 @@ namespace OpenLayers.Base {
         /// because until then every Supports flag is false and every trigger type is rejected.
         /// </summary>
         internal void LoadCapabilities(DriverSession dmi) {
-            dmi.GetCapability(RegisterAddress.Register16, ref m_SupportsSoftwareTrigger);
+            dmi.ReadIndexFlag(RegisterAddress.Register16, ref m_SupportsSoftwareTrigger);
             int supports = 0;
             // This capability comes back as an integer, and any positive value counts as support
             // for a negative TTL trigger.
-            dmi.GetCapability(RegisterAddress.Register9, ref supports);
+            dmi.ReadIndexValue(RegisterAddress.Register9, ref supports);
             m_SupportsNegExternalTTLTrigger = supports > 0 ? true : false;
-            dmi.GetCapability(RegisterAddress.Register17, ref m_SupportsPosExternalTTLTrigger);
-            dmi.GetCapability(RegisterAddress.Register18, ref m_SupportsPosThresholdTrigger);
-            dmi.GetCapability(RegisterAddress.Register19, ref m_SupportsNegThresholdTrigger);
-            dmi.GetCapability(RegisterAddress.Register21, ref m_SupportsDigitalEventTrigger);
+            dmi.ReadIndexFlag(RegisterAddress.Register17, ref m_SupportsPosExternalTTLTrigger);
+            dmi.ReadIndexFlag(RegisterAddress.Register18, ref m_SupportsPosThresholdTrigger);
+            dmi.ReadIndexFlag(RegisterAddress.Register19, ref m_SupportsNegThresholdTrigger);
+            dmi.ReadIndexFlag(RegisterAddress.Register21, ref m_SupportsDigitalEventTrigger);
             // The SV TTL flags and the threshold channel list are per-channel capabilities, so
             // they are read with the device handle, subsystem type and element.
-            dmi.GetChannelCapability((uint)owner.Device.DeviceHandle, owner.SubsystemType, owner.Element,
+            dmi.TryReadBool((uint)owner.Device.BoardSerial, owner.SubsystemType, owner.Element,
                 ChannelIndex.Channel16, out m_SupportsSvPosExternalTTLTrigger);
-            dmi.GetChannelCapability((uint)owner.Device.DeviceHandle, owner.SubsystemType, owner.Element,
+            dmi.TryReadBool((uint)owner.Device.BoardSerial, owner.SubsystemType, owner.Element,
                 ChannelIndex.Channel17, out m_SupportsSvNegExternalTTLTrigger);
-            dmi.GetChannelCapabilityList((uint)owner.Device.DeviceHandle, owner.SubsystemType, owner.Element,
+            dmi.TryReadIntArray((uint)owner.Device.BoardSerial, owner.SubsystemType, owner.Element,
                 ChannelIndex.Channel35, out m_SupportedThresholdTrigerChannels);
             // The threshold range is read only when some threshold edge is supported.
             if (m_SupportsPosThresholdTrigger || m_SupportsNegThresholdTrigger) {
@@ -342,12 +342,12 @@ namespace OpenLayers.Base {
                         owner.Device.DriverName + "/Subsystem" + SubsystemType.AnalogOutput)) {
                         // The last analog output element is the one queried, since its index is
                         // analogOutputs - 1.
-                        dmcx.GetDeviceHandle((uint)owner.Device.DeviceHandle, owner.Device.DeviceName, SubsystemType.AnalogOutput, (analogOutputs - 1));
+                        dmcx.LoadTableLayout((uint)owner.Device.BoardSerial, owner.Device.DeviceName, SubsystemType.AnalogOutput, (analogOutputs - 1));
                         int count = 0;
-                        dmcx.GetCapability(RegisterAddress.Register5, ref count);
+                        dmcx.ReadIndexValue(RegisterAddress.Register5, ref count);
                         double[] max = new double[count];
                         double[] min = new double[count];
-                        dmcx.GetRanges(ref min, ref max, count);
+                        dmcx.CopySeriesPair(ref min, ref max, count);
                         // Only the first range reported by the analog output is used as the
                         // threshold low and high limits.
                         m_TriggerThresholdLow = min[0];

@@ -56,16 +56,16 @@ namespace OpenLayers.Base
 					}
 				}
 
-				// The setter throws AlreadyRunning when ScanIsRunning returns false, and only
+				// The setter throws AlreadyRunning when IsConfigurable returns false, and only
 				// proceeds when it returns true.
-				if (!aiSubsystem.ScanIsRunning())
+				if (!aiSubsystem.IsConfigurable())
 				{
 					err.Code = ErrorCode.AlreadyRunning;
 					throw new OlException(err, aiSubsystem);
 				}
 
 				this.enabled = value;
-				aiSubsystem.inscanlist.bTrigScan = this.enabled;
+				aiSubsystem.deviceConfig.bTrigScan = this.enabled;
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace OpenLayers.Base
 
 				this.multiScanCount = value;
 
-				aiSubsystem.inscanlist.usCount = (ushort)this.multiScanCount;
+				aiSubsystem.deviceConfig.usCount = (ushort)this.multiScanCount;
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace OpenLayers.Base
 			}
 			set 
 			{  
-				if (!aiSubsystem.ScanIsRunning())
+				if (!aiSubsystem.IsConfigurable())
 				{
 					err.Code = ErrorCode.AlreadyRunning;
 					throw new OlException(err, aiSubsystem);
@@ -122,7 +122,7 @@ namespace OpenLayers.Base
 				}
 
 				this.retriggerSource = value;
-				aiSubsystem.inscanlist.usRetrigger = (ushort)this.retriggerSource;
+				aiSubsystem.deviceConfig.usRetrigger = (ushort)this.retriggerSource;
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace OpenLayers.Base
 			}
 			set 
 			{  
-				if (!aiSubsystem.ScanIsRunning())
+				if (!aiSubsystem.IsConfigurable())
 				{
 					err.Code = ErrorCode.AlreadyRunning;
 					throw new OlException(err, aiSubsystem);
@@ -163,8 +163,8 @@ namespace OpenLayers.Base
 				
 				// The frequency is stored both as a float field and as a large integer, and both
 				// must stay in step.
-				aiSubsystem.inscanlist.ulRetriggerFrequency.uintValue = (float) this.retriggerFrequency;
-				ValueConverter.ToLargeInteger(this.retriggerFrequency, ref aiSubsystem.inscanlist.liRetriggerFrequency);
+				aiSubsystem.deviceConfig.ulRetriggerFrequency.FloatValue = (float) this.retriggerFrequency;
+				ValueConverter.SplitDouble(this.retriggerFrequency, ref aiSubsystem.deviceConfig.liRetriggerFrequency);
 			}
 		}
 
@@ -176,12 +176,12 @@ namespace OpenLayers.Base
 		{
 			// Limits come from the driver session; until this runs they are zero, so frequencies
 			// clamp to zero and any count above zero is rejected.
-			session.FetchAt(MonthOfYear.Month3, ref this.minRetriggerFreq);
-			session.FetchAt(MonthOfYear.Month2, ref this.maxRetriggerFreq);
-			session.FetchRegister(RegisterAddress.Register76, ref this.maxMultiScanCount);
-			session.FetchRegister(RegisterAddress.Register74, ref this.supportsRetriggerFreq);
-			session.FetchRegister(RegisterAddress.Register75, ref this.supportsNegExtTTLTrigger);
-			session.FetchRegister(RegisterAddress.Register80, ref this.supportsPosExtTTLTrigger);
+			session.GetSampleValue(MonthOfYear.Month3, ref this.minRetriggerFreq);
+			session.GetSampleValue(MonthOfYear.Month2, ref this.maxRetriggerFreq);
+			session.ReadIndexUShort(RegisterAddress.Register76, ref this.maxMultiScanCount);
+			session.ReadIndexFlag(RegisterAddress.Register74, ref this.supportsRetriggerFreq);
+			session.ReadIndexFlag(RegisterAddress.Register75, ref this.supportsNegExtTTLTrigger);
+			session.ReadIndexFlag(RegisterAddress.Register80, ref this.supportsPosExtTTLTrigger);
 		}
 		
 		public short MaxMultiScanCount

@@ -910,7 +910,7 @@ namespace OpenLayers.ZenreLia
                 // Only the Gain is written at offset 16 rather than the whole structure, because
                 // writing the structure would place the Values pointer at offset 24 where the
                 // inline values go.
-                Marshal.WriteInt64(pnt, mSvUser.Gain.QuadPart);
+                Marshal.WriteInt64(pnt, mSvUser.Gain.LongValue);
 
                 pnt = Utility.OffsetPointer(olApiKernel, 24);
                 // All values of the array are written, so its length must leave room inside
