@@ -44,24 +44,24 @@ namespace Acquisition
 		public AnalogBufferPump(SubsystemBase subsystem)
 		{
 			Subsystem = subsystem;
-			DriverEvents = Subsystem.DeviceEventSink;
+			DriverEvents = Subsystem.EventRelay;
 
-			channelQueues = new SynchronizedQueue[Subsystem.Device.SupportedNumberOfChannels];
-			pendingBuffers = new Hashtable[Subsystem.Device.SupportedNumberOfChannels];
-			channelSequence = new int[Subsystem.Device.SupportedNumberOfChannels];
-			channelFinished = new bool[Subsystem.Device.SupportedNumberOfChannels];
-			channelHalted = new bool[Subsystem.Device.SupportedNumberOfChannels];
-			interleavers = new ChannelInterleaver[Subsystem.Device.SupportedNumberOfChannels];
-			workerThreads = new Thread[Subsystem.Device.SupportedNumberOfChannels];
+			channelQueues = new SynchronizedQueue[Subsystem.Device.NumberOfDevices];
+			pendingBuffers = new Hashtable[Subsystem.Device.NumberOfDevices];
+			channelSequence = new int[Subsystem.Device.NumberOfDevices];
+			channelFinished = new bool[Subsystem.Device.NumberOfDevices];
+			channelHalted = new bool[Subsystem.Device.NumberOfDevices];
+			interleavers = new ChannelInterleaver[Subsystem.Device.NumberOfDevices];
+			workerThreads = new Thread[Subsystem.Device.NumberOfDevices];
 
-			for(int i=0;i < Subsystem.Device.SupportedNumberOfChannels; i++)
+			for(int i=0;i < Subsystem.Device.NumberOfDevices; i++)
 			{
 				channelQueues[i] = new SynchronizedQueue();
 				pendingBuffers[i] = new Hashtable();
 				channelSequence[i] = 0;
 				interleavers[i] = new ChannelInterleaver(this,i);
 			}
-			ioCompleted = new bool[Subsystem.Device.SupportedNumberOfChannels];
+			ioCompleted = new bool[Subsystem.Device.NumberOfDevices];
 
 			doneDispatcher = new BufferDoneDispatcher(this);
 		}
@@ -110,7 +110,7 @@ namespace Acquisition
 				}
 			}
 
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
 				channelQueues[i].Clear();
 
@@ -129,12 +129,12 @@ namespace Acquisition
 
 		internal void ResetSequences()
 		{
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
 				channelSequence[i] = 0;
 			}
 			completedBufferCount = 0;
-			Subsystem.BufferQueue.SequenceNumber = 0;
+			Subsystem.BufferQueue.QueueSequence = 0;
 		}
 
 		internal void AbortWorkers()
@@ -174,7 +174,7 @@ namespace Acquisition
 
 		internal void SignalWorkers()
 		{
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
 				// These loops read workerThreads[i] without a null check, so StartWorkers must
 				// have run first.
@@ -187,7 +187,7 @@ namespace Acquisition
 
 		internal void JoinWorkers()
 		{
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
 				if (workerThreads[i].IsAlive)
 				{
@@ -210,7 +210,7 @@ namespace Acquisition
 		#region Buffering methods
 		internal void ClearChannelFlags()
 		{
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
 				channelFinished[i] = false;
 				channelHalted[i] = false;
@@ -223,11 +223,11 @@ namespace Acquisition
 			bool done = true;
 			channelFinished[channel] = true;
 
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
-				// Channels whose ChannelArray entry is zero or less are inactive and do not count
+				// Channels whose SubsystemChannelCounts entry is zero or less are inactive and do not count
 				// toward completion.
-				if(!channelFinished[i] && Subsystem.ChannelList.ChannelArray[i] > 0)
+				if(!channelFinished[i] && Subsystem.ChannelList.SubsystemChannelCounts[i] > 0)
 				{
 					done = false;
 					break;
@@ -242,9 +242,9 @@ namespace Acquisition
 			bool done = true;
 			channelHalted[channel] = true;
 
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
-				if(!channelHalted[i] && Subsystem.ChannelList.ChannelArray[i] > 0)
+				if(!channelHalted[i] && Subsystem.ChannelList.SubsystemChannelCounts[i] > 0)
 				{
 					done = false;
 					break;
@@ -262,7 +262,7 @@ namespace Acquisition
 			while(completedBufferCount < targetCount)
 			{
 				newBuff = Subsystem.BufferQueue.DequeueBuffer();
-				newBuff.SampleFlags = 0;
+				newBuff.channelListOffset = 0;
 
 				if(((AnalogSubsystem)Subsystem).SynchronousBufferDone)
 				{
@@ -281,7 +281,7 @@ namespace Acquisition
 
 			// Every channel's expected sequence number is brought level with the number of buffers
 			// handed out.
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 				channelSequence[i] = completedBufferCount;
 		}
 
@@ -381,7 +381,7 @@ namespace Acquisition
 			AbortWorkers();
 
 			//enter operational-error call...
-			foreach (OpenLayers.Base.AnalogInputSubsystem sub in Subsystem.mDevSubsystems)
+			foreach (OpenLayers.Base.SubsystemBase sub in Subsystem.mDevSubsystems)
 			{
 				try
 				{
@@ -407,7 +407,7 @@ namespace Acquisition
 				// The smallest expected sequence number across all channels is the most that every
 				// channel has delivered so far.
 				int lowest = channelSequence[0];
-				for(int i=1;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+				for(int i=1;i<Subsystem.Device.NumberOfDevices;i++)
 				{
 					if(channelSequence[i] < lowest)
 						lowest = channelSequence[i];
@@ -415,14 +415,14 @@ namespace Acquisition
 
 				// This spins until some queued buffers remain and the handed-out count has caught
 				// up with the slowest channel. It then flushes whatever is still queued.
-				while(Subsystem.BufferQueue.QueuedBuffers.GetCount() > 0)
+				while(Subsystem.BufferQueue.Queue.GetCount() > 0)
 				{
 					if(completedBufferCount >= lowest)
 					{
 						AbortWorkers();
 						// The target adds the remaining queue length to the current count, so
 						// every buffer still queued is dispatched.
-						ProcessBuffers(completedBufferCount + Subsystem.BufferQueue.QueuedBuffers.GetCount());
+						ProcessBuffers(completedBufferCount + Subsystem.BufferQueue.Queue.GetCount());
 
 						if(((AnalogSubsystem)Subsystem).SynchronousBufferDone)
 						{
@@ -447,7 +447,7 @@ namespace Acquisition
 				// Buffers are dispatched up to the furthest channel's sequence number. JoinWorkers
 				// runs first so the workers can finish with their buffers.
 				int highest = channelSequence[0];
-				for(int i=1;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+				for(int i=1;i<Subsystem.Device.NumberOfDevices;i++)
 				{
 					if(channelSequence[i] > highest)
 						highest = channelSequence[i];
@@ -479,9 +479,9 @@ namespace Acquisition
 			//check if all channels done.
 			bool done = true;
 
-			for(int i=0;i<Subsystem.Device.SupportedNumberOfChannels;i++)
+			for(int i=0;i<Subsystem.Device.NumberOfDevices;i++)
 			{
-				if((Subsystem.ChannelList.ChannelArray[i] > 0) && !ioCompleted[i])
+				if((Subsystem.ChannelList.SubsystemChannelCounts[i] > 0) && !ioCompleted[i])
 				{
 					done = false;
 					break;
@@ -500,7 +500,7 @@ namespace Acquisition
 		{
 			AbortWorkers();
 
-			foreach (OpenLayers.Base.AnalogInputSubsystem sub in Subsystem.mDevSubsystems)
+			foreach (OpenLayers.Base.SubsystemBase sub in Subsystem.mDevSubsystems)
 			{
 				try
 				{
@@ -517,7 +517,7 @@ namespace Acquisition
 		{
 			AbortWorkers();
 
-			foreach (OpenLayers.Base.AnalogInputSubsystem sub in Subsystem.mDevSubsystems)
+			foreach (OpenLayers.Base.SubsystemBase sub in Subsystem.mDevSubsystems)
 			{
 				try
 				{

@@ -32,14 +32,14 @@ namespace Acquisition {
 
             // Holds, for each channel this queue serves, its position in the channel list, which
             // is also its offset inside each interleaved frame of the target buffer.
-            int[] channelPositions = new int[subsystem.ChannelList.QueueChannelCounts[channelIndex]];
+            int[] channelPositions = new int[subsystem.ChannelList.SubsystemChannelCounts[channelIndex]];
 
             //locate the channel index for the channel
             for(int i=0; i<subsystem.ChannelList.Count; i++) {
                 // A channel belongs to this interleaver when its physical channel maps to this
                 // queue index. The order found here is the order its samples appear in the source
                 // buffer.
-                if(subsystem.ChannelQueueMap[subsystem.ChannelList[i].PhysicalChannelNumber].QueueIndex==channelIndex) {
+                if(subsystem.mChannelSubsystemChannel[subsystem.ChannelList[i].PhysicalChannelNumber].mSubsystem==channelIndex) {
                     channelPositions[channelCount] = i; //hold the active channel index
                     channelCount++;
                 }
@@ -56,20 +56,20 @@ namespace Acquisition {
                     }
                     else if(channelQueue.GetCount()>0) {
                         //Make sure the channel is still added
-                        if (!((OlBuffer)bufferQueue.Queue.Peek()).IsChannelRemoved(channelIndex))
+                        if (!((OlBuffer)bufferQueue.Queue.Peek()).IsSegmentCompleted(channelIndex))
                         {
                             OpenLayers.Base.OlBuffer source = (OpenLayers.Base.OlBuffer)channelQueue.Dequeue();
 
                             unsafe {
                                 if(subsystem.SubsystemType==SubsystemType.AnalogInput) {
-                                    float* sourceData = (float*)source.DataPointer.ToPointer();
-                                    float* targetData = (float*)((OlBuffer)bufferQueue.Queue.Peek()).DataPointer.ToPointer();
+                                    float* sourceData = (float*)source.BufferPointer.ToPointer();
+                                    float* targetData = (float*)((OlBuffer)bufferQueue.Queue.Peek()).BufferPointer.ToPointer();
 
                                     if(sourceData==null || targetData==null) {
                                         pump.NotifyAbort();
                                     }
                                     else {
-                                        ((OlBuffer)bufferQueue.Queue.Peek()).State = OpenLayers.DeviceCollection.OlBuffer.BufferState.InProcess;
+                                        ((OlBuffer)bufferQueue.Queue.Peek()).InternalState = OpenLayers.DeviceCollection.OlBuffer.BufferState.InProcess;
                                         //write the validdata in the new buffer
                                         int sourceIndex = 0;
                                         int copied = 0;
@@ -89,19 +89,19 @@ namespace Acquisition {
                                             }
                                             targetOffset += subsystem.ChannelList.Count;
                                         }
-                                        ((OlBuffer)bufferQueue.Queue.Peek()).FilledSamples += copied;
+                                        ((OlBuffer)bufferQueue.Queue.Peek()).ValidSampleCount += copied;
                                     }
 
                                 }
                             }
                             //Note: This buffer is not necessarily compatible, but is still referenced below.
                             //If buffer is full
-                            if (((OlBuffer)bufferQueue.Queue.Peek()).IsFull(channelIndex, true))
+                            if (((OlBuffer)bufferQueue.Queue.Peek()).MarkSegmentCompleted(channelIndex, true))
                             {
                                 pump.completedBufferCount++;
 
                                 OlBuffer completed = bufferQueue.DequeueBuffer();//Dequeue the input buffer and remove it from the SBufferQueue
-                                completed.State = OpenLayers.DeviceCollection.OlBuffer.BufferState.Completed;
+                                completed.InternalState = OpenLayers.DeviceCollection.OlBuffer.BufferState.Completed;
 
                                 // On the queued path the general stop event is left to the
                                 // dispatcher thread, which raises it only after every queued event

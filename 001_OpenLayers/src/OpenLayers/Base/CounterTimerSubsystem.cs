@@ -1125,7 +1125,7 @@ namespace OpenLayers.Base
         {
             get
             {
-                return mSupportsInterrupt;
+                return supportsInterruptOnChange;
             }
         }
         #endregion public properties

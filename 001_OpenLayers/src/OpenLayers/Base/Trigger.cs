@@ -339,7 +339,7 @@ namespace OpenLayers.Base {
                     // A separate session on the analog output subsystem is opened for the range
                     // query, and it is disposed when the block ends.
                     using (DriverSession dmcx = new DriverSession(
-                        owner.Device.DriverName + "/Subsystem" + SubsystemType.AnalogOutput)) {
+                        owner.Device.DriverName + StringTable.ReadString(549))) {
                         // The last analog output element is the one queried, since its index is
                         // analogOutputs - 1.
                         dmcx.LoadTableLayout((uint)owner.Device.BoardSerial, owner.Device.DeviceName, SubsystemType.AnalogOutput, (analogOutputs - 1));

@@ -81,16 +81,16 @@ namespace OpenLayers.DeviceCollection {
 		public override void Start() {
 			log.BeginScope(StringTable.ReadString(995));
 
-			BufferDoneTracker.ClearEvents();
-			BufferDoneTracker.ClearErrors();
-			BufferDoneTracker.ResetAbort();
+			subsystemForwarder.ResetIoCompletion();
+			subsystemForwarder.ClearChannelFlags();
+			subsystemForwarder.StartWorkers();
 			
 			try {
 				//From slave to master
-				for (int i = 0; i < mDevice.NumberOfDevs; ++i) {
+				for (int i = 0; i < mDevice.NumberOfDevices; ++i) {
 					if (i != mDevice.MasterIndex) {
 						// Boards with no channels in this unit's channel list are not started.
-						if(ChannelList.mChannelCounts[i]>0)
+						if(ChannelList.SubsystemChannelCounts[i]>0)
 							((OpenLayers.Base.AnalogInputSubsystem)mDevSubsystems[i]).Start();
 					}
 				}
@@ -99,7 +99,7 @@ namespace OpenLayers.DeviceCollection {
 				// If any board fails to start, an abort is requested and every board is aborted,
 				// whether or not it had started. Errors during this cleanup are swallowed so that
 				// the original start error is the one rethrown.
-				BufferDoneTracker.RequestAbort();
+				subsystemForwarder.AbortWorkers();
 				foreach (OpenLayers.Base.AnalogInputSubsystem analog in mDevSubsystems) {
 					try {
 						analog.Abort();
@@ -115,7 +115,7 @@ namespace OpenLayers.DeviceCollection {
 			log.BeginScope(StringTable.ReadString(1006));
 			// The abort flag is raised before the boards are stopped, so that
 			// SynchronousBufferDone can return.
-			BufferDoneTracker.AbortRequested = true;//Get ready for SynchronousBufferDone to return
+			subsystemForwarder.Active = true;//Get ready for SynchronousBufferDone to return
 
 			foreach (OpenLayers.Base.AnalogInputSubsystem dsa in mDevSubsystems) {
 				try {
@@ -142,7 +142,7 @@ namespace OpenLayers.DeviceCollection {
 		/// <summary>Aborts an analog data acquisition process.</summary>
 		public override void Abort() {
 			log.BeginScope(StringTable.ReadString(1015));
-			BufferDoneTracker.AbortRequested = true;//Get ready for SynchronousBufferDone to return
+			subsystemForwarder.Active = true;//Get ready for SynchronousBufferDone to return
 
 			foreach (OpenLayers.Base.AnalogInputSubsystem dsa in mDevSubsystems) {
 				try {
@@ -163,9 +163,9 @@ namespace OpenLayers.DeviceCollection {
 		public double GetSingleValueAsVolts(int physicalChannel, double gain) {
 			// The unit-wide physical channel number is mapped to the board that owns it and to the
 			// channel index on that board. An out-of-range number throws from the array index.
-			int devNumber = mSupportedChannelList[physicalChannel].SubsystemIndex;
+			int devNumber = SupportedChannels.ChannelInfos[physicalChannel].SubsystemIndex;
 			OpenLayers.Base.AnalogInputSubsystem analogInputAbstracter = (OpenLayers.Base.AnalogInputSubsystem)mDevSubsystems[devNumber];
-			int channelNumberWithinDevice = mSupportedChannelList[physicalChannel].SubsystemChannelIndex;
+			int channelNumberWithinDevice = SupportedChannels.ChannelInfos[physicalChannel].SubsystemChannelIndex;
 			try {
 				return analogInputAbstracter.GetSingleValueAsVolts(channelNumberWithinDevice, gain);
 			}
@@ -177,9 +177,9 @@ namespace OpenLayers.DeviceCollection {
 		/// <summary>returns a single AnalogInput value in sensor-local terms
 		/// (likely 'engineering units')</summary>
 		public double GetSingleValueAsSensor ( int physicalChannel, double gain, double sensorGain, double sensorOffset ) {
-			int devNumber = mSupportedChannelList[physicalChannel].SubsystemIndex;
+			int devNumber = SupportedChannels.ChannelInfos[physicalChannel].SubsystemIndex;
 			OpenLayers.Base.AnalogInputSubsystem analogInputAbstracter = (OpenLayers.Base.AnalogInputSubsystem)mDevSubsystems[devNumber];
-			int channelNumberWithinDevice = mSupportedChannelList[physicalChannel].SubsystemChannelIndex;
+			int channelNumberWithinDevice = SupportedChannels.ChannelInfos[physicalChannel].SubsystemChannelIndex;
 			try {
 				return analogInputAbstracter.GetSingleValueAsSensor(channelNumberWithinDevice, gain, sensorGain, sensorOffset);
 			}
@@ -191,9 +191,9 @@ namespace OpenLayers.DeviceCollection {
 		/// <summary>returns a single AnalogInput value in raw DAQ-local terms
 		/// (array counts)</summary>
 		public int GetSingleValueAsRaw(int physicalChannel, double gain) {
-			int devNumber = mSupportedChannelList[physicalChannel].SubsystemIndex;
+			int devNumber = SupportedChannels.ChannelInfos[physicalChannel].SubsystemIndex;
 			OpenLayers.Base.AnalogInputSubsystem analogInputAbstracter = (OpenLayers.Base.AnalogInputSubsystem)mDevSubsystems[devNumber];
-			int channelNumberWithinDevice = mSupportedChannelList[physicalChannel].SubsystemChannelIndex;
+			int channelNumberWithinDevice = SupportedChannels.ChannelInfos[physicalChannel].SubsystemChannelIndex;
 			try {
 				return analogInputAbstracter.GetSingleValueAsRaw(channelNumberWithinDevice, gain);
 			}
@@ -204,8 +204,8 @@ namespace OpenLayers.DeviceCollection {
 
 		/// <summary>Occurs when a pretrigger-buffer-done event happens.</summary>
 		public event PreTriggerBufferDoneHandler PreTriggerBufferDoneEvent {
-			add { DriverEvents.PreTriggerBufferDone += value; }
-			remove { DriverEvents.PreTriggerBufferDone -= value; }
+			add { EventRelay.PreTriggerBufferDone += value; }
+			remove { EventRelay.PreTriggerBufferDone -= value; }
 		}
 
 		#endregion
@@ -228,7 +228,7 @@ namespace OpenLayers.DeviceCollection {
 			// board, to the values every board supports. For example, {1, 2, 4} intersected with
 			// {2, 4, 8} gives {2, 4}. The result keeps the order of the later board's list.
 			mSupportedExcitationCurrentValues = ((OpenLayers.Base.AnalogInputSubsystem)mDevSubsystems[0]).SupportedExcitationCurrentValues;
-			for (int i = 1; i < mDevice.NumberOfDevs; ++i) {
+			for (int i = 1; i < mDevice.NumberOfDevices; ++i) {
 				double[] values = ((OpenLayers.Base.AnalogInputSubsystem)mDevSubsystems[i]).SupportedExcitationCurrentValues;
 				// This is sized for the worst case, where every value is common, and trimmed to
 				// the actual count after the loop.
@@ -336,8 +336,8 @@ namespace OpenLayers.DeviceCollection {
 				NumberOfSamples *= 2;
 				// The loop does not break, so if several supported channels sit on the master
 				// board, the last one found is used. If none is found, dbEntry stays null.
-				for ( int i = 0; i < this.mSupportedChannelList.Length; ++i ) {
-					if ( this.mSupportedChannelList[i].SubsystemIndex == this.Device.MasterIndex ) {
+				for ( int i = 0; i < this.SupportedChannels.ChannelInfos.Length; ++i ) {
+					if ( this.SupportedChannels.ChannelInfos[i].SubsystemIndex == this.Device.MasterIndex ) {
 						dbEntry = new ChannelListEntry ( this.SupportedChannels[i] );
 					}
 				}
@@ -416,8 +416,8 @@ namespace OpenLayers.DeviceCollection {
 				OlBuffer newOlBuffer = new OlBuffer ( NumberOfSamples, this );
 				double[] data = olBuffer.GetDataAsVolts ( entry );
 				newOlBuffer.PutDataAsVolts ( data );
-				newOlBuffer.mNumPointsRead = data.Length;
-				newOlBuffer.mState = OlBuffer.BufferState.Completed;
+				newOlBuffer.ValidSampleCount = data.Length;
+				newOlBuffer.InternalState = OlBuffer.BufferState.Completed;
 				return newOlBuffer;
 			} else {
 				return olBuffer;

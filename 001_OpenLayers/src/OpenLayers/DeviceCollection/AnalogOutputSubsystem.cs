@@ -39,7 +39,7 @@ namespace OpenLayers.DeviceCollection
                 {
                     // Each device subsystem is disposed before the base class is. The base
                     // disposal still runs in the finally block even if one of the devices throws.
-                    foreach (SubsystemBase ao in mDevSubsystems)
+                    foreach (OpenLayers.Base.SubsystemBase ao in mDevSubsystems)
                     {
                         ao.Dispose();
                     }
@@ -66,9 +66,9 @@ namespace OpenLayers.DeviceCollection
         public bool WrapSingleBuffer
         {
             // Extended wave mode is the only mode treated as wrapping a single buffer. Setting the
-            // property to false always selects Multiple, even if another mode was set before.
+            // property to false always selects Standard, even if another mode was set before.
             get { return (this.WrapMode == WaveType.Extended); }
-            set { WrapMode = (value ? WaveType.Extended : WaveType.Multiple); }
+            set { WrapMode = (value ? WaveType.Extended : WaveType.Standard); }
         }
 
         /// <summary>
@@ -89,20 +89,20 @@ namespace OpenLayers.DeviceCollection
             logger.BeginScope("AnalogOutputSubsystem.Start");
             // The tracker is reset, prepared and armed before any device starts. This way a
             // buffer-done event that arrives as soon as a device starts is still counted.
-            BufferDoneTracker.Reset();
-            BufferDoneTracker.Prepare();
-            BufferDoneTracker.Arm();
+            subsystemForwarder.ResetIoCompletion();
+            subsystemForwarder.ClearChannelFlags();
+            subsystemForwarder.StartWorkers();
 
             try
             {
                 // Every device other than the master is started first, and only if its entry in
-                // ChannelList.SyncCount is above zero. The master is started last, after the loop,
+                // ChannelList.SubsystemChannelCounts is above zero. The master is started last, after the loop,
                 // whatever its count is.
-                for (int i = 0; i < mDevice.DeviceCount; i++)
+                for (int i = 0; i < mDevice.NumberOfDevices; i++)
                 {
                     if (i != mDevice.MasterIndex)
                     {
-                        if (ChannelList.SyncCount[i] > 0)
+                        if (ChannelList.SubsystemChannelCounts[i] > 0)
                         {
                             ((OpenLayers.Base.AnalogOutputSubsystem)mDevSubsystems[i]).Start();
                         }
@@ -115,7 +115,7 @@ namespace OpenLayers.DeviceCollection
                 // If any start fails, the buffer tracker is aborted and every device subsystem is
                 // aborted, including the ones that were never started. This is so no device is
                 // left running on its own.
-                BufferDoneTracker.Abort();
+                subsystemForwarder.AbortWorkers();
                 foreach (OpenLayers.Base.AnalogOutputSubsystem subsys in mDevSubsystems)
                 {
                     // Each abort is wrapped by itself, so a device that refuses to abort does not
@@ -133,7 +133,7 @@ namespace OpenLayers.DeviceCollection
                 }
                 // The device error code is wrapped again with this collection subsystem as the
                 // source. The caller only sees the error code, not the device that failed.
-                throw (new OlException(new OlError(olex.ErrorCode), this));
+                throw (new OlException(new OlError((ErrorCode)olex.ErrorCode), this));
             }
             logger.EndScope("AnalogOutputSubsystem.Start");
         }
@@ -148,7 +148,7 @@ namespace OpenLayers.DeviceCollection
             logger.BeginScope(StringTable.ReadString(1006));
             // The stop request is flagged before any device is stopped. The tracker can then tell
             // the buffer completions caused by this stop apart from normal ones.
-            BufferDoneTracker.StopRequested = true;
+            subsystemForwarder.Active = true;
             foreach (OpenLayers.Base.AnalogOutputSubsystem ao in mDevSubsystems)
             {
                 try
@@ -162,7 +162,7 @@ namespace OpenLayers.DeviceCollection
                 }
                 catch (OpenLayers.Base.OlException olex)
                 {
-                    throw (new OlException(new OlError(olex.ErrorCode), this));
+                    throw (new OlException(new OlError((ErrorCode)olex.ErrorCode), this));
                 }
             }
             // In synchronous mode this blocks until the tracker reports that the stop has
@@ -170,7 +170,7 @@ namespace OpenLayers.DeviceCollection
             // issued.
             if (!AsynchronousStop)
             {
-                BufferDoneTracker.WaitForStop();
+                bufferDoneSignal.WaitOne();
             }
             logger.EndScope(StringTable.ReadString(1006));
         }
@@ -185,7 +185,7 @@ namespace OpenLayers.DeviceCollection
             logger.BeginScope(StringTable.ReadString(1015));
             // Abort flags the stop request in the same way Stop does, but it never waits on the
             // tracker, whatever AsynchronousStop is set to.
-            BufferDoneTracker.StopRequested = true;
+            subsystemForwarder.Active = true;
             foreach (OpenLayers.Base.AnalogOutputSubsystem ao in mDevSubsystems)
             {
                 try
@@ -197,7 +197,7 @@ namespace OpenLayers.DeviceCollection
                 }
                 catch (OpenLayers.Base.OlException olex)
                 {
-                    throw (new OlException(new OlError(olex.ErrorCode), this));
+                    throw (new OlException(new OlError((ErrorCode)olex.ErrorCode), this));
                 }
             }
             logger.EndScope(StringTable.ReadString(1015));
@@ -234,7 +234,7 @@ namespace OpenLayers.DeviceCollection
                 }
                 catch (OpenLayers.Base.OlException olex)
                 {
-                    throw (new OlException(new OlError(olex.ErrorCode), this));
+                    throw (new OlException(new OlError((ErrorCode)olex.ErrorCode), this));
                 }
             }
             logger.EndScope("AnalogOutputSubsystem.Mute");
@@ -269,7 +269,7 @@ namespace OpenLayers.DeviceCollection
                 }
                 catch (OpenLayers.Base.OlException olex)
                 {
-                    throw (new OlException(new OlError(olex.ErrorCode), this));
+                    throw (new OlException(new OlError((ErrorCode)olex.ErrorCode), this));
                 }
             }
             logger.EndScope("AnalogOutputSubsystem.UnMute");
@@ -298,7 +298,7 @@ namespace OpenLayers.DeviceCollection
             }
             catch (OpenLayers.Base.OlException olex)
             {
-                throw (new OlException(new OlError(olex.ErrorCode), this));
+                throw (new OlException(new OlError((ErrorCode)olex.ErrorCode), this));
             }
         }
 
@@ -323,7 +323,7 @@ namespace OpenLayers.DeviceCollection
             }
             catch (OpenLayers.Base.OlException olex)
             {
-                throw (new OlException(new OlError(olex.ErrorCode), this));
+                throw (new OlException(new OlError((ErrorCode)olex.ErrorCode), this));
             }
         }
 
@@ -520,7 +520,7 @@ namespace OpenLayers.DeviceCollection
         /// </summary>
         public bool SupportsWrapSingle
         {
-            get { return mSupportsWrapSingle; }
+            get { return base.SupportsWrapSingle; }
         }
 
         /// <summary>
@@ -528,7 +528,7 @@ namespace OpenLayers.DeviceCollection
         /// </summary>
         public bool SupportsMute
         {
-            get { return mSupportsMute; }
+            get { return base.SupportsMute; }
         }
     }
 }

@@ -83,12 +83,12 @@ namespace OpenLayers.DeviceCollection
 				// Only reorder if there are active buffers in the queue
 				if( ChannelList.Count > 0 )
 				{
-					// Pulls every queued buffer out before reordering, because ReorderSamples
+					// Pulls every queued buffer out before reordering, because ResetSequences
 					// reads and writes the queue. The buffers are then queued again in their
 					// original order.
-					OlBuffer[] buf = new OlBuffer[mBufferQueue.Buffers.GetCount()];
+					OlBuffer[] buf = new OlBuffer[mBufferQueue.Queue.GetCount()];
 					// Get a copy of the queue so we can put it back after processing
-					mBufferQueue.Buffers.CopyTo( buf, 0 );
+					mBufferQueue.Queue.CopyTo( buf, 0 );
 					// Verify that all the buffers are multiples of the chanList count
 					for( int i=0; i<buf.Length; i++ )
 					{
@@ -103,12 +103,12 @@ namespace OpenLayers.DeviceCollection
 					}
 					for( int i=0; i<buf.Length; i++ )
 					{
-						// Must remove elements from queue since ReorderSamples will get and set
+						// Must remove elements from queue since ResetSequences will get and set
 						// indexes from/to queue
 						buf[i] = mBufferQueue.DequeueBuffer();
 					}
 					// Reorder active buffers
-					BufferDoneTracker.ReorderSamples();
+					subsystemForwarder.ResetSequences();
 					// Restore queued buffers
 					for( int i=0; i<buf.Length; i++ )
 					{
@@ -396,13 +396,13 @@ namespace OpenLayers.DeviceCollection
 		{
 			add
 			{
-				// Handlers are stored on DriverEvents, not on this object, so adding and removing
+				// Handlers are stored on EventRelay, not on this object, so adding and removing
 				// go straight through to it.
-				DriverEvents.IoComplete += value;
+				EventRelay.IOComplete += value;
 			}
 			remove
 			{
-				DriverEvents.IoComplete -= value;
+				EventRelay.IOComplete -= value;
 			}
 		}
 
@@ -413,11 +413,11 @@ namespace OpenLayers.DeviceCollection
 		{
 			add
 			{ 
-				DriverEvents.DriverRunTimeError += value;
+				EventRelay.DriverRunTimeError += value;
 			}
 			remove
 			{
-				DriverEvents.DriverRunTimeError -= value;
+				EventRelay.DriverRunTimeError -= value;
 			}
 		}
 
@@ -639,7 +639,7 @@ namespace OpenLayers.DeviceCollection
 		{
 			get
 			{
-				return BufferDoneTracker.Pending.Count;
+				return subsystemForwarder.eventQueue.Count;
 			}
 		}
 

@@ -129,7 +129,7 @@ namespace OpenLayers.DeviceCollection
 			}
 
 			// if the buffer contains children that are queued or in process, then it can't be queued.
-			if (!inBuffer.IsValidParent((AnalogSubsystem)(object)mDevSubsystem))
+			if (!inBuffer.IsCompatible((AnalogSubsystem)(object)mDevSubsystem))
 			{
 				// throw error
 				olError.Code = ErrorCode.SubsystemIncompatible;
@@ -144,14 +144,14 @@ namespace OpenLayers.DeviceCollection
 				{
 					// each analog input buffer needs to start at index 0, eventhough OpenLayers keeps 
 					// track of its own index
-					inBuffer.Index = 0;
+					inBuffer.ValidSampleCount = 0;
 				}
 
 				// Clears the dirty flag of every child slot before the children are (re)allocated
 				// and queued below.
-				for (int index = 0; (long)index < mDevSubsystem.Device.mDevSubsystemCount; index++)
+				for (int index = 0; (long)index < mDevSubsystem.Device.NumberOfDevices; index++)
 				{
-					inBuffer.SetChildDirty(index, false);
+					inBuffer.MarkSegmentCompleted(index, false);
 				}
 
 				// Children are queued on the subsystems before the parent joins this queue. If a
@@ -162,7 +162,7 @@ namespace OpenLayers.DeviceCollection
 				mBufferQueue.Enqueue(inBuffer);
 				// AllocateAndQueue has already set the state to Queued; setting it again keeps the
 				// state right after the enqueue.
-				inBuffer.mState = OlBuffer.BufferState.Queued;
+				inBuffer.InternalState = OlBuffer.BufferState.Queued;
 			}
 			catch (Exception ex)
 			{
@@ -189,12 +189,12 @@ namespace OpenLayers.DeviceCollection
 			}
 
 			OlBuffer retBuffer = (OlBuffer)(mBufferQueue.Dequeue());
-			retBuffer.mState = OlBuffer.BufferState.Idle;
+			retBuffer.InternalState = OlBuffer.BufferState.Idle;
 
 			// Go through the children buffers and remove them.
-			for (int i = 0; (long)i  < mDevSubsystem.Device.mDevSubsystemCount; i++)
+			for (int i = 0; (long)i  < mDevSubsystem.Device.NumberOfDevices; i++)
 			{
-				if (retBuffer.mDevSubsystemBuffers[i] != null && retBuffer.mDevSubsystemBuffers[i].State == OpenLayers.Base.OlBuffer.BufferState.Queued)
+				if (retBuffer.buffers[i] != null && retBuffer.buffers[i].State == OpenLayers.Base.OlBuffer.BufferState.Queued)
 				{
 					try
 					{
@@ -202,7 +202,7 @@ namespace OpenLayers.DeviceCollection
 						// The child dequeued from a subsystem replaces the one in the slot. Since
 						// each subsystem queue is FIFO, it is the child queued with this parent
 						// only if the queues were kept in step.
-						retBuffer.mDevSubsystemBuffers[i] = currSubsystem.BufferQueue.DequeueBuffer();
+						retBuffer.buffers[i] = currSubsystem.BufferQueue.DequeueBuffer();
 					}
 					catch (OpenLayers.Base.OlException olEx)
 					{
@@ -253,7 +253,7 @@ namespace OpenLayers.DeviceCollection
 			bool bReallocationNeeded = false;
 			// Set and (re)allocate buffer for each subsystem in list
 			// add buffers for subsystems that need it
-			for (int index = 0; (long)index < mDevSubsystem.Device.mDevSubsystemCount; index++)
+			for (int index = 0; (long)index < mDevSubsystem.Device.NumberOfDevices; index++)
 			{
 				try
 				{
@@ -274,11 +274,11 @@ namespace OpenLayers.DeviceCollection
 					if (childBufferSize > 0)
 					{
 						// if the subsystem is not in the list, add it
-						if (inBuffer.mDevSubsystemBuffers[index] == null)
+						if (inBuffer.buffers[index] == null)
 						{
 							// A new child is created only for an empty slot. Existing children are
 							// reused, and only resized in the next step.
-							inBuffer.mDevSubsystemBuffers[index] = new OpenLayers.Base.OlBuffer((int)childBufferSize, currSubsystem);
+							inBuffer.buffers[index] = new OpenLayers.Base.OlBuffer((int)childBufferSize, currSubsystem);
 							if (mDevSubsystem.SubsystemType == SubsystemType.AnalogOutput)
 							{
 								// On analog output, any new or resized child means the channel
@@ -290,9 +290,9 @@ namespace OpenLayers.DeviceCollection
 
 						// A reused child is reallocated when it was released or when the channel
 						// list changed its share of samples.
-						if (inBuffer.mDevSubsystemBuffers[index].State == OpenLayers.Base.OlBuffer.BufferState.Released || inBuffer.mDevSubsystemBuffers[index].BufferSizeInSamples != childBufferSize)
+						if (inBuffer.buffers[index].State == OpenLayers.Base.OlBuffer.BufferState.Released || inBuffer.buffers[index].BufferSizeInSamples != childBufferSize)
 						{
-							bool bChanged = inBuffer.mDevSubsystemBuffers[index].Reallocate(childBufferSize);
+							bool bChanged = inBuffer.buffers[index].Reallocate(childBufferSize);
 							if (mDevSubsystem.SubsystemType == SubsystemType.AnalogOutput)
 							{
 								bReallocationNeeded = true;
@@ -300,9 +300,9 @@ namespace OpenLayers.DeviceCollection
 						}
 
 						// set the tags
-						inBuffer.mDevSubsystemBuffers[index].Tag = QueueSequence;
+						inBuffer.buffers[index].Tag = QueueSequence;
 
-						currSubsystem.BufferQueue.QueueBuffer(inBuffer.mDevSubsystemBuffers[index]);
+						currSubsystem.BufferQueue.QueueBuffer(inBuffer.buffers[index]);
 					}
 				}
 				catch (OpenLayers.Base.OlException olEx)
@@ -314,9 +314,9 @@ namespace OpenLayers.DeviceCollection
 			}
 			if (bReallocationNeeded)
 			{
-				inBuffer.ForceNeedGenerateGCL();
+				inBuffer.DeinterleaveToChannels();
 			}
-			inBuffer.mState = OlBuffer.BufferState.Queued;
+			inBuffer.InternalState = OlBuffer.BufferState.Queued;
 			QueueSequence++;
 		}
 

@@ -28,7 +28,7 @@ namespace OpenLayers.DeviceCollection
 		{
 			mDevSubsystem = pDevSubsystem;
 			mDevice = pDevice;
-			this.mPhysChansPerSubsystem = new int[(long)pDevice.mDevSubsystemCount];
+			this.mPhysChansPerSubsystem = new int[(long)pDevice.NumberOfDevices];
 
 			RecalculateCglDepth();
 		}
@@ -66,8 +66,8 @@ namespace OpenLayers.DeviceCollection
 				}
 
 				// get subsystem type and index of physical channel
-				int NEWsubsystemType = mDevSubsystem.mDeviceMapping[value.PhysicalChannelNumber].mDevSubsystemIndex;
-				int NEWphysicalChannelIndex = mDevSubsystem.mDeviceMapping[value.PhysicalChannelNumber].mSubsystemChannelIndex;
+				int NEWsubsystemType = mDevSubsystem.mChannelSubsystemChannel[value.PhysicalChannelNumber].mSubsystem;
+				int NEWphysicalChannelIndex = mDevSubsystem.mChannelSubsystemChannel[value.PhysicalChannelNumber].mSubsystemChannel;
 
 				OpenLayers.Base.SubsystemBase subsystem = (OpenLayers.Base.SubsystemBase)mDevSubsystem.mDevSubsystems[NEWsubsystemType];
 
@@ -170,8 +170,8 @@ namespace OpenLayers.DeviceCollection
 
 
 			// get subsystem type and index of physical channel
-			int NEWsubsystemType = mDevSubsystem.mDeviceMapping[value.PhysicalChannelNumber].mDevSubsystemIndex;
-			int NEWphysicalChannelIndex = mDevSubsystem.mDeviceMapping[value.PhysicalChannelNumber].mSubsystemChannelIndex;
+			int NEWsubsystemType = mDevSubsystem.mChannelSubsystemChannel[value.PhysicalChannelNumber].mSubsystem;
+			int NEWphysicalChannelIndex = mDevSubsystem.mChannelSubsystemChannel[value.PhysicalChannelNumber].mSubsystemChannel;
 
 			OpenLayers.Base.SubsystemBase subsystem = (OpenLayers.Base.SubsystemBase)mDevSubsystem.mDevSubsystems[NEWsubsystemType];
 
@@ -207,8 +207,8 @@ namespace OpenLayers.DeviceCollection
 			}
 
 			// get subsystem type and index of physical channel
-			int NEWsubsystemType = mDevSubsystem.mDeviceMapping[value.PhysicalChannelNumber].mDevSubsystemIndex;
-			int NEWphysicalChannelIndex = mDevSubsystem.mDeviceMapping[value.PhysicalChannelNumber].mSubsystemChannelIndex;
+			int NEWsubsystemType = mDevSubsystem.mChannelSubsystemChannel[value.PhysicalChannelNumber].mSubsystem;
+			int NEWphysicalChannelIndex = mDevSubsystem.mChannelSubsystemChannel[value.PhysicalChannelNumber].mSubsystemChannel;
 
 			OpenLayers.Base.SubsystemBase subsystem = (OpenLayers.Base.SubsystemBase)mDevSubsystem.mDevSubsystems[NEWsubsystemType];
 
@@ -410,7 +410,7 @@ namespace OpenLayers.DeviceCollection
 				throw new OlException(olError, mDevSubsystem);
 			}
 
-			int NEWsubsystemType = mDevSubsystem.mDeviceMapping[this[index].PhysicalChannelNumber].mDevSubsystemIndex;
+			int NEWsubsystemType = mDevSubsystem.mChannelSubsystemChannel[this[index].PhysicalChannelNumber].mSubsystem;
 
 			// Remove the corresponding subsystem ChannelListEntry
 			int subsystemChannelIndex = this[index].ListPosition;

@@ -251,6 +251,30 @@ namespace OpenLayers.DeviceCollection
 		/// <summary>
 		/// For internal use.
 		/// </summary>
+		internal int DeviceIndex
+		{
+			get
+			{
+				// Index of the board, in mDevSubsystems order, that owns the channel.
+				return mChannel.SubsystemIndex;
+			}
+		}
+
+		/// <summary>
+		/// For internal use.
+		/// </summary>
+		internal int SubsystemChannel
+		{
+			get
+			{
+				// The channel number on that board.
+				return mChannel.SubsystemChannelIndex;
+			}
+		}
+
+		/// <summary>
+		/// For internal use.
+		/// </summary>
 		internal OpenLayers.Base.ChannelList SubsystemChannelList
 		{
 			get

@@ -70,7 +70,7 @@ namespace OpenLayers.DeviceCollection
 				{                
 					// Non-master boards are set first and the master last, so the master, which
 					// leads the others, is configured only after they are ready.
-					for (int i=0; i<m_owner.Device.NumberOfSubsystems; i++) 
+					for (int i=0; i<m_owner.Device.NumberOfDevices; i++) 
 					{
 						// The master is skipped here and written once after the loop, so it is
 						// never set twice.
@@ -115,7 +115,7 @@ namespace OpenLayers.DeviceCollection
 				{
 					// Unlike Frequency, every board is written in index order with no master-last
 					// step; a failure partway leaves earlier boards changed.
-					for (int i=0; i<m_owner.Device.NumberOfSubsystems; i++) 
+					for (int i=0; i<m_owner.Device.NumberOfDevices; i++) 
 					{
 						((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[i]).Clock.Source = (OpenLayers.Base.ClockSource) value;
 					}
@@ -142,7 +142,7 @@ namespace OpenLayers.DeviceCollection
 			{
 				try 
 				{
-					for (int i = 0; i <m_owner.Device.NumberOfSubsystems; i++) 
+					for (int i = 0; i <m_owner.Device.NumberOfDevices; i++) 
 					{
 						((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[i]).Clock.ExtClockDivider = value;
 					}
@@ -182,7 +182,7 @@ namespace OpenLayers.DeviceCollection
 			m_simulClocking = true;
  
 			// Starts at 1 because board 0 already seeded the running values.
-			for (int i = 1; i < m_owner.Device.NumberOfSubsystems; ++i) 
+			for (int i = 1; i < m_owner.Device.NumberOfDevices; ++i) 
 			{
 				if (((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[i]).Clock.MinFrequency > minFrequency) 
 				{

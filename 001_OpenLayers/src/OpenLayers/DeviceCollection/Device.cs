@@ -220,7 +220,7 @@ namespace OpenLayers.DeviceCollection
                             {
                                 int nCount = 0;
 
-                                if (eSsType == SubsystemType.DigitalIOPort || eSsType == SubsystemType.AnalogOutput)
+                                if (eSsType == SubsystemType.AnalogInput || eSsType == SubsystemType.AnalogOutput)
                                 {
                                     nCount = eDev.GetNumSubsystemElements((Base.SubsystemType)eSsType);
 
@@ -229,7 +229,7 @@ namespace OpenLayers.DeviceCollection
 
                                     if (eSsType == SubsystemType.AnalogOutput && nCount > 0)
                                     {
-                                        using (DriverSession restart = new DriverSession(eDev.DriverName + " Restart TEST"))
+                                        using (DriverSession restart = new DriverSession(eDev.DriverName + StringTable.ReadString(549)))
                                         {
                                             restart.LoadTableLayout((uint)eDev.BoardSerial, eDev.DeviceName, Base.SubsystemType.AnalogOutput, (nCount - 1));
 

@@ -89,8 +89,8 @@ namespace OpenLayers.DeviceCollection
 			bool ret = Reallocate(inNumSamples);
 
 			// One slot per card. The slots start null, and Dispose skips null slots.
-			buffers		= new OpenLayers.Base.OlBuffer[parent.Device.CardCount];
-			channelOffsetAssigned	= new bool[parent.Device.CardCount];
+			buffers		= new OpenLayers.Base.OlBuffer[parent.Device.NumberOfDevices];
+			channelOffsetAssigned	= new bool[parent.Device.NumberOfDevices];
 		}
 
 		~OlBuffer()
@@ -215,7 +215,7 @@ namespace OpenLayers.DeviceCollection
 				// Per-channel reads go to the card that owns the physical channel. baseChannel is
 				// the entry at ListPosition in that card's own channel list, and
 				// buffers[cardIndex] must not be null.
-				int	cardIndex			= parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int	cardIndex			= parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel = 
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsVoltsByte(baseChannel, scale);
@@ -271,7 +271,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2231));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsRawByte(baseChannel);
@@ -432,7 +432,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2231));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsRawUInt32(baseChannel);
@@ -454,7 +454,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2231));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsRawUInt16(baseChannel);
@@ -475,7 +475,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2342));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsRawInt16(baseChannel);
@@ -934,7 +934,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2527));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsSensor(baseChannel);
@@ -951,7 +951,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2527));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 
@@ -1087,7 +1087,7 @@ namespace OpenLayers.DeviceCollection
 		{
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsVolts(baseChannel);
@@ -1103,7 +1103,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2583));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 
@@ -1285,7 +1285,7 @@ namespace OpenLayers.DeviceCollection
 			log.BeginScope(StringTable.ReadString(2647));
 			try
 			{
-				int cardIndex = parent.indexPairs[channel.PhysicalChannelNumber].AnalogSubsystemIndex;
+				int cardIndex = parent.mChannelSubsystemChannel[channel.PhysicalChannelNumber].mSubsystem;
 				OpenLayers.Base.ChannelListEntry baseChannel =
 					channel.SubsystemChannelList[channel.ListPosition];
 				return buffers[cardIndex].GetDataAsRpm(baseChannel,
@@ -1533,7 +1533,7 @@ namespace OpenLayers.DeviceCollection
 			if (sampleSize == 2)
 			{
 				ushort *clSourceData = (ushort*)this.data.ToPointer();
-				for (int i = 0; i < parent.Device.CardCount; i++)
+				for (int i = 0; i < parent.Device.NumberOfDevices; i++)
 				{
 					// Cards with no entries get no buffer and add nothing to offset, so offset
 					// stays the list position of the next used card.
@@ -1560,7 +1560,7 @@ namespace OpenLayers.DeviceCollection
 			else
 			{
 				uint *clSourceData = (uint*)this.data.ToPointer();
-				for (int i = 0; i < parent.Device.CardCount; i++)
+				for (int i = 0; i < parent.Device.NumberOfDevices; i++)
 				{
 					if (channels.SubsystemChannelCounts[i] > 0)
 					{

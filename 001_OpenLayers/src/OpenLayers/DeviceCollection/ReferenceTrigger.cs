@@ -141,10 +141,10 @@ namespace OpenLayers.DeviceCollection
                     int thresholdChannel = m_trigger.ThresholdTriggerChannel;
                     // Maps the master's device channel back to a collection channel offset; gives
                     // -1 if no offset matches.
-                    return Array.FindIndex(m_owner.ChannelMap, delegate(SubsystemBase.VirtChanPosition vcp)
+                    return Array.FindIndex(m_owner.mChannelSubsystemChannel, delegate(SubsystemBase.ChannelSubsystemChannel vcp)
                     {
-                        return vcp.SubsystemIndex == m_owner.Device.MasterIndex &&
-                            vcp.DevcieChannel == thresholdChannel;
+                        return vcp.mSubsystem == m_owner.Device.MasterIndex &&
+                            vcp.mSubsystemChannel == thresholdChannel;
                         });
                 }
 				catch (OpenLayers.Base.OlException daqe) 
@@ -154,7 +154,7 @@ namespace OpenLayers.DeviceCollection
 			}
 			set 
 			{
-                // Offsets are checked against the collection's channel count before ChannelMap is
+                // Offsets are checked against the collection's channel count before mChannelSubsystemChannel is
                 // indexed.
                 if ((value < 0) || (value >= m_owner.NumberOfChannels))
                 {
@@ -163,7 +163,7 @@ namespace OpenLayers.DeviceCollection
 					m_error.Code = ErrorCode.InvalidChannel;
 					throw new OlException(m_error,m_owner);
 				}
-				int ss=  m_owner.ChannelMap[value].SubsystemIndex;
+				int ss=  m_owner.mChannelSubsystemChannel[value].mSubsystem;
 				// Only channels on the master board can be threshold trigger sources.
 				if (ss != m_owner.Device.MasterIndex)
 				{
@@ -171,7 +171,7 @@ namespace OpenLayers.DeviceCollection
 					throw new OlException(m_error, m_owner);
 				}
 				
-				int thresholdTrigger =  m_owner.ChannelMap[value].DevcieChannel;
+				int thresholdTrigger =  m_owner.mChannelSubsystemChannel[value].mSubsystemChannel;
 				try 
 				{
 					m_trigger.ThresholdTriggerChannel = thresholdTrigger;
@@ -224,10 +224,10 @@ namespace OpenLayers.DeviceCollection
                 for (int i = 0; i < supportedThresholdTriggerChannels.Length; i++)
 			    {
 			        // Converts each device channel to a collection offset; a channel missing from
-			        // ChannelMap adds -1.
+			        // mChannelSubsystemChannel adds -1.
 			        int channel =
-			            Array.FindIndex(m_owner.ChannelMap, vcp => vcp.SubsystemIndex == m_owner.Device.MasterIndex
-			                                                       && vcp.DevcieChannel ==
+			            Array.FindIndex(m_owner.mChannelSubsystemChannel, vcp => vcp.mSubsystem == m_owner.Device.MasterIndex
+			                                                       && vcp.mSubsystemChannel ==
 			                                                          supportedThresholdTriggerChannels[i]);
 			        tempChannels.Add(channel);
 			    }

@@ -483,7 +483,7 @@ namespace OpenLayers.DeviceCollection
 
             // The master board's own channel list must hold at least one channel, even when the
             // merged list is not empty; otherwise the call fails with InvalidChannelList.
-            if (((OpenLayers.Base.SubsystemBase)mDevSubsystems[this.Device.MasterIndex]).ChannelList.ListCount == 0)
+            if (((OpenLayers.Base.SubsystemBase)mDevSubsystems[this.Device.MasterIndex]).ChannelList.Count == 0)
             {
                 OlError error = new OlError(ErrorCode.InvalidChannelList);
                 error.PrependMessage = Acquisition.StringTable.ReadString(295);
@@ -1539,10 +1539,10 @@ namespace OpenLayers.DeviceCollection
             IoComplete = 1007,
         }      
 
-        internal struct IndexPair
+        internal struct ChannelSubsystemChannel
         {
-            internal int First;
-            internal int Second;
+            internal int mSubsystem;
+            internal int mSubsystemChannel;
         }
 
         internal enum StepKind
@@ -1586,7 +1586,7 @@ namespace OpenLayers.DeviceCollection
 
         internal Acquisition.DeviceEventHub eventRelay;
 
-        internal IndexPair[] indexPairs;
+        internal ChannelSubsystemChannel[] mChannelSubsystemChannel;
 
         protected Clock mClock;
 

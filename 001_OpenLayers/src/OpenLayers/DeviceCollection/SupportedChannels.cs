@@ -70,7 +70,7 @@ namespace OpenLayers.DeviceCollection
 
 			//First pass: setup back mappings between the channel,subsystem 
 			//channel and physical channel number and the SupportedChannelInfo objects.
-			for (i = 0; i < mMyDevice.NumberOfSubsystems; i++)
+			for (i = 0; i < mMyDevice.NumberOfDevices; i++)
 			{
 				int ii;
 
@@ -119,7 +119,7 @@ namespace OpenLayers.DeviceCollection
 			
 			//Second pass: Setup the counter-timer channel subsystem channels.
 			int iSupportedChannel = j;			//Index for calculation of number of subsystem channels for each subsystem type.
-			for (i = 0; i < mMyDevice.NumberOfSubsystems; i++)
+			for (i = 0; i < mMyDevice.NumberOfDevices; i++)
 			{
 				int minChannel;
 				int count;

@@ -881,6 +881,7 @@ namespace OpenLayers.ZenreLia
         {
             SINGLE_VALUES_INFO mSvUser;
             int[] mUserValues;
+            IntPtr mValues;
             public SetSingleValuesInterop(ref SINGLE_VALUES_INFO inSvUser, int[] values)
             {
                 mUserValues = values;   // We keep a copy dedicated for ToKernel use only.  
@@ -889,17 +890,19 @@ namespace OpenLayers.ZenreLia
                 mIoctlBufferSize = OLWDM_SIZE;
                 mSvUser = inSvUser;
                 // A separate unmanaged copy of the values is kept in the Values field of
-                // SINGLE_VALUES_INFO and freed in the finalizer; the request buffer itself
+                // SINGLE_VALUES_INFO and freed in the finalizer through mValues, since FromKernel
+                // reads the inline values back over that field; the request buffer itself
                 // receives the values inline in ToKernel.
                 IntPtr hGlobal = Marshal.AllocHGlobal(values.Length * Marshal.SizeOf(typeof(Int32)));
                 Marshal.Copy(values, 0, hGlobal, values.Length);
                 mSvUser.Values = hGlobal;
+                mValues = hGlobal;
                 olApiKernel = Marshal.AllocHGlobal((int)mIoctlBufferSize);
             }
 
             ~SetSingleValuesInterop()
             {
-                Marshal.FreeHGlobal(mSvUser.Values);
+                Marshal.FreeHGlobal(mValues);
             }
 
             internal override void ToKernel()
