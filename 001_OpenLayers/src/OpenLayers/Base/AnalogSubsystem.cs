@@ -327,7 +327,7 @@ namespace OpenLayers.Base
 				double height = MaxVoltage - MinVoltage;
 
 				// find normalized code in range 0->1
-				double normCode = (double)code / (double)(1 << Resolution);
+				double normCode = (double)code / (double)(1L << Resolution);
 
 				// scale this out over total height
 				// then add in low end, finally divide by gain to get units
@@ -341,7 +341,7 @@ namespace OpenLayers.Base
 				//		'min / 2' = -.5, negative offset +.5
 
 				//bits_count-1 is the number for conversions since 15 bits                   
-				int numCodes = (1 << (Resolution - 1));
+				long numCodes = (1L << (Resolution - 1));
 
 				// If 16's bit is set, shift amplitude by negative offset
 				// and clear 16 bit
@@ -358,7 +358,7 @@ namespace OpenLayers.Base
 				}
 
 				// clear all bits above 15 leaving 15 bits for conv
-				code &= (numCodes - 1);
+				code &= (int)(numCodes - 1);
 
 				// This is the voltage of one code step, (Max - Min) / 2^Resolution. For example,
 				// at ±10 V and 16 bits, code 0x8000 gives -10 V and code 16384 gives 16384 *
@@ -416,7 +416,7 @@ namespace OpenLayers.Base
 				double height = MaxVoltage - MinVoltage;
 
 				// find normalized code in range 0->1
-				double normCode = (double)code / (double)(1 << Resolution);
+				double normCode = (double)code / (double)(1L << Resolution);
 
 				// scale this out over total height
 				// then add in low end, finally divide by gain to get units
@@ -432,7 +432,7 @@ namespace OpenLayers.Base
 				//		'min / 2' = -.5, negative offset +.5
 
 				//bits_count-1 is the number for conversions since 15 bits                   
-				int numCodes = (1 << (Resolution - 1));
+				long numCodes = (1L << (Resolution - 1));
 
 				// If 16's bit is set, shift amplitude by negative offset
 				// and clear 16 bit
@@ -447,7 +447,7 @@ namespace OpenLayers.Base
 				}
 
 				// clear all bits above 15 leaving 15 bits for conv
-				code &= (numCodes - 1);
+				code &= (int)(numCodes - 1);
 
 				double halfrange = (MaxVoltage - MinVoltage) / numCodes / 2.0;
 

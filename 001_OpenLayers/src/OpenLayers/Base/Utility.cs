@@ -56,19 +56,19 @@ namespace OpenLayers.Base
 			{
 				// Binary maps code 0 to minVoltage and one step per count: 12 bits, -10..10 V,
 				// code 2048 gives 2048/4096*20-10 = 0 V.
-				double fractionOfRange = ((double)code) / (1 << resolution);
+				double fractionOfRange = ((double)code) / (1L << resolution);
 				voltage = (fractionOfRange * range) + minVoltage;
 			}
 			else  // binary offset
 			{
 				// The top bit selects the half of the range: with it clear the result starts at 0
 				// V, with it set it starts at minVoltage.
-				int signMask = 1 << (resolution - 1);
+				long signMask = 1L << (resolution - 1);
 
 				float fOffset = ((code & signMask) == 0 ? (float)0.0 : (float)minVoltage);
 				// Only the lower bits count steps within the chosen half, so each step is
 				// range/2^resolution.
-				code &= (signMask - 1);
+				code &= (int)(signMask - 1);
 				double ranges = (range / signMask / 2);
 				voltage = code * ranges + fOffset;
 			}
@@ -94,7 +94,7 @@ namespace OpenLayers.Base
 			}
 			double range = maxVoltage - minVoltage;
 			// One count in volts: 20 V over 16 bits is about 305 microvolts.
-			double lsb = range / (1 << resolution);
+			double lsb = range / (1L << resolution);
 
 			if (voltage >= maxVoltage)
 			{
@@ -113,7 +113,7 @@ namespace OpenLayers.Base
 				double partOfRange = (voltage - minVoltage) / range;
 				// Truncation rounds toward minVoltage, so a voltage between two steps maps to the
 				// lower code.
-				code = (int)((partOfRange) * (1 << resolution));
+				code = (int)((partOfRange) * (1L << resolution));
 			}
 			else  // binary offset
 			{
@@ -127,11 +127,11 @@ namespace OpenLayers.Base
 				double Half = (voltage - scaledMaxVoltage) / ranges;
 
 				// Compute the count
-				code = (int)(Half * (1 << (resolution - 1)));
+				code = (int)(Half * (1L << (resolution - 1)));
 
 				// Keeps only the low resolution bits, so negative offsets wrap into the upper half
 				// of the code space.
-				code &= ((1 << resolution) - 1);
+				code = (int)(code & ((1L << resolution) - 1));
 			}
 			return code;
 		}
@@ -320,7 +320,7 @@ namespace OpenLayers.Base
 				}
 				else
 				{
-					maxPrinicipalStrainAngle[i] = 0.5 * Math.Atan(Math.Sqrt(3) * strain2[i] * strain3[i] / (2 * strain1[i] - strain2[i] - strain3[i]));
+					maxPrinicipalStrainAngle[i] = 0.5 * Math.Atan(Math.Sqrt(3) * (strain2[i] - strain3[i]) / (2 * strain1[i] - strain2[i] - strain3[i]));
 					//Convert to degrees
 					maxPrinicipalStrainAngle[i] = maxPrinicipalStrainAngle[i] * 180 / Math.PI;
 					minPrinicipalStrainAngle[i] = maxPrinicipalStrainAngle[i] + 90;
