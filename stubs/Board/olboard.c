@@ -2,6 +2,8 @@
 /*
  * The boards are described by the data file named by OLBOARD_DATA (format: see sample.board).
  * Outputs written to the boards are rewritten to the file named by OLBOARD_OUTPUT after each change.
+ * Continuous operation: inputs stream samples made from the data file's inputs at the configured clock; the
+ * samples taken out of output buffers are appended to the file named by OLBOARD_STREAM.
  * Names the library reads through its string table are matched by token: "%08x-0000-0000-0000-000000000000" of the id.
  * Waits on the library's managed handles go through Mono's own runtime (looked up with dlsym), in slices of
  * at most 10 ms; pended requests sit in a due-time queue that whichever managed thread next enters here fires.
@@ -44,7 +46,8 @@ enum { IO_READEVENTS = 0x222408, IO_SETSINGLEVALUE = 0x22240C, IO_GETSINGLEVALUE
        IO_IEPECONFIG = 0x222470, IO_GETSINGLEFLOAT = 0x222474, IO_GETSINGLEFLOATS = 0x222478,
        IO_GETCJCVOLTAGE = 0x22247C, IO_GETCJCVOLTAGES = 0x222480, IO_CONFIG_THERM = 0x222484,
        IO_SETSINGLEVALUES = 0x222488, IO_AUTOCAL = 0x22248C, IO_READ_HW_PARAM = 0x222498,
-       IO_WRITE_HW_PARAM = 0x22249C, IO_MUTE = 0x2224A0, IO_UNMUTE = 0x2224A4 };
+       IO_WRITE_HW_PARAM = 0x22249C, IO_MUTE = 0x2224A0, IO_UNMUTE = 0x2224A4,
+       IO_FLUSHINPROCESS = 0x222452, IO_READBUF = 0x22245C, IO_WRITEBUF = 0x222460 };
 enum { HW_COUPLING, HW_CURRENT_SOURCE, HW_POWER_SOURCE, HW_STATE, HW_STRAIN_GAGE, HW_TEDS, HW_CJC_CAL_OFFSET,
        HW_INPUT_TERMINATION, HW_TIMESTAMPS };
 #define CFG_SIZE 352          /* DEVICE_CFG on 64-bit; channel list entries of 24 bytes follow it */
@@ -72,8 +75,15 @@ typedef struct Elem {
     int open, configured, running, reads, muted;
     unsigned char cfg[CFG_SIZE + 24 * 256];
     int32_t aoraw[MAXCH]; uint32_t dout;
+    double iepe[MAXCH]; int niepe;    /* excitation currents of the last IEPE configuration */
     int32_t therm[MAXCH]; unsigned char sensors[MAXCH][56]; int nsensors;
     double t0, frozen;
+    /* streaming: the configuration's extension block, the data file's run-time inputs and the run state */
+    unsigned char cfgex[72];
+    double ramp[MAXCH], trigger_at, toggle_hz; uint32_t toggle_mask; int has_trigger;
+    struct { double at; uint32_t msg, data; int sent; } inject[16]; int ninject;
+    long long made, taken, written, limit, pretrig, toggles, beats; uint32_t reported; double last_ready;
+    uint32_t mq[64][2]; int nmq, ended, pre_sent;
 } Elem;
 
 typedef struct Board {
@@ -222,6 +232,13 @@ static void load(void)
         } else if (!strcmp(key, "input")) e->input = (uint32_t)strtoul(arg, NULL, 0);
         else if (!strcmp(key, "rate")) e->rate = strtod(arg, NULL);
         else if (!strcmp(key, "step")) e->step = strtod(arg, NULL);
+        else if (!strcmp(key, "ramp") && sscanf(arg, "%i %lf", &i1, &a) == 2 && i1 >= 0 && i1 < MAXCH) e->ramp[i1] = a;
+        else if (!strcmp(key, "trigger")) { e->has_trigger = 1; e->trigger_at = strtod(arg, NULL); }
+        else if (!strcmp(key, "toggle") && sscanf(arg, "%lf %i", &a, &i1) == 2) { e->toggle_hz = a; e->toggle_mask = (uint32_t)i1; }
+        else if (!strcmp(key, "message") && e->ninject < 16) {
+            char *s = arg; a = strtod(s, &s); unsigned long m = strtoul(s, &s, 0), d = strtoul(s, &s, 0);
+            e->inject[e->ninject].at = a; e->inject[e->ninject].msg = (uint32_t)m; e->inject[e->ninject++].data = (uint32_t)d;
+        }
         else fprintf(stderr, "olboard: %s:%d: cannot read '%s'\n", fn, ln, key);
     }
     fclose(f);
@@ -323,6 +340,8 @@ static void dump_outputs(void)
                     fprintf(f, "%s AO %d %d %d %.6f%s\n", boards[i].name, e->el, c, e->aoraw[c],
                             e->muted ? 0.0 : raw_to_volts(e, e->aoraw[c]), e->muted ? " muted" : "");
             if (e->ss == DO && e->el >= 0) fprintf(f, "%s DO %d %u\n", boards[i].name, e->el, e->dout);
+            for (int c = 0; e->ss == AI && c < e->niepe; c++)   /* channel, coupling, current source, current */
+                fprintf(f, "%s AI %d %d IEPE %d %d %.6f\n", boards[i].name, e->el, c, boards[i].coupling[c], boards[i].cursrc[c], e->iepe[c]);
         }
     for (int i = 0; i < nboards; i++)
         for (int k = 0; k < boards[i].nregs; k++)
@@ -396,10 +415,149 @@ static int take_due(Elem *cancel_for, void **sig)
     }
     return nsig;
 }
+
+/* ---- streaming: samples made from the inputs at the configured clock, driver messages for the pended
+   event request (DATA_READY 0 with the bytes held or the room, the DT_* codes) ---- */
+enum { MSG_DATA_READY = 0, MSG_PRE_TRIGGER = 4, MSG_EVENT_DONE = 5, MSG_EVENT_DATA = 7, MSG_IO_COMPLETE = 8 };
+static float float_value(Elem *e, int ch);
+static Board *board_of_elem(Elem *e) { for (int i = 0; i < nboards; i++) if (e >= boards[i].els && e < boards[i].els + boards[i].nels) return &boards[i]; return NULL; }
+static int list_len(Elem *e) { int n = cfg16(e, 20); return n > 0 && n <= 256 ? n : 1; }
+static int list_ch(Elem *e, long long k) { int16_t c; memcpy(&c, e->cfg + CFG_SIZE + 24 * (k % list_len(e)), 2); return c >= 0 && c < MAXCH ? c : 0; }
+static double list_gain(Elem *e, long long k) { double g = fixed(e->cfg + CFG_SIZE + 24 * (k % list_len(e)) + 8); return g > 0 ? g : 1; }
+static int sample_size(Elem *e) { return resolution(e) > 16 ? 4 : 2; }
+static double run_freq(Elem *e) { double f = fixed(e->cfg + 56); return f > 0 ? f : e->clock[0] > 0 ? e->clock[0] : 1000; }
+static int streams_in(Elem *e) { return e->ss == AI; }
+static int streams_out(Elem *e) { return e->ss == AO || e->ss == DO; }
+static long long fifo_samples(Elem *e) { return e->cap[86] > 0 ? e->cap[86] : 4096; }
+static double volts_at(Elem *e, int ch, long long scan) { return e->volts[ch] + e->ramp[ch] * (double)scan; }
+
+/* Input sample k of the run: the channel-list entry k mod the list length, at its gain; floats on
+   inputs that return floats. */
+static void make_sample(Elem *e, long long k, unsigned char *dst, int size)
+{
+    int ch = list_ch(e, k);
+    if (flag(e, 13)) { float v = float_value(e, ch); memcpy(dst, &v, 4); return; }
+    int32_t raw = volts_to_raw(e, volts_at(e, ch, k / list_len(e)) * list_gain(e, k));
+    for (int i = 0; i < e->nmap; i++)   /* a tachometer channel of the input: the period in counts of its clock */
+        if (e->map[i][0] == TACH && e->map[i][3] == ch) {
+            Elem *t = find_elem(board_of_elem(e), TACH, e->map[i][1]);
+            raw = t && t->rate > 0 ? (int32_t)llround(t->clock[6] / t->rate) : 0;
+        }
+    if (size == 2) { uint16_t r = (uint16_t)raw; memcpy(dst, &r, 2); } else memcpy(dst, &raw, 4);
+}
+/* Output samples taken from the library's buffers are appended to the file named by OLBOARD_STREAM. */
+static void record_output(Elem *e, const unsigned char *src, long long n, int size)
+{
+    const char *fn = getenv("OLBOARD_STREAM"); Board *b = board_of_elem(e);
+    FILE *f = fn && b ? fopen(fn, "a") : NULL;
+    if (!f) return;
+    for (long long i = 0; i < n; i++) {
+        int32_t raw; uint16_t w;
+        if (size == 2) { memcpy(&w, src + i * 2, 2); raw = twos(e) ? (int16_t)w : w; } else memcpy(&raw, src + i * 4, 4);
+        fprintf(f, "%s %s %d %d %d %.6f\n", b->name, type_names[e->ss], e->el, list_ch(e, e->written + i), raw, raw_to_volts(e, raw));
+    }
+    fclose(f);
+}
+static void queue_msg(Elem *e, uint32_t msg, uint32_t data) { if (e->nmq < 64) { e->mq[e->nmq][0] = msg; e->mq[e->nmq++][1] = data; } }
+
+/* A run starts (START, or SIMULSTART after PRESTART): the reference trigger, when one is configured,
+   sets where the input ends: the scans before the trigger and the post-trigger scan count. */
+static void begin_stream(Elem *e)
+{
+    e->made = e->taken = 0; e->reported = 0; e->last_ready = 0; e->limit = e->pretrig = -1;
+    e->toggles = e->beats = 0; e->nmq = 0; e->ended = e->pre_sent = 0;
+    for (int i = 0; i < e->ninject; i++) e->inject[i].sent = 0;
+    uint16_t type, src; double level; int32_t post; long long trig = -1; int n = list_len(e);
+    memcpy(&type, e->cfgex + 30, 2); memcpy(&src, e->cfgex + 32, 2); memcpy(&level, e->cfgex + 34, 8); memcpy(&post, e->cfgex + 42, 4);
+    if (!streams_in(e) || type == 0 || type == 0x12C) return;
+    if (type == 0x4B0 || type == 0x4B1) {          /* threshold: the first scan at or beyond the level */
+        int ch = src < MAXCH ? src : 0; double v = e->volts[ch], r = e->ramp[ch], d = type == 0x4B0 ? level - v : v - level;
+        if (d <= 0) trig = 0;
+        else if ((type == 0x4B0 ? r : -r) > 0) trig = (long long)ceil(d / fabs(r));
+    } else if (e->has_trigger) trig = (long long)floor(e->trigger_at * run_freq(e) / n);
+    if (trig < 0) return;
+    int flow = cfg16(e, 32);   /* pre-trigger flows end the first part at the trigger; ContinuousPreTrigger stops there */
+    e->limit = (trig + (flow == 804 || post < 0 ? 0 : post)) * n;
+    if (flow == 804 || flow == 805) e->pretrig = trig * n;
+}
+/* The input samples the driver hands out: the pre-trigger part is told apart by its own message first. */
+static long long visible(Elem *e) { return e->pretrig >= 0 && e->pre_sent < 2 && e->made > e->pretrig ? e->pretrig : e->made; }
+static void end_stream(Elem *e) { e->nmq = 0; e->written = 0; e->reported = 0; e->made = e->taken; }
+
+/* Called with the lock held by every managed thread that enters: moves the running elements on to now. */
+static void advance(Elem *e)
+{
+    if (!e->running) return;
+    double t = now() - e->t0;
+    for (int i = 0; i < e->ninject; i++)
+        if (!e->inject[i].sent && t >= e->inject[i].at) { e->inject[i].sent = 1; queue_msg(e, e->inject[i].msg, e->inject[i].data); }
+    if (e->ss == DI && e->toggle_hz > 0) {          /* edges of the input: interrupt on change of the masked bits */
+        Board *b = board_of_elem(e); uint32_t ioc = 0xFFFFFFFFu;
+        for (int i = 0; b && i < b->nregs; i++) if (b->regs[i].key[0] == 0x4000) ioc = b->regs[i].value;
+        long long n = (long long)floor(t * e->toggle_hz);
+        for (; e->toggles < n; e->toggles++) { e->input ^= e->toggle_mask; if (e->toggle_mask & ioc) queue_msg(e, MSG_EVENT_DATA, e->input & port_mask(e)); }
+    }
+    if (e->ss == CT && e->rate > 0) {               /* one-shot and measure once, their repeating forms at each edge */
+        int mode = cfg16(e, 294), once = mode == 0x2BE || mode == 0x2C1;
+        double clk = fixed(e->cfg + 56) > 0 ? fixed(e->cfg + 56) : e->clock[6];
+        long long n = (long long)floor(t * e->rate);
+        if (once && n > 1) n = 1;
+        for (; e->beats < n; e->beats++)
+            if (mode == 0x2BE || mode == 0x2BF) queue_msg(e, MSG_EVENT_DONE, (uint32_t)(e->beats + 1));
+            else if (mode == 0x2C1 || mode == 0x2C2) queue_msg(e, MSG_EVENT_DATA, (uint32_t)llround(clk / e->rate));
+    }
+    if (streams_in(e)) {
+        long long s = (long long)floor(t * run_freq(e)), n = list_len(e);
+        if (e->cfg[18]) {                            /* triggered scan: the multiscan count at each retrigger */
+            double rf = fixed(e->cfg + 80); int count = cfg16(e, 72) > 0 ? cfg16(e, 72) : 1;
+            long long bursts = rf > 0 ? (long long)floor(t * rf) + 1 : 1;
+            if (s > bursts * count * n) s = bursts * count * n;
+        }
+        if (e->limit >= 0 && s > e->limit) s = e->limit;
+        if (s > e->made) e->made = s;
+        if (e->pretrig >= 0 && !e->pre_sent && e->made >= e->pretrig) { e->pre_sent = 1; queue_msg(e, MSG_PRE_TRIGGER, 0); }
+    }
+    if (streams_out(e) && !e->ended && floor(t * run_freq(e)) >= e->written) {
+        e->ended = 1; e->running = 0;               /* every sample taken has been played out */
+        queue_msg(e, MSG_IO_COMPLETE, (uint32_t)e->written);
+    }
+}
+/* The message for an element's pended event request, if it has one now. */
+static int next_message(Elem *e, uint32_t *msg, uint32_t *data)
+{
+    double t = now();
+    if (e->nmq) {
+        *msg = e->mq[0][0]; *data = e->mq[0][1];
+        if (*msg == MSG_PRE_TRIGGER) { e->pre_sent = 2; *data = (uint32_t)((e->pretrig - e->taken) * sample_size(e)); }
+        memmove(e->mq[0], e->mq[1], sizeof e->mq[0] * --e->nmq);
+        return 1;
+    }
+    if (!e->running && !(streams_in(e) && e->taken < e->made)) return 0;
+    if (streams_in(e)) {
+        uint32_t held = (uint32_t)((visible(e) - e->taken) * sample_size(e));
+        if (held > e->reported && t - e->last_ready >= 0.005) { *msg = MSG_DATA_READY; *data = e->reported = held; e->last_ready = t; return 1; }
+        if (e->limit >= 0 && e->made >= e->limit && !e->ended && held <= e->reported) {
+            e->ended = 1; e->running = 0; *msg = MSG_IO_COMPLETE; *data = (uint32_t)e->made; return 1;
+        }
+    }
+    if (streams_out(e) && e->running) {
+        long long played = (long long)floor((t - e->t0) * run_freq(e));
+        uint32_t room = (uint32_t)((fifo_samples(e) - (e->written - (played < e->written ? played : e->written))) * sample_size(e));
+        if (room > e->reported && t - e->last_ready >= 0.005) { *msg = MSG_DATA_READY; *data = e->reported = room; e->last_ready = t; return 1; }
+    }
+    return 0;
+}
+static void stream_step(void)
+{
+    for (int i = 0; i < nboards; i++) for (int k = 0; k < boards[i].nels; k++) advance(&boards[i].els[k]);
+    for (int i = 0; i < npend; i++)
+        if (pend[i].buf && pend[i].due == NEVER && next_message(pend[i].e, &pend[i].msg, &pend[i].data)) pend[i].due = 0;
+}
+
 static void enter(void)
 {
     void *sig[256]; int n;
-    pthread_mutex_lock(&lock); load(); n = take_due(NULL, sig); pthread_mutex_unlock(&lock);
+    pthread_mutex_lock(&lock); load(); stream_step(); n = take_due(NULL, sig); pthread_mutex_unlock(&lock);
     for (int i = 0; i < n; i++) mono_set(sig[i]);
 }
 static void cancel_pending(Elem *e)   /* lock held on entry, released on return */
@@ -623,7 +781,7 @@ static float float_value(Elem *e, int ch)
 }
 static int gain_ok(Elem *e, double g) { for (int i = 0; i < e->ngains; i++) if (fabs(e->gains[i] - g) < 1e-6) return 1; return e->ngains == 0; }
 
-static int element_request(Elem *e, uint32_t code, unsigned char *buf, int size, unsigned char *ovl)
+static int element_request(Elem *e, uint32_t code, unsigned char *buf, int size, unsigned char *ovl, unsigned char *out, int outsize, int *nret)
 {
     int32_t ch; memcpy(&ch, buf + 16, 4);
     int n = nchannels(e); if (n > MAXCH) n = MAXCH;
@@ -634,7 +792,9 @@ static int element_request(Elem *e, uint32_t code, unsigned char *buf, int size,
         if ((flow == 801 && !e->cap[36]) || (flow == 800 && !e->cap[35])) return OL_INVALID_DATAFLOW;
         memset(e->cfg, 0, sizeof e->cfg);
         memcpy(e->cfg, buf, size < (int)sizeof e->cfg ? size : (int)sizeof e->cfg);
-        e->configured = 1;
+        unsigned char *ex = NULL; if (size >= 344) memcpy(&ex, buf + 336, sizeof ex);   /* pDeviceConfigEx */
+        memset(e->cfgex, 0, sizeof e->cfgex); if (ex) memcpy(e->cfgex, ex, 71);
+        e->configured = 1; end_stream(e);
         return OL_OK;
     }
     case IO_GETSINGLEVALUE:
@@ -676,7 +836,16 @@ static int element_request(Elem *e, uint32_t code, unsigned char *buf, int size,
         e->muted = code == IO_MUTE; dump_outputs();
         return OL_OK;
     case IO_CONFIG_THERM: return analog_in ? temperature_config(e, buf, size) : OL_NOT_SUPPORTED;
-    case IO_IEPECONFIG: return analog_in && flag(e, 52) ? OL_OK : OL_NOT_SUPPORTED;
+    case IO_IEPECONFIG: {   /* count @16, entries {coupling, current source, current} of 56 bytes from @24; the board keeps them per channel */
+        if (!analog_in || !flag(e, 52)) return OL_NOT_SUPPORTED;
+        Board *b = board_of_elem(e); int32_t k; memcpy(&k, buf + 16, 4);
+        for (e->niepe = 0; b && e->niepe < k && e->niepe < MAXCH && 24 + 56 * (e->niepe + 1) <= size; e->niepe++) {
+            unsigned char *p = buf + 24 + 56 * e->niepe;
+            b->coupling[e->niepe] = p[0]; b->cursrc[e->niepe] = p[4]; memcpy(&e->iepe[e->niepe], p + 8, 8);
+        }
+        dump_outputs();
+        return OL_OK;
+    }
     case IO_AUTOCAL: return analog_in && flag(e, 18) ? OL_OK : OL_NOT_SUPPORTED;
     case IO_READEVENTS: {
         uint32_t count;
@@ -694,16 +863,52 @@ static int element_request(Elem *e, uint32_t code, unsigned char *buf, int size,
         memcpy(buf + 16, &count, 4);
         return OL_OK;
     }
+    case IO_SIMULSTART:   /* the simultaneous start of a prestarted element */
+        if (!e->cap[35]) return OL_NOT_SUPPORTED;
+        /* fall through */
     case IO_START:
         e->running = 1; e->t0 = now(); e->reads = 0; e->frozen = 0;
+        begin_stream(e);
         return OL_OK;
     case IO_STOP: case IO_ABORT: case IO_RESET:
         if (e->running) e->frozen = edges(e);
-        e->running = 0;
+        e->running = 0; end_stream(e);
         if (code == IO_RESET) e->configured = 0;
         return OL_OK;
-    case IO_PRESTART: case IO_SIMULSTART: case IO_PAUSE: case IO_CONTINUE:
+    case IO_PRESTART: case IO_PAUSE: case IO_CONTINUE:
         return e->cap[35] ? OL_OK : OL_NOT_SUPPORTED;
+    case IO_READBUF: {    /* input samples the driver holds, up to the size asked for; the bytes moved go back */
+        if (!streams_in(e) || !out) return OL_NOT_SUPPORTED;
+        int ss = sample_size(e); long long k = outsize / ss, held = visible(e) - e->taken;
+        if (k > held) k = held;
+        for (long long i = 0; i < k; i++) make_sample(e, e->taken + i, out + i * ss, ss);
+        e->taken += k; *nret = (int)(k * ss);
+        e->reported = (uint32_t)((visible(e) - e->taken) * ss);
+        return OL_OK;
+    }
+    case IO_WRITEBUF: {   /* output samples taken into the FIFO as far as it has room */
+        if (!streams_out(e) || !out) return OL_NOT_SUPPORTED;
+        int ss = sample_size(e); long long k = outsize / ss;
+        long long played = e->running ? (long long)floor((now() - e->t0) * run_freq(e)) : 0;
+        long long room = fifo_samples(e) - (e->written - (played < e->written ? played : e->written));
+        if (k > room) k = room;
+        if (k < 0) k = 0;
+        record_output(e, out, k, ss);
+        e->written += k; *nret = (int)(k * ss);
+        e->reported = (uint32_t)((room - k) * ss);
+        return OL_OK;
+    }
+    case IO_FLUSHINPROCESS: {   /* copies the latest whole scans the driver holds, which stay held */
+        if (!streams_in(e) || !out) return OL_NOT_SUPPORTED;
+        int ss = sample_size(e), nl = list_len(e);
+        long long end = visible(e) - visible(e) % nl, k = outsize / ss;
+        if (k > end - e->taken) k = end - e->taken;
+        if (k < 0) k = 0;
+        k -= k % nl;
+        for (long long i = 0; i < k; i++) make_sample(e, end - k + i, out + i * ss, ss);
+        *nret = (int)(k * ss);
+        return OL_OK;
+    }
     case IO_PEND_EVENT:   /* a driver message request: stays pending until the element is closed */
         if (!ovl || npend >= 256) return OL_NOT_SUPPORTED;
         pend[npend++] = (Pending){ ovl, buf, e, NEVER, 0, 0, 0, 0 };
@@ -780,7 +985,6 @@ static int board_request(Board *b, uint32_t code, unsigned char *buf, int size, 
 
 EXPORT BOOL DeviceIoControl(void *h, uint32_t code, unsigned char *in, int insize, unsigned char *out, int outsize, int *ret, unsigned char *ovl)
 {
-    (void)out; (void)outsize;
     enter();
     pthread_mutex_lock(&lock);
     Handle *p = get_handle(h, -1);
@@ -788,7 +992,7 @@ EXPORT BOOL DeviceIoControl(void *h, uint32_t code, unsigned char *in, int insiz
         pthread_mutex_unlock(&lock); errno = p ? E_PARAM : E_HANDLE; return 0;
     }
     int nret = insize, st;
-    if (p->kind == H_ELEM && code != IO_READ_HW_PARAM && code != IO_WRITE_HW_PARAM) st = element_request(p->e, code, in, insize, ovl);
+    if (p->kind == H_ELEM && code != IO_READ_HW_PARAM && code != IO_WRITE_HW_PARAM) st = element_request(p->e, code, in, insize, ovl, out, outsize, &nret);
     else st = board_request(p->b, code, in, insize, &nret);
     if (st == -2) { pthread_mutex_unlock(&lock); errno = E_NOTSUP; return 0; }
     if (st == -1) {   /* pended */
