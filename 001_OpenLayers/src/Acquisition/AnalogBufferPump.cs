@@ -404,6 +404,12 @@ namespace Acquisition
 			// records it as finished. Each path uses its own flag set.
 			if(MarkChannelHalted(index))
 			{
+				// The boards raise their buffer-done events on the pool as well, so the ones still in
+				// flight are let through before the sequence numbers are read.
+				foreach (OpenLayers.Base.AnalogSubsystem sub in Subsystem.mDevSubsystems)
+					while (sub.QueuedBufferDones > 0)
+						Thread.Sleep(1);
+
 				// The smallest expected sequence number across all channels is the most that every
 				// channel has delivered so far.
 				int lowest = channelSequence[0];
@@ -444,8 +450,8 @@ namespace Acquisition
 
 			if(MarkChannelFinished(index))
 			{
-				// Buffers are dispatched up to the furthest channel's sequence number. JoinWorkers
-				// runs first so the workers can finish with their buffers.
+				// Buffers are dispatched up to the furthest channel's sequence number. The workers
+				// are woken and joined first so they can finish with their buffers.
 				int highest = channelSequence[0];
 				for(int i=1;i<Subsystem.Device.NumberOfDevices;i++)
 				{
@@ -453,6 +459,7 @@ namespace Acquisition
 						highest = channelSequence[i];
 				}
 
+				SignalWorkers();
 				JoinWorkers();
 				ProcessBuffers(highest);
 

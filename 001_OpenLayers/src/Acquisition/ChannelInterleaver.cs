@@ -98,8 +98,6 @@ namespace Acquisition {
                             //If buffer is full
                             if (((OlBuffer)bufferQueue.Queue.Peek()).MarkSegmentCompleted(channelIndex, true))
                             {
-                                pump.completedBufferCount++;
-
                                 OlBuffer completed = bufferQueue.DequeueBuffer();//Dequeue the input buffer and remove it from the SBufferQueue
                                 completed.InternalState = OpenLayers.DeviceCollection.OlBuffer.BufferState.Completed;
 
@@ -139,8 +137,14 @@ namespace Acquisition {
                                         }
                                     }
                                 }
+                                // Counted once it is handed out, so a flush that waits for this
+                                // count does not abort the worker between dequeue and dispatch.
+                                pump.completedBufferCount++;
                             }
                             processSynchronously = false;
+                            // An AutoResetEvent holds one signal however often it was set, so the
+                            // source buffers still waiting are signalled again.
+                            if(channelQueue.GetCount()>0) dataReady.Set();
                         }//compatible channel has been removed (reset is assumed to be uncompatible)
                     }
                 }

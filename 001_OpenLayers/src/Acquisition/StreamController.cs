@@ -81,8 +81,10 @@ namespace Acquisition
         /// <summary>
         /// PRESTART and START arm the run on the calling thread, before the caller sends its own
         /// request, so the driver's first messages find the buffers ready (output is preloaded).
-        /// FLUSHINPROCESS also runs at once, so the data is in the flush buffer on return. STOP and
-        /// ABORT go to the worker, which calls the subsystem's STOP/ABORT hook and ends the run.
+        /// FLUSHINPROCESS also runs at once, so the data is in the flush buffer on return. ABORT
+        /// ends the run at once too, so the subsystem is configured again when Abort returns (the
+        /// caller may reconfigure straight away, as GetOneBuffer does). STOP goes to the worker,
+        /// which calls the subsystem's STOP hook and ends the run.
         /// </summary>
         internal void PostCommand(int command)
         {
@@ -94,6 +96,9 @@ namespace Acquisition
                     break;
                 case OLDRV_FLUSHINPROCESS:
                     lock (this) FlushInProcess();
+                    break;
+                case OLDRV_ABORT:
+                    EndCommand(command);
                     break;
                 default:
                     lock (mRequests.SyncRoot) mRequests.Enqueue(command);
@@ -190,25 +195,32 @@ namespace Acquisition
                         return;
                     command = (int)mRequests.Dequeue();
                 }
-                if (command != OLDRV_STOP && command != OLDRV_ABORT)
-                    continue;
-                lock (this)
-                {
-                    try
-                    {
-                        if (command == OLDRV_STOP)
-                            mSubsystem.Resume();
-                        else
-                            mSubsystem.Flush();
-                    }
-                    catch (OlException ex)
-                    {
-                        RaiseRunTimeError(ex.ErrorCode);
-                    }
-                    EndRun();
-                }
-                mEvents.BeginOnQueueStopped(new GeneralEventArgs(mSubsystem), ar => mEvents.EndOnQueueStopped(ar), null);
+                if (command == OLDRV_STOP)
+                    EndCommand(command);
             }
+        }
+
+        /// <summary>
+        /// STOP or ABORT: the subsystem's hook, then the end of the run and QueueStopped.
+        /// </summary>
+        private void EndCommand(int command)
+        {
+            lock (this)
+            {
+                try
+                {
+                    if (command == OLDRV_STOP)
+                        mSubsystem.Resume();
+                    else
+                        mSubsystem.Flush();
+                }
+                catch (OlException ex)
+                {
+                    RaiseRunTimeError(ex.ErrorCode);
+                }
+                EndRun();
+            }
+            mEvents.BeginOnQueueStopped(new GeneralEventArgs(mSubsystem), ar => mEvents.EndOnQueueStopped(ar), null);
         }
 
         /// <summary>

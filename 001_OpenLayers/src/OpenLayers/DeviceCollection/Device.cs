@@ -208,6 +208,7 @@ namespace OpenLayers.DeviceCollection
                                         this.m_aCollectionDevices[i].Dispose();
                                     }
                                 }
+                                eDev.Dispose();
                                 eError = ErrorCode.CollectionNameMismatch;
                                 throw new OlException(new OlError(eError));
                             }
@@ -281,6 +282,10 @@ namespace OpenLayers.DeviceCollection
                         // here.
                         eDev.Dispose();
                     }
+                }
+                else
+                {
+                    eDev.Dispose();
                 }
             }
 
@@ -369,6 +374,10 @@ namespace OpenLayers.DeviceCollection
 				}
 				aiss = new AnalogInputSubsystem(this, element);
 			}
+			catch(Base.OlException ex)
+			{
+				throw new OlException(new OlError((ErrorCode) ex.ErrorCode));
+			}
 			catch(Exception ex)
 			{
                 throw ex;
@@ -395,6 +404,10 @@ namespace OpenLayers.DeviceCollection
 					throw new OlException(new OlError(eError));
 				}
 				aoss = new AnalogOutputSubsystem(this, element);
+			}
+			catch(Base.OlException ex)
+			{
+				throw new OlException(new OlError((ErrorCode) ex.ErrorCode));
 			}
 			catch(Exception ex)
 			{

@@ -81,6 +81,13 @@ namespace OpenLayers.DeviceCollection
 		/// </summary>
 		public void PreStart()
 		{
+			// As in the subsystems' own Start, each buffer pump is made ready before any board is armed.
+			foreach (SubsystemBase subsystem in m_subsystems)
+			{
+				subsystem.subsystemForwarder.ResetIoCompletion();
+				subsystem.subsystemForwarder.ClearChannelFlags();
+				subsystem.subsystemForwarder.StartWorkers();
+			}
 			try
 			{
 				foreach (int i in DeviceOrder())
