@@ -11,8 +11,10 @@ using ST = OpenLayers.Base.SubsystemType;
 using TU = OpenLayers.Base.TemperatureUnit;
 using SG = OpenLayers.Base.StrainGageBridgeConfiguration;
 
-// The library's single-call jobs on the boards of boards.board (stubs/Board stand-in, one per process: the assembly's tests
-// run one at a time). The stand-in lists what its boards were last told to output in the outputs file.
+// The library's single-call jobs on the boards of boards.board (stubs/Board stand-in, one data file per process: the
+// classes that use it share the "board" collection, so they run one at a time). The stand-in lists what its boards were
+// last told to output in the outputs file.
+[Collection("board")]
 public class DeviceTests
 {
     static readonly string Dir = Path.GetDirectoryName(typeof(DeviceTests).Assembly.Location), Outputs = Path.Combine(Dir, "outputs.txt");
