@@ -5,4 +5,4 @@ cd "$(dirname "$0")"
 dotnet build OpenLayers.sln -nologo -v q
 stubs/Controls/install.sh
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-MONO_IOMAP=all mono "$runner" tests/*/bin/Debug/net48/*.Tests.dll -noshadow
+MONO_IOMAP=all timeout 900 mono "$runner" tests/*/bin/Debug/net48/*.Tests.dll -noshadow

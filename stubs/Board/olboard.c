@@ -649,15 +649,6 @@ EXPORT BOOL GetOverlappedResult(void *h, unsigned char *ovl, uint32_t *bytes, BO
     }
 }
 
-EXPORT BOOL ReadFile(void *h, void *buf, int n, int *got, void *ovl)
-{
-    (void)h; (void)buf; (void)n; (void)ovl;
-    enter();
-    if (got) *got = 0;
-    errno = E_FUNC;   /* streaming reads come with the next part */
-    return 0;
-}
-
 /* ---- board library, reached through LoadLibrary/GetProcAddress ---- */
 static int32_t lib_board_name(uint32_t type, const char *name, const char **model, uint32_t **counts)
 {

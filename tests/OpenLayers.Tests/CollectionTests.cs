@@ -169,6 +169,15 @@ public class CollectionTests
                 Assert.True(io.WaitOne(Wait), "IOComplete");
                 Assert.Equal(wave.Where((v, k) => k % 2 == 0).Select(Code16), Played(stream, "Unit A", 1));
                 Assert.Equal(wave.Where((v, k) => k % 2 == 1).Select(Code16), Played(stream, "Unit B", 0));
+
+                // The buffer refilled and queued again plays its new samples.
+                io.Reset();
+                File.WriteAllText(stream, "");
+                b.PutDataAsVolts(wave.Reverse().ToArray());
+                ao.BufferQueue.QueueBuffer(b);
+                ao.Start();
+                Assert.True(io.WaitOne(Wait), "IOComplete");
+                Assert.Equal(wave.Reverse().Where((v, k) => k % 2 == 0).Select(Code16), Played(stream, "Unit A", 1));
             }
         }
         finally

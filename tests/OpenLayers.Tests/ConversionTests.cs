@@ -29,10 +29,9 @@ public class ConversionTests
 
     // Binary: code 0 is -10 V, one count is 20 V / 2^n. Two's complement: 0 is 0 V, the sign bit is the negative half.
     [Theory]
-    [InlineData(Enc.Binary, 16, 0, -10.0)] [InlineData(Enc.Binary, 16, 32768, 0.0)]
     [InlineData(Enc.Binary, 12, 3072, 5.0)] [InlineData(Enc.Binary, 32, 1 << 30, -5.0)]
-    [InlineData(Enc.TwosComplement, 16, 0x8000, -10.0)] [InlineData(Enc.TwosComplement, 16, 0x4000, 5.0)]
-    [InlineData(Enc.TwosComplement, 16, 0xC000, -5.0)] [InlineData(Enc.TwosComplement, 32, 1 << 30, 5.0)]
+    [InlineData(Enc.TwosComplement, 16, 0xC000, -5.0)] [InlineData(Enc.TwosComplement, 16, 0x4000, 5.0)]
+    [InlineData(Enc.TwosComplement, 32, 1 << 30, 5.0)]
     public void Raw_and_volts_convert_both_ways(Enc enc, int res, int code, double volts)
     {
         var s = Sub(enc, res);

@@ -40,6 +40,12 @@ public class MPTests
         var cmds = new[] { new OLECMD { cmdID = id, cmdf = 0xFF } };
         Assert.Equal(hr, ((IOleCommandTarget)mp).QueryStatus(ref group, 1, cmds, IntPtr.Zero));
         Assert.Equal(flags, cmds[0].cmdf);
+    }
+
+    [Fact]
+    public void QueryStatus_refuses_a_null_array()
+    {
+        var group = Group(true);
         Assert.Throws<ArgumentNullException>(() => ((IOleCommandTarget)mp).QueryStatus(ref group, 0, null, IntPtr.Zero));
     }
 

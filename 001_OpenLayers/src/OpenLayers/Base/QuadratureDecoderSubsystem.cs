@@ -400,8 +400,7 @@ namespace OpenLayers.Base
 
         internal void RegisterConfigFlag()
         {
-            // The flag is tied to Register89 through a ref, so mConfigurationChanged follows
-            // writes to that register while the store exists.
+            // mConfigurationChanged takes Register89's value as it is when the flag is registered.
             driverHandle.ReadIndexFlag(RegisterAddress.Register89, ref mConfigurationChanged);
         }
 

@@ -654,7 +654,7 @@ namespace OpenLayers.Base
 			}
 			if(retCode == ErrorCode.NoError)
 			{
-				deviceConfig.ssType = this.SubsystemType; // Value of acquisition subsystem
+				deviceConfig.ssType = mSubsystemType; // Value of acquisition subsystem
 				deviceConfig.ssElement = mElement; //Subsystem element
 				deviceConfig.ssState = state; //Subsystem state
 				deviceConfig.ssErrStatus = 0; //ERROR_INFO
@@ -1236,7 +1236,7 @@ namespace OpenLayers.Base
 			bOut = driverHandle.TryReadBool((uint) mDevice.BoardSerial, this.SubsystemType,
 											mElement, ChannelIndex.Channel23, out this.mSetLastValueSupported);
 
-			// Getting if DI can interrupt on change
+			// Getting if the subsystem can interrupt (DI on change, CT on its events)
 			bOut = driverHandle.TryReadBool((uint) mDevice.BoardSerial, this.SubsystemType,
 											mElement, ChannelIndex.Channel24, out this.supportsInterruptOnChange);
 			

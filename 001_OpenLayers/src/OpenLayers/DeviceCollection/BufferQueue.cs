@@ -250,7 +250,6 @@ namespace OpenLayers.DeviceCollection
 		/// <param name="inBuffer">Parent buffer whose child buffers are allocated and queued.</param>
 		internal void AllocateAndQueue(OlBuffer inBuffer)
 		{
-			bool bReallocationNeeded = false;
 			// Set and (re)allocate buffer for each subsystem in list
 			// add buffers for subsystems that need it
 			for (int index = 0; (long)index < mDevSubsystem.Device.NumberOfDevices; index++)
@@ -279,13 +278,6 @@ namespace OpenLayers.DeviceCollection
 							// A new child is created only for an empty slot. Existing children are
 							// reused, and only resized in the next step.
 							inBuffer.buffers[index] = new OpenLayers.Base.OlBuffer((int)childBufferSize, currSubsystem);
-							if (mDevSubsystem.SubsystemType == SubsystemType.AnalogOutput)
-							{
-								// On analog output, any new or resized child means the channel
-								// gain list must be regenerated; the flag is checked after the
-								// loop.
-								bReallocationNeeded = true;
-							}
 						}
 
 						// A reused child is reallocated when it was released or when the channel
@@ -293,10 +285,6 @@ namespace OpenLayers.DeviceCollection
 						if (inBuffer.buffers[index].State == OpenLayers.Base.OlBuffer.BufferState.Released || inBuffer.buffers[index].BufferSizeInSamples != childBufferSize)
 						{
 							bool bChanged = inBuffer.buffers[index].Reallocate(childBufferSize);
-							if (mDevSubsystem.SubsystemType == SubsystemType.AnalogOutput)
-							{
-								bReallocationNeeded = true;
-							}
 						}
 
 						// set the tags
@@ -312,7 +300,9 @@ namespace OpenLayers.DeviceCollection
 					throw new OlException(new OlError((ErrorCode)olEx.ErrorCode), mDevSubsystem);
 				}
 			}
-			if (bReallocationNeeded)
+			// Output samples are written to the parent buffer, so every queue copies them to the
+			// boards' buffers.
+			if (mDevSubsystem.SubsystemType == SubsystemType.AnalogOutput)
 			{
 				inBuffer.DeinterleaveToChannels();
 			}
