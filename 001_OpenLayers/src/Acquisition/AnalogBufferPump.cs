@@ -404,11 +404,7 @@ namespace Acquisition
 			// records it as finished. Each path uses its own flag set.
 			if(MarkChannelHalted(index))
 			{
-				// The boards raise their buffer-done events on the pool as well, so the ones still in
-				// flight are let through before the sequence numbers are read.
-				foreach (OpenLayers.Base.AnalogSubsystem sub in Subsystem.mDevSubsystems)
-					while (sub.QueuedBufferDones > 0)
-						Thread.Sleep(1);
+				WaitForBufferDones();
 
 				// The smallest expected sequence number across all channels is the most that every
 				// channel has delivered so far.
@@ -444,12 +440,25 @@ namespace Acquisition
 			}
 		}
 
+		/// <summary>
+		/// The boards raise their buffer-done events on the pool as well, so the ones still in
+		/// flight are let through before the sequence numbers are read.
+		/// </summary>
+		private void WaitForBufferDones()
+		{
+			foreach (OpenLayers.Base.AnalogSubsystem sub in Subsystem.mDevSubsystems)
+				while (sub.QueuedBufferDones > 0)
+					Thread.Sleep(1);
+		}
+
 		internal void HandleChannelHalted(object sender, OpenLayers.Base.GeneralEventArgs e)
 		{
 			int index = Subsystem.mDevSubsystems.IndexOf(e.Subsystem);
 
 			if(MarkChannelFinished(index))
 			{
+				WaitForBufferDones();
+
 				// Buffers are dispatched up to the furthest channel's sequence number. The workers
 				// are woken and joined first so they can finish with their buffers.
 				int highest = channelSequence[0];
