@@ -77,9 +77,12 @@ public class CollectionTests
             ai.Clock.Frequency = 20000;
             ai.Trigger.TriggerType = TriggerType.TTLPos;
             ai.ReferenceTrigger.TriggerType = ReferenceTriggerType.TTLPos;
-            Assert.Equal(20000, ai.Clock.Frequency);
-            Assert.Equal(TriggerType.TTLPos, ai.Trigger.TriggerType);
-            Assert.Equal(ReferenceTriggerType.TTLPos, ai.ReferenceTrigger.TriggerType);
+            // Every board takes the clock; the master takes the triggers and the other board follows it over the sync bus.
+            var boards = ai.mDevSubsystems.Cast<OpenLayers.Base.AnalogInputSubsystem>().ToArray();
+            Assert.All(boards, b => Assert.Equal(20000, b.Clock.Frequency));
+            Assert.Equal(OpenLayers.Base.TriggerType.TTLPos, boards[1].Trigger.TriggerType);
+            Assert.Equal(OpenLayers.Base.ReferenceTriggerType.SyncBus, boards[0].ReferenceTrigger.TriggerType);
+            Assert.Equal(OpenLayers.Base.ReferenceTriggerType.TTLPos, boards[1].ReferenceTrigger.TriggerType);
             ai.Trigger.TriggerType = TriggerType.Software;
             ai.ReferenceTrigger.TriggerType = ReferenceTriggerType.None;
 
