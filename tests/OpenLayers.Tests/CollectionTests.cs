@@ -106,7 +106,7 @@ public class CollectionTests
 
             // Continuous: each buffer holds both boards' channels interleaved in channel-list order.
             ai.DataFlow = DataFlow.Continuous;
-            ai.Clock.Frequency = 1000;
+            ai.Clock.Frequency = 50;   // a buffer every 0.2 s: Stop comes well before the queue runs empty
             var done = new BlockingCollection<OlBuffer>();
             var stopped = new AutoResetEvent(false);
             ai.BufferDoneEvent += (s, e) => done.Add(e.OlBuffer);

@@ -136,6 +136,7 @@ public class StreamingTests : IDisposable
     public void Stop_and_abort_end_a_run_with_QueueStopped()
     {
         using var ai = Ai(0, 2);
+        ai.Clock.Frequency = 200;   // the second buffer lasts 5 s: Stop comes well before it is full
         ai.Config();
         AutoResetEvent first = new AutoResetEvent(false), stopped = new AutoResetEvent(false);
         ai.BufferDoneEvent += (s, e) => first.Set();
@@ -194,13 +195,13 @@ public class StreamingTests : IDisposable
     public void MoveFromBufferInprocess_copies_the_latest_samples_of_a_running_input()
     {
         using var ai = Ai(0, 1);
-        ai.Clock.Frequency = 1000;
+        ai.Clock.Frequency = 250;   // the buffer lasts 2 s
         ai.Config();
         var flush = new OlBuffer(40, ai);
         Assert.Equal(ErrorCode.NotRunning, Code(() => ai.MoveFromBufferInprocess(flush, 20)));
         ai.BufferQueue.QueueBuffer(new OlBuffer(1000, ai));
         ai.Start();
-        Thread.Sleep(100);
+        Thread.Sleep(200);
         ai.MoveFromBufferInprocess(flush, 20);
         Assert.Equal(20, flush.ValidSamples);
         Assert.All(flush.GetDataAsVolts(ai.ChannelList[1]), v => Near(Volts(1), v));
