@@ -520,6 +520,7 @@ static void advance(Elem *e)
     if (streams_out(e) && !e->ended && floor(t * run_freq(e)) >= e->written) {
         e->ended = 1; e->running = 0;               /* every sample taken has been played out */
         queue_msg(e, MSG_IO_COMPLETE, (uint32_t)e->written);
+        e->written = 0;                             /* the next run's preload, written before its START, counts anew */
     }
 }
 /* The message for an element's pended event request, if it has one now. */

@@ -130,6 +130,29 @@ public class CollectionTests
         }
     }
 
+    // Abort, Stop and Dispose in any order end a running collection input without an exception (a board's stop
+    // handler, still running when Dispose comes, must not find the board gone).
+    [Fact]
+    public void A_collection_input_ends_by_Abort_Stop_and_Dispose_in_any_order()
+    {
+        foreach (var end in new Action<AnalogInputSubsystem>[] { a => a.Abort(), a => a.Stop(), a => { } })
+            for (int run = 0; run < 4; run++)
+                using (var d = new Device("Coll"))
+                {
+                    var ai = d.AnalogInputSubsystem(0);
+                    ai.ChannelList.Add(0);
+                    ai.ChannelList.Add(3);
+                    ai.AsynchronousStop = true;
+                    ai.Clock.Frequency = 1000;
+                    for (int i = 0; i < 4; i++) ai.BufferQueue.QueueBuffer(new OlBuffer(200, ai));
+                    ai.Config();
+                    ai.Start();
+                    end(ai);
+                    ai.Dispose();
+                    Thread.Sleep(20);
+                }
+    }
+
     // What the boards played, from the stand-in's OLBOARD_STREAM file: the raw values of one board's channel.
     static int[] Played(string file, string board, int ch) =>
         File.ReadAllLines(file).Select(l => l.Split(' ')).Where(f => f[0] + " " + f[1] == board && f[4] == ch.ToString()).Select(f => int.Parse(f[5])).ToArray();
@@ -162,7 +185,8 @@ public class CollectionTests
                 ao.DataFlow = DataFlow.Continuous;
                 ao.Clock.Frequency = 1000;
                 var io = new ManualResetEvent(false);
-                ao.IOCompleteEvent += (s, e) => io.Set();
+                int last = -1;
+                ao.IOCompleteEvent += (s, e) => { last = e.LastSampleNumber; io.Set(); };
                 var wave = Enumerable.Range(0, 20).Select(k => k * 0.25).ToArray();
                 var b = new OlBuffer(20, ao);
                 b.PutDataAsVolts(wave);
@@ -170,16 +194,18 @@ public class CollectionTests
                 ao.Config();
                 ao.Start();
                 Assert.True(io.WaitOne(Wait), "IOComplete");
+                Assert.Equal(20, last);
                 Assert.Equal(wave.Where((v, k) => k % 2 == 0).Select(Code16), Played(stream, "Unit A", 1));
                 Assert.Equal(wave.Where((v, k) => k % 2 == 1).Select(Code16), Played(stream, "Unit B", 0));
 
-                // The buffer refilled and queued again plays its new samples.
+                // The buffer refilled and queued again plays its new samples, and the run counts only its own.
                 io.Reset();
                 File.WriteAllText(stream, "");
                 b.PutDataAsVolts(wave.Reverse().ToArray());
                 ao.BufferQueue.QueueBuffer(b);
                 ao.Start();
                 Assert.True(io.WaitOne(Wait), "IOComplete");
+                Assert.Equal(20, last);
                 Assert.Equal(wave.Reverse().Where((v, k) => k % 2 == 0).Select(Code16), Played(stream, "Unit A", 1));
             }
         }

@@ -124,6 +124,43 @@ public class DeviceTests
         }
     }
 
+    // The first scan of one buffer, as volts of each channel-list entry.
+    static double[] Scan(AnalogInputSubsystem ai)
+    {
+        ai.Config();
+        var buf = new OlBuffer(ai.ChannelList.Count, ai);
+        var done = new ManualResetEvent(false);
+        QueueDoneHandler h = (s, e) => done.Set();
+        ai.QueueDoneEvent += h;
+        ai.BufferQueue.QueueBuffer(buf);
+        ai.Start();
+        Assert.True(done.WaitOne(5000), "QueueDone");
+        ai.QueueDoneEvent -= h;
+        return Enumerable.Range(0, ai.ChannelList.Count).Select(i => buf.GetDataAsVolts(ai.ChannelList[i])[0]).ToArray();
+    }
+
+    // Each entry keeps its gain when entries are inserted before it or removed: a buffer reads every channel's volts.
+    [Fact]
+    public void Channel_list_entries_keep_their_gains_through_insert_and_remove()
+    {
+        using (var d = Open())
+        using (var ai = d.AnalogInputSubsystem(0))
+        {
+            var l = ai.ChannelList;
+            l.Add(7);
+            l.Add(0).Gain = 2;
+            l.Add(6).Gain = 8;
+            var inserted = l.Insert(1, 2);
+            inserted.Gain = 4;
+            double Read(int ch, double gain) => (-10 + BinaryCode(AiVolts[ch] * gain) * 20 / 65536.0) / gain;
+            Assert.Equal(new[] { Read(7, 1), Read(2, 4), Read(0, 2), Read(6, 8) }, Scan(ai));
+            l.Remove(inserted);
+            Assert.Equal(new[] { Read(7, 1), Read(0, 2), Read(6, 8) }, Scan(ai));
+            l.Insert(0, 1).Gain = 2;
+            Assert.Equal(new[] { Read(1, 2), Read(7, 1), Read(0, 2), Read(6, 8) }, Scan(ai));
+        }
+    }
+
     [Fact]
     public void Single_analog_input_values()
     {
@@ -164,6 +201,9 @@ public class DeviceTests
             Assert.Equal(-40, ai.GetSingleValueAsTemperature(2, SensorWiringConfiguration.TwoWire, 0.001, 0.0002, 1e-7, TU.Fahrenheit), 5);
             Assert.Equal((1200, 0.004), (ai.GetSingleValueAsResistance(2), Math.Round(ai.GetSingleValueAsCurrent(3), 5)));
             Assert.Equal(new[] { 22.0, 22.5, 23, 23.5 }, ai.GetSingleCjcValuesAsTemperature(TU.Celsius));
+            // Every multi-sensor channel set to current: all of them read at once.
+            foreach (var ch in Enumerable.Range(0, 4).Select(c => ai.SupportedChannels[c])) ch.MultiSensorType = IOType.Current;
+            Assert.Equal(new[] { 0, 0, 0, 0.004 }, SingleValue(ai).GetSingleValuesAsCurrent().Select(v => Math.Round(v, 5)));
         }
     }
 

@@ -132,6 +132,37 @@ public class StreamingTests : IDisposable
         Assert.Equal(ErrorCode.SubsystemIncompatible, Code(() => ai.BufferQueue.QueueBuffer(other)));
     }
 
+    // Buffers that do not hold whole scans: each starts in the channel list where the one before ended, and every
+    // entry gets all of its own samples and no others.
+    [Fact]
+    public void Buffers_of_partial_scans_hand_each_entry_its_own_samples()
+    {
+        using var ai = Ai(0, 3, 2);
+        ai.Clock.Frequency = 1500;
+        ai.Config();
+        var bufs = new[] { 240, 241, 239, 240 }.Select(n => new OlBuffer(n, ai)).ToArray();
+        var queueDone = Signal();
+        ai.QueueDoneEvent += (s, e) => queueDone.Set();
+        foreach (var b in bufs) ai.BufferQueue.QueueBuffer(b);
+        ai.Start();
+        Expect(queueDone, "QueueDone");
+        int first = 0;   // the list entry of the buffer's first sample
+        foreach (var b in bufs)
+        {
+            for (int k = 0; k < 3; k++)
+            {
+                var entry = ai.ChannelList[k];
+                var v = b.GetDataAsVolts(entry);
+                Assert.Equal(Enumerable.Range(first, b.ValidSamples).Count(j => j % 3 == k), v.Length);
+                Assert.All(v, x => Near(Volts(entry.PhysicalChannelNumber), x));
+                var raw = b.GetDataAsRawUInt16(entry);
+                Assert.Equal(v.Length, raw.Length);
+                Assert.Equal(raw.SelectMany(BitConverter.GetBytes), b.GetDataAsRawByte(entry));
+            }
+            first = (first + b.ValidSamples) % 3;
+        }
+    }
+
     [Fact]
     public void Stop_and_abort_end_a_run_with_QueueStopped()
     {

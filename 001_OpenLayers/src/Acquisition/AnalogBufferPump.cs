@@ -442,13 +442,17 @@ namespace Acquisition
 
 		/// <summary>
 		/// The boards raise their buffer-done events on the pool as well, so the ones still in
-		/// flight are let through before the sequence numbers are read.
+		/// flight are let through before the sequence numbers are read. A board disposed meanwhile
+		/// has no streaming engine left to wait for.
 		/// </summary>
 		private void WaitForBufferDones()
 		{
 			foreach (OpenLayers.Base.AnalogSubsystem sub in Subsystem.mDevSubsystems)
-				while (sub.QueuedBufferDones > 0)
+			{
+				StreamController controller;
+				while ((controller = sub.streamController) != null && controller.asyncCookies.Count > 0)
 					Thread.Sleep(1);
+			}
 		}
 
 		internal void HandleChannelHalted(object sender, OpenLayers.Base.GeneralEventArgs e)

@@ -2100,9 +2100,8 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     for (int i = 0; i < noOfChannels; i++)
                     {
                         SupportedChannelInfo ChannelInfo = SupportedChannels.GetChannelInfo(i);
-                        // This checks IOType, not MultiSensorType. On multi-sensor devices every
-                        // channel must already be a current channel.
-                        if (ChannelInfo.IOType != IOType.Current)
+                        // On multi-sensor devices every channel must already be a current channel.
+                        if (ChannelInfo.MultiSensorType != IOType.Current)
                         {
                             err.Code = ErrorCode.NotSupported;
                             throw new OlException(err);

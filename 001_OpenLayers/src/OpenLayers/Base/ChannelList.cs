@@ -394,12 +394,13 @@ namespace OpenLayers.Base
 			clearEntry((uint)k);
 
 			// Entries above k move down by one, and the old last slot is cleared so no stale copy
-			// remains beyond the new size. The gains array is not shifted here.
+			// remains beyond the new size. The gains move with their entries.
 			if(k < (currentlistsize-1))
 			{
 				for(int j = k; j < (currentlistsize-1); j++)
 				{
 					vChannelList[j] = vChannelList[j+1];
+					gains[j] = gains[j+1];
 				}
 				clearEntry((uint)(currentlistsize-1));
 			}
@@ -504,6 +505,7 @@ namespace OpenLayers.Base
 			for(int k = currentlistsize; k > index && insert!=false; k--) 
 			{
 				vChannelList[k] = vChannelList[k-1];
+				gains[k] = gains[k-1];
 			}
 
 			vChannelList[index].usChannelNumber = channel;

@@ -537,7 +537,7 @@ namespace OpenLayers.Base
             //check extra samples if any
             for (int i = 0; i < partialSamples; i++)
             {
-                if (channelList.Entries[i].usChannelNumber == lPhysicalChannelNumber)
+                if (channelList.Entries[(listOffset + i) % numChannels].usChannelNumber == lPhysicalChannelNumber)
                 {
                     totalSamples++;
                 }
@@ -714,7 +714,7 @@ namespace OpenLayers.Base
             //check extra samples if any
             for (int i = 0; i < partialSamples; i++)
             {
-                if (channelList.Entries[i].usChannelNumber == lPhysicalChannelNumber)
+                if (channelList.Entries[(listOffset + i) % numChannels].usChannelNumber == lPhysicalChannelNumber)
                 {
                     totalSamples += m_sampleSizeInBytes;
                 }
@@ -740,7 +740,7 @@ namespace OpenLayers.Base
                     {
                         // Index is in bytes here. With 16-bit samples, 4 entries and the channel
                         // at position 2, bytes 4 and 5 of each 8-byte scan are copied.
-                        index = pIndex + (int)refs[i] * m_sampleSizeInBytes - listOffset;
+                        index = pIndex + ((int)refs[i] - listOffset) * m_sampleSizeInBytes;
                         if (index >= 0)
                         {
                             for (int bytesPerSample = 0; bytesPerSample < m_sampleSizeInBytes; bytesPerSample++)
@@ -927,7 +927,7 @@ namespace OpenLayers.Base
             //check extra samples if any
             for (int i = 0; i < partialSamples; i++)
             {
-                if (channelList.Entries[i].usChannelNumber == lPhysicalChannelNumber)
+                if (channelList.Entries[(listOffset + i) % numChannels].usChannelNumber == lPhysicalChannelNumber)
                 {
                     totalSamples++;
                 }
@@ -1013,7 +1013,7 @@ namespace OpenLayers.Base
             //check extra samples if any
             for (int i = 0; i < partialSamples; i++)
             {
-                if (channelList.Entries[i].usChannelNumber == lPhysicalChannelNumber)
+                if (channelList.Entries[(listOffset + i) % numChannels].usChannelNumber == lPhysicalChannelNumber)
                 {
                     totalSamples++;
                 }
@@ -1098,7 +1098,7 @@ namespace OpenLayers.Base
             //check extra samples if any
             for (int i = 0; i < partialSamples; i++)
             {
-                if (channelList.Entries[i].usChannelNumber == lPhysicalChannelNumber)
+                if (channelList.Entries[(listOffset + i) % numChannels].usChannelNumber == lPhysicalChannelNumber)
                 {
                     totalSamples++;
                 }
@@ -1653,7 +1653,7 @@ namespace OpenLayers.Base
             //Check extra samples if any
             for (int i = 0; i < partialSamples; i++)
             {
-                if (channelList.Entries[i].usChannelNumber == lPhysicalChannelNumber)
+                if (channelList.Entries[(listOffset + i) % numChannels].usChannelNumber == lPhysicalChannelNumber)
                 {
                     totalSamples++;
                 }
@@ -1873,7 +1873,7 @@ namespace OpenLayers.Base
             //check extra samples if any
             for (int i = 0; i < partialSamples; i++)
             {
-                if (channelList.Entries[i].usChannelNumber == lPhysicalChannelNumber)
+                if (channelList.Entries[(listOffset + i) % numChannels].usChannelNumber == lPhysicalChannelNumber)
                 {
                     totalSamples++;
                 }
