@@ -80,10 +80,12 @@ typedef struct Elem {
     double t0, frozen;
     /* streaming: the configuration's extension block, the data file's run-time inputs and the run state */
     unsigned char cfgex[72];
-    double ramp[MAXCH], trigger_at, toggle_hz; uint32_t toggle_mask; int has_trigger;
+    double ramp[MAXCH], trig[16], toggle_hz; uint32_t toggle_mask; int ntrig;
     struct { double at; uint32_t msg, data; int sent; } inject[16]; int ninject;
     long long made, taken, written, limit, pretrig, toggles, beats; uint32_t reported; double last_ready;
     uint32_t mq[64][2]; int nmq, ended, pre_sent;
+    long long rec_at[16]; int nrec;   /* multi-record: the trigger sample of each record taken in the run */
+    const unsigned char *wrap_at[8], *write_end; int nwrap, nreuse; long long reuse[16];   /* single wrap: see IO_WRITEBUF */
 } Elem;
 
 typedef struct Board {
@@ -233,7 +235,7 @@ static void load(void)
         else if (!strcmp(key, "rate")) e->rate = strtod(arg, NULL);
         else if (!strcmp(key, "step")) e->step = strtod(arg, NULL);
         else if (!strcmp(key, "ramp") && sscanf(arg, "%i %lf", &i1, &a) == 2 && i1 >= 0 && i1 < MAXCH) e->ramp[i1] = a;
-        else if (!strcmp(key, "trigger")) { e->has_trigger = 1; e->trigger_at = strtod(arg, NULL); }
+        else if (!strcmp(key, "trigger")) { char *s = arg, *t; for (e->ntrig = 0; e->ntrig < 16; e->ntrig++) { double v = strtod(s, &t); if (t == s) break; e->trig[e->ntrig] = v; s = t; } }
         else if (!strcmp(key, "toggle") && sscanf(arg, "%lf %i", &a, &i1) == 2) { e->toggle_hz = a; e->toggle_mask = (uint32_t)i1; }
         else if (!strcmp(key, "message") && e->ninject < 16) {
             char *s = arg; a = strtod(s, &s); unsigned long m = strtoul(s, &s, 0), d = strtoul(s, &s, 0);
@@ -418,7 +420,7 @@ static int take_due(Elem *cancel_for, void **sig)
 
 /* ---- streaming: samples made from the inputs at the configured clock, driver messages for the pended
    event request (DATA_READY 0 with the bytes held or the room, the DT_* codes) ---- */
-enum { MSG_DATA_READY = 0, MSG_PRE_TRIGGER = 4, MSG_EVENT_DONE = 5, MSG_EVENT_DATA = 7, MSG_IO_COMPLETE = 8 };
+enum { MSG_DATA_READY = 0, MSG_PRE_TRIGGER = 4, MSG_EVENT_DONE = 5, MSG_BUFFER_REUSED = 6, MSG_EVENT_DATA = 7, MSG_IO_COMPLETE = 8 };
 static float float_value(Elem *e, int ch);
 static Board *board_of_elem(Elem *e) { for (int i = 0; i < nboards; i++) if (e >= boards[i].els && e < boards[i].els + boards[i].nels) return &boards[i]; return NULL; }
 static int list_len(Elem *e) { int n = cfg16(e, 20); return n > 0 && n <= 256 ? n : 1; }
@@ -460,21 +462,43 @@ static void record_output(Elem *e, const unsigned char *src, long long n, int si
 }
 static void queue_msg(Elem *e, uint32_t msg, uint32_t data) { if (e->nmq < 64) { e->mq[e->nmq][0] = msg; e->mq[e->nmq++][1] = data; } }
 
+/* Multi-record acquisition: a record is the multiscan count of scans (one scan without it). Each trigger of the data
+   file that comes once the last record and the retrigger delay are over takes one record, the trigger delay later,
+   until the records asked for are taken; returns the samples the records hold at clock sample s. */
+static long long record_len(Elem *e) { return (cfg16(e, 72) > 0 ? cfg16(e, 72) : 1) * (long long)list_len(e); }
+static long long records(Elem *e, long long s)
+{
+    int32_t want, delay, retrig; long long n = list_len(e), len = record_len(e), made = 0, free_at = 0;
+    memcpy(&want, e->cfgex + 59, 4); memcpy(&delay, e->cfgex + 63, 4); memcpy(&retrig, e->cfgex + 67, 4);
+    e->nrec = 0;
+    for (int i = 0; i < e->ntrig && e->nrec < want; i++) {
+        long long at = (long long)floor(e->trig[i] * run_freq(e) / n) * n, k = s - (at + delay);   /* the scan it comes in */
+        if (at > s) break;
+        if (at < free_at) continue;
+        e->rec_at[e->nrec++] = at;
+        free_at = at + delay + len > at + retrig ? at + delay + len : at + retrig;
+        made += k < 0 ? 0 : k > len ? len : k;
+    }
+    return made;
+}
+
 /* A run starts (START, or SIMULSTART after PRESTART): the reference trigger, when one is configured,
    sets where the input ends: the scans before the trigger and the post-trigger scan count. */
 static void begin_stream(Elem *e)
 {
     e->made = e->taken = 0; e->reported = 0; e->last_ready = 0; e->limit = e->pretrig = -1;
-    e->toggles = e->beats = 0; e->nmq = 0; e->ended = e->pre_sent = 0;
+    e->toggles = e->beats = 0; e->nmq = 0; e->ended = e->pre_sent = 0; e->nrec = 0;
     for (int i = 0; i < e->ninject; i++) e->inject[i].sent = 0;
-    uint16_t type, src; double level; int32_t post; long long trig = -1; int n = list_len(e);
+    uint16_t type, src; double level; int32_t post, records; long long trig = -1; int n = list_len(e);
     memcpy(&type, e->cfgex + 30, 2); memcpy(&src, e->cfgex + 32, 2); memcpy(&level, e->cfgex + 34, 8); memcpy(&post, e->cfgex + 42, 4);
+    memcpy(&records, e->cfgex + 59, 4);
+    if (streams_in(e) && e->cfgex[58]) { e->limit = records * record_len(e); return; }   /* multi-record: the records end the run */
     if (!streams_in(e) || type == 0 || type == 0x12C) return;
     if (type == 0x4B0 || type == 0x4B1) {          /* threshold: the first scan at or beyond the level */
         int ch = src < MAXCH ? src : 0; double v = e->volts[ch], r = e->ramp[ch], d = type == 0x4B0 ? level - v : v - level;
         if (d <= 0) trig = 0;
         else if ((type == 0x4B0 ? r : -r) > 0) trig = (long long)ceil(d / fabs(r));
-    } else if (e->has_trigger) trig = (long long)floor(e->trigger_at * run_freq(e) / n);
+    } else if (e->ntrig) trig = (long long)floor(e->trig[0] * run_freq(e) / n);
     if (trig < 0) return;
     int flow = cfg16(e, 32);   /* pre-trigger flows end the first part at the trigger; ContinuousPreTrigger stops there */
     e->limit = (trig + (flow == 804 || post < 0 ? 0 : post)) * n;
@@ -508,7 +532,8 @@ static void advance(Elem *e)
     }
     if (streams_in(e)) {
         long long s = (long long)floor(t * run_freq(e)), n = list_len(e);
-        if (e->cfg[18]) {                            /* triggered scan: the multiscan count at each retrigger */
+        if (e->cfgex[58]) s = records(e, s);
+        else if (e->cfg[18]) {                       /* triggered scan: the multiscan count at each retrigger */
             double rf = fixed(e->cfg + 80); int count = cfg16(e, 72) > 0 ? cfg16(e, 72) : 1;
             long long bursts = rf > 0 ? (long long)floor(t * rf) + 1 : 1;
             if (s > bursts * count * n) s = bursts * count * n;
@@ -517,6 +542,8 @@ static void advance(Elem *e)
         if (s > e->made) e->made = s;
         if (e->pretrig >= 0 && !e->pre_sent && e->made >= e->pretrig) { e->pre_sent = 1; queue_msg(e, MSG_PRE_TRIGGER, 0); }
     }
+    for (; e->nreuse && floor(t * run_freq(e)) >= e->reuse[0]; memmove(e->reuse, e->reuse + 1, sizeof e->reuse[0] * --e->nreuse))
+        queue_msg(e, MSG_BUFFER_REUSED, 0);
     if (streams_out(e) && !e->ended && floor(t * run_freq(e)) >= e->written) {
         e->ended = 1; e->running = 0;               /* every sample taken has been played out */
         queue_msg(e, MSG_IO_COMPLETE, (uint32_t)e->written);
@@ -881,12 +908,21 @@ static int element_request(Elem *e, uint32_t code, unsigned char *buf, int size,
     case IO_WRITEBUF: {   /* output samples taken into the FIFO as far as it has room */
         if (!streams_out(e) || !out) return OL_NOT_SUPPORTED;
         int ss = sample_size(e); long long k = outsize / ss;
+        /* Single wrap: a write that does not go on from the last one starts a buffer; one at a start written
+           before gives that buffer again, which is reused when its first sample plays. */
+        if (e->written == 0) e->nwrap = e->nreuse = 0;
+        if (cfg16(e, 30) == 0x3EA && (e->written == 0 || out != e->write_end)) {
+            int seen = 0;
+            for (int i = 0; i < e->nwrap; i++) seen |= e->wrap_at[i] == out;
+            if (seen && e->nreuse < 16) e->reuse[e->nreuse++] = e->written;
+            else if (!seen && e->nwrap < 8) e->wrap_at[e->nwrap++] = out;
+        }
         long long played = e->running ? (long long)floor((now() - e->t0) * run_freq(e)) : 0;
         long long room = fifo_samples(e) - (e->written - (played < e->written ? played : e->written));
         if (k > room) k = room;
         if (k < 0) k = 0;
         record_output(e, out, k, ss);
-        e->written += k; *nret = (int)(k * ss);
+        e->written += k; *nret = (int)(k * ss); e->write_end = out + k * ss;
         e->reported = (uint32_t)((room - k) * ss);
         return OL_OK;
     }
@@ -964,6 +1000,16 @@ static int board_request(Board *b, uint32_t code, unsigned char *buf, int size, 
             return OL_OK;
         }
         case HW_STRAIN_GAGE: return e && flag(e, 36) ? OL_OK : -2;
+        case HW_TIMESTAMPS: {   /* asks from record data[0] for data[4] records: the index reached, the count, the samples */
+            int32_t first, want; if (!e || count < 8) return -2;
+            memcpy(&first, data, 4); memcpy(&want, data + 4, 4);
+            int32_t from = first < e->nrec ? first : e->nrec, k = e->nrec - from;
+            if (k > want) k = want;
+            if (k > (int32_t)(count - 8) / 8) k = (int32_t)(count - 8) / 8;
+            memcpy(buf, &from, 4); memcpy(buf + 4, &k, 4);
+            for (int i = 0; i < k; i++) { uint64_t v = (uint64_t)e->rec_at[from + i]; memcpy(buf + 8 + 8 * i, &v, 8); }
+            return OL_OK;
+        }
         case HW_INPUT_TERMINATION: {
             for (int i = 0; e && i < MAXCH; i++) { Val *v = find_val(e, V_CHBOOL, i, 53); if (v && v->n && v->i[0]) return OL_OK; }
             return -2;

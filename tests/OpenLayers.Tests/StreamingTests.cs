@@ -285,12 +285,16 @@ public class StreamingTests : IDisposable
         var buf = new OlBuffer(100, ao);
         buf.PutDataAsRaw(raw);
         int dones = 0;
-        ManualResetEvent often = Signal(), stopped = Signal();
+        OlBuffer reused = null;
+        ManualResetEvent often = Signal(), stopped = Signal(), again = Signal();
         ao.BufferDoneEvent += (s, e) => { if (Interlocked.Increment(ref dones) == 8) often.Set(); };
+        ao.BufferReusedEvent += (s, e) => { reused = e.OlBuffer; again.Set(); };
         ao.QueueStoppedEvent += (s, e) => stopped.Set();
         ao.BufferQueue.QueueBuffer(buf);
         ao.Start();
         Expect(often, "BufferDone, again and again");
+        Expect(again, "BufferReused");
+        Assert.Same(buf, reused);
         ao.Stop();
         Expect(stopped, "QueueStopped");
         var played = Played();
@@ -395,6 +399,72 @@ public class StreamingTests : IDisposable
         ai.Start();
         Expect(complete, "IOComplete of the threshold trigger");
         Assert.Equal(50, last);
+    }
+
+    // 45 post-trigger scans do not fill the last buffer: it comes back with the samples taken; the one after stays queued.
+    [Fact]
+    public void The_last_buffer_of_a_reference_triggered_run_comes_back_partly_filled()
+    {
+        using var ai = Ai(0, 1);
+        ai.ReferenceTrigger.TriggerType = ReferenceTriggerType.TTLPos;
+        ai.ReferenceTrigger.PostTriggerScanCount = 45;
+        ai.Config();
+        var bufs = Enumerable.Range(0, 5).Select(i => new OlBuffer(50, ai)).ToArray();
+        var done = new List<OlBuffer>();
+        int last = -1;
+        ManualResetEvent complete = Signal(), four = Signal();
+        ai.BufferDoneEvent += (s, e) => { lock (done) { done.Add(e.OlBuffer); if (done.Count == 4) four.Set(); } };
+        ai.IOCompleteEvent += (s, e) => { last = e.LastSampleNumber; complete.Set(); };
+        foreach (var b in bufs) ai.BufferQueue.QueueBuffer(b);
+        ai.Start();
+        Expect(complete, "IOComplete");
+        Expect(four, "BufferDone of the last buffer");
+        // 50 scans before the trigger and 45 after: 190 samples, the last 40 in the fourth buffer.
+        Assert.Equal((int)(Input("Stream Board", "AI 0", "trigger") * ai.Clock.Frequency / 2 + 45) * 2, last);
+        Assert.Equal(bufs.Take(4), done.OrderBy(b => Array.IndexOf(bufs, b)));
+        Assert.Equal(new[] { 50, 50, 50, 40 }, bufs.Take(4).Select(b => b.ValidSamples));
+        for (int k = 0; k < 2; k++)
+        {
+            var v = bufs[3].GetDataAsVolts(ai.ChannelList[k]);
+            Assert.Equal(20, v.Length);
+            Assert.All(v, x => Near(Volts(k), x));
+        }
+        Assert.Equal(1, ai.BufferQueue.QueuedCount);
+    }
+
+    // Each edge of the external trigger takes a record of MultiScanCount scans, the trigger delay later, until
+    // NumRecordsToAcquire are taken; the timestamps are the scans the triggers came in.
+    [Fact]
+    public void Multi_record_acquisition_takes_a_record_at_each_trigger()
+    {
+        using (var wave = dev.AnalogInputSubsystem(1))
+            Assert.Equal(ErrorCode.NotSupported, Code(() => wave.MultiRecordAcquisition.Enabled = true));
+        using var ai = Ai(0, 1);
+        var mr = ai.MultiRecordAcquisition;
+        ai.Trigger.TriggerType = TriggerType.TTLPos;
+        ai.TriggeredScan.MultiScanCount = 4;
+        (mr.Enabled, mr.NumRecordsToAcquire, mr.TriggerDelayInSamples) = (true, 3, 10);
+        ai.Config();
+        int last = -1;
+        ManualResetEvent complete = Signal(), done = Signal();
+        ai.IOCompleteEvent += (s, e) => { last = e.LastSampleNumber; complete.Set(); };
+        ai.BufferDoneEvent += (s, e) => done.Set();
+        var buf = new OlBuffer(24, ai);
+        ai.BufferQueue.QueueBuffer(buf);
+        ai.BufferQueue.QueueBuffer(new OlBuffer(24, ai));   // the run ends with the records, not with the queue
+        ai.Start();
+        Expect(complete, "IOComplete");
+        Expect(done, "BufferDone");
+        Assert.Equal(3 * 4 * 2, last);
+        Assert.Equal(1, ai.BufferQueue.QueuedCount);
+        for (int k = 0; k < 2; k++) Assert.All(buf.GetDataAsVolts(ai.ChannelList[k]), v => Near(Volts(k), v));
+        var edges = Lines.First(l => l.StartsWith("trigger ")).Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+            .Skip(1).Select(t => double.Parse(t, System.Globalization.CultureInfo.InvariantCulture));
+        var at = edges.Take(3).Select(t => (ulong)(Math.Floor(t * ai.Clock.Frequency / 2) * 2)).ToArray();
+        Assert.Equal(at, mr.GetTimeStampsAsSamples(0, 5, out int reached));
+        Assert.Equal(0, reached);
+        Assert.Equal(at.Skip(1).Select(s => s / ai.Clock.Frequency), mr.GetTimeStampsAsSeconds(1, 2, out reached));
+        Assert.Equal(1, reached);
     }
 
     [Fact]

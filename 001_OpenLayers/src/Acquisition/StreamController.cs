@@ -261,6 +261,14 @@ namespace Acquisition
                         mEvents.BeginOnEventDone(new EventDoneEventArgs(data, mSubsystem), ar => mEvents.EndOnEventDone(ar), null);
                     break;
                 case DT_IO_COMPLETE:
+                    // The input samples the driver still holds go into the in-process buffer,
+                    // which comes back partly filled.
+                    if (!mOutput && NextBuffer() != null)
+                    {
+                        int moved = Transfer(mCurrent, mCurrent.BufferSizeInBytes - mFillBytes);
+                        if (mCurrent != null && mFillBytes + moved > 0)
+                            CompleteBuffer(mFillBytes + moved, false);
+                    }
                     EndRun();
                     mEvents.BeginOnIOComplete(new IOCompleteEventArgs((int)data, mSubsystem), ar => mEvents.EndOnIOComplete(ar), null);
                     break;
@@ -371,7 +379,7 @@ namespace Acquisition
 
         /// <summary>
         /// Moves up to count bytes. An input buffer is read whole, once the driver holds enough
-        /// for it; output is written as far as the driver takes it.
+        /// for it (or in part at IO complete); output is written as far as the driver takes it.
         /// </summary>
         private void MoveData(uint count)
         {

@@ -2530,6 +2530,17 @@ using static OpenLayers.ZenreLia.DtIoctl;
             }
 
             /// <summary>
+            /// Gets the multi-record acquisition settings of this subsystem.
+            /// </summary>
+            public MultiRecordAcquisition MultiRecordAcquisition
+            {
+                get
+                {
+                    return mMultiRecordAcquistion;
+                }
+            }
+
+            /// <summary>
             /// Gets whether the subsystem supports multi record acquisition.
             /// </summary>
             public bool SupportsMultiRecordAcquisition

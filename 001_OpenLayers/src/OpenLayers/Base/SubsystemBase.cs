@@ -973,6 +973,12 @@ namespace OpenLayers.Base
 			add { eventHub.BufferDone += value; }
 			remove { eventHub.BufferDone -= value; }
 		}
+
+		public event BufferReusedHandler BufferReusedEvent
+		{
+			add { eventHub.BufferReused += value; }
+			remove { eventHub.BufferReused -= value; }
+		}
 #endregion
         
 		public virtual SubsystemType SubsystemType
