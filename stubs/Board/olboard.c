@@ -489,10 +489,10 @@ static void begin_stream(Elem *e)
     e->made = e->taken = 0; e->reported = 0; e->last_ready = 0; e->limit = e->pretrig = -1;
     e->toggles = e->beats = 0; e->nmq = 0; e->ended = e->pre_sent = 0; e->nrec = 0;
     for (int i = 0; i < e->ninject; i++) e->inject[i].sent = 0;
-    uint16_t type, src; double level; int32_t post, records; long long trig = -1; int n = list_len(e);
+    uint16_t type, src; double level; int32_t post, want; long long trig = -1; int n = list_len(e);
     memcpy(&type, e->cfgex + 30, 2); memcpy(&src, e->cfgex + 32, 2); memcpy(&level, e->cfgex + 34, 8); memcpy(&post, e->cfgex + 42, 4);
-    memcpy(&records, e->cfgex + 59, 4);
-    if (streams_in(e) && e->cfgex[58]) { e->limit = records * record_len(e); return; }   /* multi-record: the records end the run */
+    memcpy(&want, e->cfgex + 59, 4);
+    if (streams_in(e) && e->cfgex[58]) { e->limit = want * record_len(e); return; }   /* multi-record: the records end the run */
     if (!streams_in(e) || type == 0 || type == 0x12C) return;
     if (type == 0x4B0 || type == 0x4B1) {          /* threshold: the first scan at or beyond the level */
         int ch = src < MAXCH ? src : 0; double v = e->volts[ch], r = e->ramp[ch], d = type == 0x4B0 ? level - v : v - level;
