@@ -18,9 +18,9 @@ namespace Acquisition
             // only the 8 exponent bits.
             int exponent = bits >> 23 & 0xFF;
             int mantissa = bits & 0x7FFFFF;
-            // Starts at 1.0 because the leading 1 of the mantissa is implicit and is added here
-            // whatever the exponent is.
-            double fraction = 1.0;
+            // Starts at 1.0 because the leading 1 of the mantissa is implicit, except when the
+            // exponent field is 0 (zero and subnormal values), where it starts at 0.0.
+            double fraction = exponent == 0 ? 0.0 : 1.0;
             int position = 1;
             // Mantissa bit 22 is worth 1/2, bit 21 is worth 1/4, and so on down to bit 0, which is
             // worth 2^-23. Position counts up as the bit index counts down.
@@ -33,7 +33,7 @@ namespace Acquisition
                 position++;
             }
             // Math.Pow(-1, sign) is 1 when sign is 0 and -1 when sign is 1.
-            return Math.Pow(-1.0, sign) * fraction * Math.Pow(2.0, exponent - 127);
+            return Math.Pow(-1.0, sign) * fraction * Math.Pow(2.0, exponent == 0 ? -126 : exponent - 127);
         }
 
         /// <summary>
