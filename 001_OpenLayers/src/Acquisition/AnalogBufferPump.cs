@@ -257,9 +257,10 @@ namespace Acquisition
 		{
 			OlBuffer newBuff;
 
-			// In synchronous mode completedBufferCount is not incremented here, so the loop only
-			// ends when something else raises the count to targetCount.
-			while(completedBufferCount < targetCount)
+			// In synchronous mode completedBufferCount is not incremented here, so the loop counts
+			// the buffers it hands to the dispatcher queue instead.
+			int issued = completedBufferCount;
+			while(issued < targetCount)
 			{
 				newBuff = Subsystem.BufferQueue.DequeueBuffer();
 				newBuff.channelListOffset = 0;
@@ -277,6 +278,7 @@ namespace Acquisition
 					completedBufferCount++;
 					DispatchBuffer(newBuff);
 				}
+				issued++;
 			}
 
 			// Every channel's expected sequence number is brought level with the number of buffers
