@@ -6,10 +6,10 @@ namespace Acquisition
     partial class BoardLibrary
     {
         /// <summary>
-        /// Static, so every instance shares one handle: constructing a second instance overwrites
-        /// it, and disposing any instance frees whatever library was loaded last.
+        /// Per instance, so each instance holds its own reference to the loaded library and
+        /// disposing one releases only that reference.
         /// </summary>
-        private static IntPtr libraryHandle;
+        private IntPtr libraryHandle;
         private GetBoardNameProc getBoardName;
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
