@@ -68,7 +68,7 @@ namespace Acquisition
 
         #region External DLL Functions
 
-        [DllImport("setupapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
+        [DllImport("setupapi.dll", CharSet = CharSet.Ansi, SetLastError = true)]
         public static extern Boolean SetupDiClassNameFromGuidA(
             ref Guid lpClassGuid,
             StringBuilder lpszClassName,
@@ -198,7 +198,7 @@ namespace Acquisition
         /// a 32-bit process, 32 in a 64-bit one.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        public class DeviceInfoData
+        public struct DeviceInfoData
         {
             public int Size;
             public Guid ClassGuid;
