@@ -43,6 +43,10 @@ namespace Acquisition
                 {
                     result = Marshal.GetLastWin32Error();
                 }
+                else
+                {
+                    result = 0;
+                }
             }
             catch (Exception)
             {
