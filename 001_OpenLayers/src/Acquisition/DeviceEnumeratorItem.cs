@@ -261,7 +261,7 @@ namespace Acquisition
         {
             uint type; // not interesting for string queries
 
-            int status = 0;
+            int status = sizeof(long);
 
             // Check if handle is available
             if (_hInterfaceRegKey.Equals(IntPtr.Zero))
@@ -274,10 +274,7 @@ namespace Acquisition
 
             int result = 0;
 
-            while (RegistryApi.RegQueryValueEx(_hInterfaceRegKey, value, 0, out type, ref intValue, ref status) == MoreDataError)
-            {
-                ;
-            }
+            result = RegistryApi.RegQueryValueEx(_hInterfaceRegKey, value, 0, out type, ref intValue, ref status);
 
             return result;
         }
