@@ -206,9 +206,12 @@ namespace Acquisition
             int mul = System.IntPtr.Size == 8 ? 2 : 1;
             this.indexTable = Marshal.ReadIntPtr(tableLayoutBuffer, 5 * 4 * mul);
             this.sampleValuesPointer = Marshal.ReadIntPtr(tableLayoutBuffer, 6 * 4 * mul);
-            // Seven doubles are copied now, so GetSampleValue reads this copy and not native
-            // memory.
-            Marshal.Copy(this.sampleValuesPointer, this.sampleValues, 0, DriverSession.MAX_FILTERS);
+            // Seven doubles are copied now when the slot is set, so GetSampleValue reads this copy
+            // and not native memory.
+            if (this.sampleValuesPointer != IntPtr.Zero)
+            {
+                Marshal.Copy(this.sampleValuesPointer, this.sampleValues, 0, DriverSession.MAX_FILTERS);
+            }
             this.primaryValues = Marshal.ReadIntPtr(tableLayoutBuffer, 0);
 
             // Slots 1 and 2 hold pointers to pointers, so each is read twice; a zero outer
