@@ -496,7 +496,7 @@ namespace OpenLayers.Base
             if ( mSupportedEdges.Count != 0 &&
                 !mSupportedEdges.Contains( mStopEdge ) )
             {
-                mStopEdge = (EdgeSelect)mSupportedEdges[ 1 ];
+                mStopEdge = (EdgeSelect)mSupportedEdges[ mSupportedEdges.Count > 1 ? 1 : 0 ];
             }
             deviceConfig.usStopEdge = (ushort)mStopEdge;
 
