@@ -176,6 +176,8 @@ namespace OpenLayers.Base
 
 			try
 			{
+			try
+			{
                 // The session name always ends in "_0"; the element is selected by the mElement
                 // argument to LoadTableLayout, not by this name.
                 driverHandle = new DriverSession(mDevice.DriverName + "_0");
@@ -236,6 +238,20 @@ namespace OpenLayers.Base
 			else
 			{
 				mBufferQueue = null;
+			}
+
+			}
+			catch
+			{
+				if (streamController != null)
+					streamController.Dispose();
+				if (driverHandle != null)
+					driverHandle.Dispose();
+				NativeDriver.CloseFile(mDeviceHandle);
+				mDeviceHandle = IntPtr.Zero;
+				disposed = true;
+				GC.SuppressFinalize(this);
+				throw;
 			}
 
 			// Registration with the device comes after every step that can throw, so a constructor
