@@ -996,8 +996,8 @@ namespace OpenLayers.Base
 					}
 				}
 				// Any exception in this block is swallowed, so later defaults are skipped once an
-				// earlier step throws. For example, the ThermocoupleType setter throws on hardware
-				// without thermocouple support, leaving the RTD and thermistor fields at zero.
+				// earlier step throws. The thermocouple default is applied only on hardware with
+				// thermocouple support, so the RTD and thermistor defaults are still set.
 				try
 				{
 					if (analogInputSubsystem.SupportsInternalExcitationCurrentSrc)
@@ -1009,7 +1009,10 @@ namespace OpenLayers.Base
 							this.excitationCurrentValue = analogInputSubsystem.SupportedExcitationCurrentValues[0];
 						}
 					}
-					this.ThermocoupleType = ThermocoupleType.J;
+					if (analogInputSubsystem.SupportsThermocouple)
+					{
+						this.ThermocoupleType = ThermocoupleType.J;
+					}
 					RtdCoefficients coefficients = RtdTable.FindCoefficients(OpenLayers.Base.RTDType.Pt3850);
 					// The fields are written directly instead of through the RTDType setter, so
 					// rtdConfigChanged is not set during initialization.
