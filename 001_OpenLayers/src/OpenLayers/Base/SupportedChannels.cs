@@ -93,10 +93,13 @@ namespace OpenLayers.Base
                                 // The driver value is converted by its text form, so it must match
                                 // a ThermocoupleType member name; otherwise the throw skips the
                                 // RTD and thermistor settings for this channel as well.
-                                m_SupportedChannels[thermocoupleChannel].ThermocoupleType = 
-                                    (ThermocoupleType)thermocoupleTypeConverter.
-                                    ConvertFromString(temperatureSensorConfigInfo.ThermTypes[
-                                        thermocoupleChannel].ToString());
+                                if (subsystem.SupportsThermocouple)
+                                {
+                                    m_SupportedChannels[thermocoupleChannel].ThermocoupleType = 
+                                        (ThermocoupleType)thermocoupleTypeConverter.
+                                        ConvertFromString(temperatureSensorConfigInfo.ThermTypes[
+                                            thermocoupleChannel].ToString());
+                                }
 
                                 // The RTD and thermistor blocks depend on the channel's IOType, so
                                 // only one of them applies to a given channel; the A, B and C
@@ -107,7 +110,7 @@ namespace OpenLayers.Base
                                 {
                                     //convert the base type
                                     m_SupportedChannels[thermocoupleChannel].
-                                        RTDType = (RTDType)thermocoupleTypeConverter.
+                                        RTDType = (RTDType)new EnumConverter(typeof(RTDType)).
                                         ConvertFromString(temperatureSensorConfigInfo.
                                         sensorConfigEntryList[thermocoupleChannel].rtdType.
                                         ToString());
