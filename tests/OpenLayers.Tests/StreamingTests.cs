@@ -220,6 +220,11 @@ public class StreamingTests : IDisposable
         ai.Clock.Frequency = 1;
         Assert.Throws<Exception>(() => ai.GetOneBuffer(ai.SupportedChannels[3], 50, 200));
         Assert.Equal(SubsystemBase.States.Initialized, ai.State);
+        // A driver error while it waits ends the wait with that error.
+        using var fault = DeviceMgr.Get().GetDevice("Fault Board");
+        using var fai = fault.AnalogInputSubsystem(0);
+        fai.Clock.Frequency = 100;
+        Assert.Equal(ErrorCode.FifoOverflow, Code(() => fai.GetOneBuffer(fai.SupportedChannels[0], 1000, Wait)));
     }
 
     [Fact]

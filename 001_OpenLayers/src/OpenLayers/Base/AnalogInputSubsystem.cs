@@ -61,6 +61,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
             /// GetOneBuffer.
             /// </summary>
             private AutoResetEvent mAutoResetEvent = new AutoResetEvent(false);
+            private OlException mOverlappedError;
 
             #endregion Member Variables
 
@@ -3068,6 +3069,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     this.ChannelList.Add(channelListEntry);
 
                     // config, start, wait, and stop.
+                    mOverlappedError = null;
                     this.Config();
                     this.Start();
 
@@ -3080,6 +3082,18 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     {
                         this.Abort();
                         throw new System.Exception(StringTable.ReadString(1435));
+                    }
+                    OlException overlappedError = mOverlappedError;
+                    if (overlappedError != null)
+                    {
+                        try
+                        {
+                            this.Abort();
+                        }
+                        catch (OlException)
+                        {
+                        }
+                        throw overlappedError;
                     }
                 }
                 catch (System.Exception)
@@ -3168,9 +3182,9 @@ using static OpenLayers.ZenreLia.DtIoctl;
             /// <param name="olGeneralEventArgs">The basic event argument with no data.</param>
             private void OnGeneralFailure(object sender, GeneralEventArgs olGeneralEventArgs)
             {
-                // Thrown from the driver event path, so it surfaces on the thread that raises the
-                // event, not in GetOneBuffer.
-                throw new OlException(new OlError(ErrorCode.GeneralFailure), this);
+                // Recorded and the waiting GetOneBuffer call released, which then raises it.
+                mOverlappedError = new OlException(new OlError(ErrorCode.GeneralFailure), this);
+                mAutoResetEvent.Set();
             }
 
             /// <summary>
@@ -3182,7 +3196,8 @@ using static OpenLayers.ZenreLia.DtIoctl;
             private void OnDriverRunTimeError(object sender, DriverRunTimeErrorEventArgs olDriverRunTimeErrorEventArgs)
             {
                 // Get the error code from the event handler
-                throw new OlException(new OlError(olDriverRunTimeErrorEventArgs.ErrorCode), this);
+                mOverlappedError = new OlException(new OlError(olDriverRunTimeErrorEventArgs.ErrorCode), this);
+                mAutoResetEvent.Set();
             }
 
             /// <summary>

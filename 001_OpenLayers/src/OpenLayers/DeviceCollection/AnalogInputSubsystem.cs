@@ -306,6 +306,7 @@ namespace OpenLayers.DeviceCollection {
 
 		private OlBuffer mOlBuffTemp;
 		private AutoResetEvent mFirstBufferCompleted = new AutoResetEvent(false);
+		private OlException mOverlappedError;
 
 		/// <summary>
 		/// Initialize the ChannelList object of each of the subdevices so that they are
@@ -370,6 +371,7 @@ namespace OpenLayers.DeviceCollection {
 				} else {
 					int i = this.ChannelList.Add ( entry );
 				}
+				mOverlappedError = null;
 				this.Config();
 				this.Start();
 				// This blocks until BufferDoneHandler_OverlappedAD signals the first completed
@@ -379,6 +381,13 @@ namespace OpenLayers.DeviceCollection {
 				if ( !success ) {
 					this.Abort();
 					throw new Exception ( "The operation timed-out. This is usually caused by the complete lack of triggers." );
+				}
+				OlException overlappedError = mOverlappedError;
+				if ( overlappedError != null ) {
+					try {
+						this.Abort();
+					} catch ( OlException ) { }
+					throw overlappedError;
 				}
 			} catch ( Exception e ) {
 				if ( !syncBufDone ) SynchronousBufferDone = false;
@@ -429,15 +438,17 @@ namespace OpenLayers.DeviceCollection {
 		private void QueueDoneHandler_OverlappedAD ( object sender, GeneralEventArgs e ) {}
 
 		/// <summary>
-		/// These handlers run only while GetOneBuffer is waiting. A driver failure is raised as an
-		/// exception from the event callback.
+		/// These handlers run only while GetOneBuffer is waiting. A driver failure is recorded and
+		/// the waiting GetOneBuffer call is released, which then raises it as an exception.
 		/// </summary>
 		private void GeneralFailureEvent_OverlappedAD ( object sender, GeneralEventArgs e ) {
-			throw new OlException ( new OlError ( ErrorCode.GeneralFailure ), this );
+			mOverlappedError = new OlException ( new OlError ( ErrorCode.GeneralFailure ), this );
+			mFirstBufferCompleted.Set();
 		}
 
 		private void DriverRunTimeErrorEvent_OverlappedAD( object sender, DriverRunTimeErrorEventArgs e ) {
-			throw new OlException ( new OlError ( e.ErrorCode ), this );
+			mOverlappedError = new OlException ( new OlError ( e.ErrorCode ), this );
+			mFirstBufferCompleted.Set();
 		}
 
 		private void BufferDoneHandler_OverlappedAD ( object sender, BufferDoneEventArgs e )
