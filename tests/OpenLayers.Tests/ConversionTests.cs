@@ -60,6 +60,9 @@ public class ConversionTests
         Assert.Equal(2.5, Sub(Enc.Binary, 16).RawValueToVolts(0xC000, 2.0), 9);
         Assert.Equal(253.0, Sub(Enc.Binary, 16).RawValueToSensor(0xC000, 2.0, 100, 3), 9);
         Assert.Equal(-497.0, Sub(Enc.TwosComplement, 16).RawValueToSensor(0xC000, 1.0, 100, 3), 9);
+        // Back to a code, the gain multiplies.
+        Assert.Equal(0xC000, Sub(Enc.Binary, 16).VoltsToRawValue(2.5, 2.0));
+        Assert.Equal(0x4000, Sub(Enc.TwosComplement, 16).VoltsToRawValue(2.5, 2.0));
     }
 
     [Fact]

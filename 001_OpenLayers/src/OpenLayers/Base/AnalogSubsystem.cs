@@ -267,7 +267,7 @@ namespace OpenLayers.Base
 			{
 				// take volts, adjust for low end, put into range 0 -> 1,
 				// multiply by total number of codes
-				double d = ((volts / gain) - MinVoltage) / height;
+				double d = ((volts * gain) - MinVoltage) / height;
 				code = (uint)(d * Math.Pow(
 					2, (double)Resolution));
 				// A normalised value of exactly 1 would give 2^Resolution, one past the largest
@@ -285,7 +285,7 @@ namespace OpenLayers.Base
 				// Two's complement: the voltage is normalised to -1..1 about the range centre and
 				// scaled by 2^(Resolution-1). For example, at ±10 V and 16 bits, 5 V gives 0.5 *
 				// 32768 = 16384.
-				double d = ((volts / gain) - offset) / halfrange;
+				double d = ((volts * gain) - offset) / halfrange;
 				code = (uint)(d * Math.Pow(2, (double)(Resolution - 1)));
 			}
 

@@ -244,7 +244,7 @@ namespace OpenLayers.DeviceCollection
 			if( Encoding == OpenLayers.DeviceCollection.Encoding.Binary )
 			{
 				double dblValue;
-				dblValue = ( volts/gain - LowVolts )/maxRange;
+				dblValue = ( volts*gain - LowVolts )/maxRange;
 				// Truncates toward zero rather than rounding. For 12 bits and 0..10 V, 5 V gives
 				// 0.5 * 4096 = 2048.
 				uintVal = (UInt32)(dblValue * Math.Pow(2,Resolution));
@@ -260,7 +260,7 @@ namespace OpenLayers.DeviceCollection
 				// Scales the voltage to -1..1 around the range midpoint, so the result is a signed
 				// count. A negative count cast to UInt32 wraps, and the final cast back to int
 				// restores the negative value.
-				double dblValue = (volts/gain - offset)/halfRange;
+				double dblValue = (volts*gain - offset)/halfRange;
 				uintVal = (UInt32)(dblValue * Math.Pow(2,Resolution-1));
 			}
 			return (int)uintVal;
