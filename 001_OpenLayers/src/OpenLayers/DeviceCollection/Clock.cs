@@ -175,11 +175,10 @@ namespace OpenLayers.DeviceCollection
 			maxFrequency = ((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[0]).Clock.MaxFrequency;
 			minExtClockDivider = ((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[0]).Clock.MinExtClockDivider;
 			maxExtClockDivider = ((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[0]).Clock.MaxExtClockDivider;
-			// Board 0's own Supports flags are never read, only those of boards 1 and up, so the
-			// result depends on boards 1 onward alone.
-			internalClockSupported = true;
-			externalClockSupported = true;
-			m_simulClocking = true;
+			// Board 0's own Supports flags seed the results; boards 1 and up can only clear them.
+			internalClockSupported = ((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[0]).Clock.SupportsInternalClock;
+			externalClockSupported = ((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[0]).Clock.SupportsExternalClock;
+			m_simulClocking = ((OpenLayers.Base.SubsystemBase) m_owner.mDevSubsystems[0]).Clock.SupportsSimultaneousClocking;
  
 			// Starts at 1 because board 0 already seeded the running values.
 			for (int i = 1; i < m_owner.Device.NumberOfDevices; ++i) 
