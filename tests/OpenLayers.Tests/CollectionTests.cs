@@ -35,8 +35,8 @@ public class CollectionTests
     public void Device_manager_names_each_collection_once()
     {
         Assert.True(DeviceMgr.Get().HardwareAvailable());
-        // "Plain" is in no collection, "Dup" and "Short" lack a board.
-        Assert.Equal(new[] { "Coll" }, DeviceMgr.Get().GetDeviceNames());
+        // "Plain" is in no collection, "Dup" and "Short" lack a board; the twins share a product code.
+        Assert.Equal(new[] { "Coll", "T1", "T2" }, DeviceMgr.Get().GetDeviceNames());
     }
 
     [Fact]

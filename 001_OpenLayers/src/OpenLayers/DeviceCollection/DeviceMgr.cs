@@ -111,8 +111,8 @@ namespace OpenLayers.DeviceCollection
 								// Determine the number of devices per board
 								if (!expectedDevices.ContainsKey(productCode)) {
 									// The count is read only the first time a product code appears
-									// and is stored as a countdown; later boards with the same
-									// code only decrement it.
+									// and is stored as a countdown; later devices with the same
+									// code only decrement it until it reaches zero.
 									uint numDevices = device.DiagReadReg(ssjBoardIdOffset, boardIdSize);
 									expectedDevices.Add(productCode, numDevices);
 								}
@@ -129,6 +129,8 @@ namespace OpenLayers.DeviceCollection
 									}
 									// Add the name to the list
 									nameList.Add(new string(nameString,0, nullTerminatorIndex));
+									// Start a new countdown for the next board with this code.
+									expectedDevices.Remove(productCode);
 								}
 							}
 						}
