@@ -599,6 +599,11 @@ namespace OpenLayers.DeviceCollection
 		public void PutDataAsRaw(ChannelListEntry channel, ushort[] data)
 		{
 			log.BeginScope(StringTable.ReadString(2379));
+			if (sampleSize > 2)
+			{
+				lastError.Code	= ErrorCode.DataWidthMismatch;
+				throw new OlException(lastError);
+			}
 			if (this.data == IntPtr.Zero)
 			{
 				lastError.Code     = ErrorCode.BufferNotAllocated;
@@ -668,6 +673,11 @@ namespace OpenLayers.DeviceCollection
 		public void PutDataAsRaw(ChannelListEntry channel, uint[] data)
 		{
 			log.BeginScope(StringTable.ReadString(2463));
+			if (sampleSize <= 2)
+			{
+				lastError.Code	= ErrorCode.DataWidthMismatch;
+				throw new OlException(lastError);
+			}
 			if (this.data == IntPtr.Zero)
 			{
 				lastError.Code     = ErrorCode.BufferNotAllocated;
