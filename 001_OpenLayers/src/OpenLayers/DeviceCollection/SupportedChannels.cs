@@ -154,14 +154,14 @@ namespace OpenLayers.DeviceCollection
 
 					int channelNumber = numSsCounterTimerChannels[(int)(supportedChannels[k].SubsystemType)];
 					// A channel with a nonzero channel word does not advance its type's counter.
-					// For words 0, 1, 0 on one type, the logical numbers given are 0, 1, 1 and the
+					// For words 0, 1, 0 on one type, the logical numbers given are 0, 0, 1 and the
 					// counter ends at 2.
 					if (supportedChannels.Channels[k].LogicalChannelWord > 0)
 						channelNumber--;
 
-					// The logical number is the counter's value before this channel's adjustment,
-					// not channelNumber.
-					mSupportedChannels[iSupportedChannel] = new SupportedChannelInfo(subsystem, numSsCounterTimerChannels[(int)(supportedChannels[k].SubsystemType)], iSupportedChannel);
+					// The logical number is channelNumber, so extra channel words share the
+					// logical number of the channel they belong to.
+					mSupportedChannels[iSupportedChannel] = new SupportedChannelInfo(subsystem, channelNumber, iSupportedChannel);
 					iSupportedChannel++;
 					numSsCounterTimerChannels[(int)(supportedChannels[k].SubsystemType)] = channelNumber + 1;
 				}
