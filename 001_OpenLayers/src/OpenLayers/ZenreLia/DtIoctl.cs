@@ -1069,13 +1069,13 @@ namespace OpenLayers.ZenreLia
                 // e.g. with 2 entries the offset plus twice the entry size; with 0 entries the
                 // buffer ends where the list would start.
                 mIoctlBufferSize = (int)Marshal.OffsetOf(typeof(TemperatureSensorConfigInfo), "sensorConfigEntryList") + Marshal.SizeOf(typeof(SensorConfigEntry)) * mDeviceConfigUser.numsensorConfigEntries;
-                olApiKernel = Marshal.AllocHGlobal((int)mIoctlBufferSize);
+                olApiKernel = Marshal.AllocHGlobal(Math.Max((int)mIoctlBufferSize, Marshal.SizeOf(typeof(TemperatureSensorConfigInfo))));
             }
 
             internal override void ToKernel()
             {
-                // StructureToPtr marshals exactly one entry of the inline list, so with zero
-                // entries it writes past the end of the computed buffer.
+                // StructureToPtr marshals exactly one entry of the inline list, so the block is
+                // allocated with room for that entry even when there are zero entries.
                 Marshal.StructureToPtr(mDeviceConfigUser, OlApiKernel, false);
                 IntPtr pnt = Utility.OffsetPointer(olApiKernel, (int)Marshal.OffsetOf(typeof(TemperatureSensorConfigInfo), "ThermTypes"));
                 // All 96 types are written explicitly after the structure has been marshalled, so
