@@ -332,7 +332,7 @@ namespace Vsip.MP
                             if (bitmaps.Length == 1)
                             {
                                 ToolboxBitmapAttribute b = (ToolboxBitmapAttribute)bitmaps[0];
-                                item.Bitmap = (Bitmap)b.GetImage(null);
+                                item.Bitmap = (Bitmap)b.GetImage(type);
                             }
 
                             // add the ToolboxItem to the Arrays
