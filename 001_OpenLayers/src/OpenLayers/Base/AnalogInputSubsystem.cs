@@ -273,7 +273,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 ThermocoupleConfigInterop thermocoupleConfigInterop = new ThermocoupleConfigInterop(configInfo);
                 // A driver status is not checked here, so the change flags below are cleared even
                 // if the driver call did not succeed.
-                NativeDriver.DeviceIoControl(DeviceHandle, 2237572u, thermocoupleConfigInterop);
+                NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_CONFIG_THERMCOUPLES, thermocoupleConfigInterop);
 
                 // The change flags are cleared only for the sensor families the device supports.
                 if (SupportsThermocouple)
@@ -336,7 +336,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 HardwareParamInterop hardwareParamInterop = new HardwareParamInterop
                     (HW_PARAM_TYPE.HW_STRAIN_GAGE, ref parameters, 0, SubsystemType, Element);
-                olStatus = NativeDriver.DeviceIoControl(mDevice.DriverHandle, 2237596u, hardwareParamInterop, ref bytesReturned);
+                olStatus = NativeDriver.DeviceIoControl(mDevice.DriverHandle, DTOL_IRP_MN_WRITE_HW_PARAM, hardwareParamInterop, ref bytesReturned);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -364,7 +364,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 HardwareParamInterop hardwareParamInterop = new HardwareParamInterop
                     (HW_PARAM_TYPE.HW_INPUT_TERMINATION, ref parameters, 0, SubsystemType, Element);
-                olStatus = NativeDriver.DeviceIoControl(mDevice.DriverHandle, 2237596u, hardwareParamInterop, ref bytesReturned);
+                olStatus = NativeDriver.DeviceIoControl(mDevice.DriverHandle, DTOL_IRP_MN_WRITE_HW_PARAM, hardwareParamInterop, ref bytesReturned);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -531,7 +531,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
 
                 // Calibration is a blocking driver call. It is only reached when the subsystem is
                 // idle and supports calibration.
-                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237580u, olDriverMessageInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_AUTO_CALIBRATE, olDriverMessageInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -615,7 +615,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 // immediately are caught.
                 streamController.PostCommand(16488);
 
-                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237464u, olDriverMessageInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_START, olDriverMessageInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -769,7 +769,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 olDriverMessageInterop.ssElement = mElement;
                 olDriverMessageInterop.ssState = state;
 
-                ErrorCode olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237484u, olDriverMessageInterop);
+                ErrorCode olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_ABORT, olDriverMessageInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -915,7 +915,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     olSingleValueInterop.ssElement = mElement;
                     olSingleValueInterop.ssState = state;
 
-                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237456u, olSingleValueInterop);
+                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_GETSINGLEVALUE, olSingleValueInterop);
                 }
 
                 if (olStatus != ErrorCode.NoError)
@@ -957,7 +957,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     olSingleFloatInterop.ssElement = mElement;
                     olSingleFloatInterop.ssState = state;
 
-                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237556u, olSingleFloatInterop);
+                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_GETSINGLEFLOAT, olSingleFloatInterop);
                 }
 
                 if (olStatus != ErrorCode.NoError)
@@ -998,7 +998,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                     olSingleFloatInterop.ssElement = mElement;
                     olSingleFloatInterop.ssState = state;
 
-                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237564u, olSingleFloatInterop);
+                    olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_GETCJCVOLTAGE, olSingleFloatInterop);
                 }
 
                 if (olStatus != ErrorCode.NoError)
@@ -2209,7 +2209,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 olSingleValuesInterop.ssElement = mElement;
                 olSingleValuesInterop.ssState = state;
 
-                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237548u, olSingleValuesInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_GETSINGLEVALUES, olSingleValuesInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -2272,7 +2272,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 olSingleValuesInterop.ssElement = mElement;
                 olSingleValuesInterop.ssState = state;
 
-                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237560u, olSingleValuesInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_GETSINGLEFLOATS, olSingleValuesInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {
@@ -2340,7 +2340,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 olSingleValuesInterop.ssElement = mElement;
                 olSingleValuesInterop.ssState = state;
 
-                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, 2237568u, olSingleValuesInterop);
+                olStatus = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_GETCJCVOLTAGES, olSingleValuesInterop);
 
                 if (olStatus != ErrorCode.NoError)
                 {

@@ -167,7 +167,7 @@ namespace OpenLayers.Base
 
             errorCode = Acquisition.NativeDriver.DeviceIoControl( 
                 DeviceHandle, 
-                0x222418u, 
+                DTOL_IRP_MN_START, 
                 driverMessage );
 
             if( errorCode != ErrorCode.NoError )
@@ -313,7 +313,7 @@ namespace OpenLayers.Base
 
             nativeError = Acquisition.NativeDriver.DeviceIoControl( 
                 DeviceHandle, 
-                0x222408u, 
+                DTOL_IRP_MN_READEVENTS, 
                 readEventsInfo );
 
             if( nativeError != ErrorCode.NoError )
@@ -342,7 +342,7 @@ namespace OpenLayers.Base
 
  			ErrorCode nativeError = Acquisition.NativeDriver.DeviceIoControl( 
 				DeviceHandle, 
-				0x22241Cu,
+				DTOL_IRP_MN_STOP,
 				driverMessage );
 
             if( nativeError != ErrorCode.NoError )
@@ -366,7 +366,7 @@ namespace OpenLayers.Base
 
              ErrorCode nativeError = Acquisition.NativeDriver.DeviceIoControl( 
 				DeviceHandle, 
-				0x22242Cu, 
+				DTOL_IRP_MN_ABORT, 
 				driverMessage );
 
             if( nativeError != ErrorCode.NoError )

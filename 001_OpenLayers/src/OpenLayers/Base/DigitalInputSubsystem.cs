@@ -168,7 +168,7 @@ namespace OpenLayers.Base
 
             // The state changes to Running only after the driver accepts the start request; if the
             // call fails, the state is left unchanged.
-            status = NativeDriver.DeviceIoControl(DeviceHandle, 2237464u, driverMessage);
+            status = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_START, driverMessage);
             if ((int)status != 0)
             {
                 logger.WriteLineIfEnabled(LoggerLevel.Error, "Throwing OlException for unexpected error");
@@ -285,7 +285,7 @@ namespace OpenLayers.Base
             sv.ssType = SubsystemType.DigitalInput;
             sv.ssElement = mElement;
             sv.ssState = state;
-            ErrorCode status = NativeDriver.DeviceIoControl(DeviceHandle, 2237456u, sv);
+            ErrorCode status = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_GETSINGLEVALUE, sv);
 
             if ((int)status != 0)
             {
@@ -449,7 +449,7 @@ namespace OpenLayers.Base
             ErrorCode status = ErrorCode.NoError;
             // No error situations to check for in this function
 
-            status = NativeDriver.DeviceIoControl(DeviceHandle, 2237468u, driverMessage);
+            status = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_STOP, driverMessage);
 
             if ((int)status != 0)
             {
@@ -473,7 +473,7 @@ namespace OpenLayers.Base
             ErrorCode status = ErrorCode.NoError;
             // No error situations to check for in this function
 
-            status = NativeDriver.DeviceIoControl(DeviceHandle, 2237484u, driverMessage);
+            status = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_ABORT, driverMessage);
 
             if ((int)status != 0)
             {

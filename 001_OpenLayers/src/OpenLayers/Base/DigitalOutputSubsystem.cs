@@ -93,7 +93,7 @@ namespace OpenLayers.Base
             sv.ssState = state;
             // The driver's status is the only check made; the subsystem state is not tested before
             // writing.
-            ErrorCode status = NativeDriver.DeviceIoControl(DeviceHandle, 2237452u, sv);
+            ErrorCode status = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_SETSINGLEVALUE, sv);
 
             if ((int)status != 0)
             {

@@ -133,7 +133,7 @@ namespace OpenLayers.Base {
             // The driver fills the same array that was passed by reference in cmd, so the buffer
             // is read only after this call returns NoError.
             ErrorCode errCode = NativeDriver.DeviceIoControl(
-                owner.Device.DriverHandle, 2237592u, cmd, ref bytesReceived);
+                owner.Device.DriverHandle, DTOL_IRP_MN_READ_HW_PARAM, cmd, ref bytesReceived);
             if (errCode != ErrorCode.NoError) {
                 throw new OlException(new OlError(errCode), owner);
             }

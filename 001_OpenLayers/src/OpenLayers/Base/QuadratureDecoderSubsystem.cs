@@ -203,7 +203,7 @@ namespace OpenLayers.Base
             }
 
             // The driver is called only after every state check has passed.
-            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237464u, di);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_START, di);
             if (ec != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -309,7 +309,7 @@ namespace OpenLayers.Base
             re.ssState = state;
 
             // This read carries the current subsystem state but does not check or change it.
-            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237448u, re);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_READEVENTS, re);
             if (ec != ErrorCode.NoError)
                 throw new OlException(new OlError(ec), this);
 
@@ -333,7 +333,7 @@ namespace OpenLayers.Base
 
             ErrorCode ec = ErrorCode.NoError;
             // This method clears both the event count and the index count in one driver request.
-            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237468u, di);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_STOP, di);
             if (ec != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));
@@ -359,7 +359,7 @@ namespace OpenLayers.Base
             di.ssState = state;
 
             ErrorCode ec = ErrorCode.NoError;
-            ec = NativeDriver.DeviceIoControl(DeviceHandle, 2237484u, di);
+            ec = NativeDriver.DeviceIoControl(DeviceHandle, DTOL_IRP_MN_ABORT, di);
             if (ec != ErrorCode.NoError)
             {
                 mLogger.WriteLineIfEnabled(LoggerLevel.Error, StringTable.ReadString(166));

@@ -641,7 +641,7 @@ namespace OpenLayers.Base
 
 			// The driver's error code is returned rather than thrown, so callers must check it.
 			retCode = NativeDriver.DeviceIoControl(DeviceHandle,
-													2237552u,
+													DtIoctl.DTOL_IRP_MN_IEPECONFIG,
 													cReq);
 
 			return retCode; 
@@ -741,7 +741,7 @@ namespace OpenLayers.Base
 			// if the request fails, the state stays unchanged and PreStarted is never set.
 			streamController.PostCommand(16495);
 
-			retCode = NativeDriver.DeviceIoControl(DeviceHandle, 2237492u, drvMessage);
+			retCode = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_PRESTART, drvMessage);
 			if(retCode != ErrorCode.NoError)
 			{
 				logger.WriteLineIfEnabled(LoggerLevel.Error, "Function call error");
@@ -761,7 +761,7 @@ namespace OpenLayers.Base
 			ErrorCode retCode = ErrorCode.NoError;
 			// No state checks are made and the state is not changed; only the driver result
 			// decides whether this throws.
-			retCode = NativeDriver.DeviceIoControl(DeviceHandle, 2237496u, drvMessage);
+			retCode = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_SIMULSTART, drvMessage);
 			if(retCode != ErrorCode.NoError)
 			{
 				logger.WriteLineIfEnabled(LoggerLevel.Error, "Function call error");
@@ -851,7 +851,7 @@ namespace OpenLayers.Base
 			drvMessage.ssState = state; //Subsystem state
 
 			ErrorCode retCode = NativeDriver.DeviceIoControl(DeviceHandle,
-															 2237480u,
+															 DtIoctl.DTOL_IRP_MN_RESET,
 															 drvMessage);
 			if(retCode != ErrorCode.NoError)
 			{

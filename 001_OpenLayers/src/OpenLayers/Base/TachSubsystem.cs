@@ -101,7 +101,7 @@ namespace OpenLayers.Base
                 readEvents.ssState = state;
 
                 /* Invoke driver call to read event information */
-                error = NativeDriver.DeviceIoControl(DeviceHandle, 2237448u, readEvents);
+                error = NativeDriver.DeviceIoControl(DeviceHandle, DtIoctl.DTOL_IRP_MN_READEVENTS, readEvents);
 
                 /* On error, throw Exception */
                 if (error != ErrorCode.NoError)

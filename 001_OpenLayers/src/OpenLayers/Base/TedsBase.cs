@@ -230,7 +230,7 @@ namespace OpenLayers.Base
             pHwParamData[0] = (byte)( channelInfo.PhysicalChannelNumber );
             HardwareParamInterop hwParamIop = new HardwareParamInterop( HW_PARAM_TYPE.HW_TEDS, ref pHwParamData, pHwParamData.Length, channelInfo.Subsystem.SubsystemType, channelInfo.Subsystem.Element );
             // Any driver error is reported as a TEDS error and the driver's own code is dropped.
-            ErrorCode errorCode = NativeDriver.DeviceIoControl( channelInfo.Subsystem.Device.DriverHandle, 2237592u, hwParamIop, ref cbInfoSize );
+            ErrorCode errorCode = NativeDriver.DeviceIoControl( channelInfo.Subsystem.Device.DriverHandle, DTOL_IRP_MN_READ_HW_PARAM, hwParamIop, ref cbInfoSize );
             if ( ErrorCode.NoError != errorCode )
             {
                 throw new OlException( new OlError( ErrorCode.TedsError ) );
