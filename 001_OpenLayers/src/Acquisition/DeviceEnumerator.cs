@@ -5,15 +5,15 @@ namespace Acquisition
 
     internal class DeviceEnumerator : IDisposable
     {
-        private const uint FlagBit0 = 0x00000001;
+        private const uint DigcfDefault = 0x00000001;
 
-        private const uint FlagBit1 = 0x00000002;
+        private const uint DigcfPresent = 0x00000002;
 
-        private const uint FlagBit2 = 0x00000004;
+        private const uint DigcfAllClasses = 0x00000004;
 
-        private const uint FlagBit3 = 0x00000008;
+        private const uint DigcfProfile = 0x00000008;
 
-        private const uint FlagBit4 = 0x00000010;
+        private const uint DigcfDeviceInterface = 0x00000010;
         private IntPtr deviceInfoSet;
         private Guid classId;
         private bool disposed = false; // To detect redundant calls
@@ -32,12 +32,12 @@ namespace Acquisition
             try
             {
                 // Set this here in case something has an error we don't trap.
-                result = 87;
+                result = SetupApi.InvalidParameterValue.ToInt32();
 
                 // A copy of the caller's Guid, returned by GetClassId.
                 this.classId = classGuid;
 
-                deviceInfoSet = SetupApi.SetupDiGetClassDevsA(ref classGuid, 0, IntPtr.Zero, 18);
+                deviceInfoSet = SetupApi.SetupDiGetClassDevsA(ref classGuid, 0, IntPtr.Zero, DigcfPresent | DigcfDeviceInterface);
 
                 if (deviceInfoSet == SetupApi.InvalidHandleValue)
                 {

@@ -474,7 +474,7 @@ namespace OpenLayers.Base
 			while (true)
 			{
 				DeviceEnumeratorItem tmpItem = new DeviceEnumeratorItem(itor, index, out err);
-				if (err == 259) //no item
+				if (err == DeviceEnumeratorItem.NoMoreItemsError) //no item
 				{
 					break;
 				}

@@ -55,7 +55,7 @@ namespace OpenLayers.Base
             for (int i = 0; ; i++)
             {
                 DeviceEnumeratorItem devInfo = new DeviceEnumeratorItem(devInfoMgr, i, out err);
-                if (err == 259) break;
+                if (err == DeviceEnumeratorItem.NoMoreItemsError) break;
 
                 // The name buffer starts at a capacity of 100 characters.
                 StringBuilder tmpStr = new StringBuilder(100);
@@ -95,7 +95,7 @@ namespace OpenLayers.Base
             for (int i = 0; ; i++)
             {
                 DeviceEnumeratorItem devInfo = new DeviceEnumeratorItem(devInfoMgr, i, out err);
-                if (err == 259) break;
+                if (err == DeviceEnumeratorItem.NoMoreItemsError) break;
 
                 StringBuilder tmpStr = new StringBuilder(100);
                 int res = devInfo.ReadInterfaceValue(StringTable.ReadString(5073), ref tmpStr);
