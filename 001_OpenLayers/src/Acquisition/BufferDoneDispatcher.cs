@@ -23,7 +23,7 @@ namespace Acquisition {
         internal void DispatchDoneEvents() {
             while(!stopRequested) {
                 try {
-                    bool signaled = this.doneSignal.WaitOne();
+                    this.doneSignal.WaitOne();
 
                     int count = 0;
                     lock(eventQueue.SyncRoot) {

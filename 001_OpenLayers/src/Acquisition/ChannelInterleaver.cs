@@ -48,7 +48,7 @@ namespace Acquisition {
             while(!stopRequested) {
                 try {
                     // Each signal lets at most one source buffer be processed.
-                    bool signaled = this.dataReady.WaitOne();
+                    this.dataReady.WaitOne();
 
                     // No target buffer left means nothing can be filled, so the thread ends.
                     if(bufferQueue.Queue.GetCount()==0) {

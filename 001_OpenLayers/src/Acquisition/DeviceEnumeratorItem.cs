@@ -272,9 +272,7 @@ namespace Acquisition
                 }
             }
 
-            int result = 0;
-
-            result = RegistryApi.RegQueryValueEx(_hInterfaceRegKey, value, 0, out type, ref intValue, ref status);
+            int result = RegistryApi.RegQueryValueEx(_hInterfaceRegKey, value, 0, out type, ref intValue, ref status);
 
             return result;
         }

@@ -221,9 +221,8 @@ namespace Acquisition
             {
                 firstSeries = (tmp != IntPtr.Zero) ? Marshal.ReadIntPtr(tmp, 0) : IntPtr.Zero;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message;
                 this.firstSeries = IntPtr.Zero;
             }
 
@@ -361,9 +360,8 @@ namespace Acquisition
                   ref value
                );
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message;
             }
             return ret;
         }
@@ -390,9 +388,8 @@ namespace Acquisition
                   ref value
                );
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message;
             }
             return ret;
         }

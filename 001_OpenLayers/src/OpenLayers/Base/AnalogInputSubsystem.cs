@@ -3214,7 +3214,7 @@ using static OpenLayers.ZenreLia.DtIoctl;
                 mBuffer = olBufferDoneEventArgs.OlBuffer;
 
                 // signal the waiting caller that a buffer is available.
-                bool temp = mAutoResetEvent.Set();
+                mAutoResetEvent.Set();
             }
 
             #endregion Buffering

@@ -162,7 +162,7 @@ namespace OpenLayers.Base
 					// gave.
 					for (int i = 0; i < _numSubsystems[(int)SubsystemType.CounterTimer]; i++)
 					{
-						int res = session.LoadTableLayout((uint)_deviceNum, DeviceName, SubsystemType.CounterTimer, i);
+						session.LoadTableLayout((uint)_deviceNum, DeviceName, SubsystemType.CounterTimer, i);
 						// ReadIndexFlag takes no element index, so it has to follow the
 						// LoadTableLayout call for the same element.
 						session.ReadIndexFlag(RegisterAddress.Register89, ref isQuad);
@@ -208,7 +208,7 @@ namespace OpenLayers.Base
 						ss = new SubsystemCount();
 						ss.ElementCount = numElements;
 						ss.Subsystem = SubsystemType.Tachometer;
-						int ind = _numUndeterminedSubsystems.Add(ss);
+						_numUndeterminedSubsystems.Add(ss);
 					}
 
 

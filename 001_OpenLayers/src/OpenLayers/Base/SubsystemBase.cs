@@ -182,7 +182,7 @@ namespace OpenLayers.Base
                 // argument to LoadTableLayout, not by this name.
                 driverHandle = new DriverSession(mDevice.DriverName + "_0");
 
-				int first = driverHandle.LoadTableLayout((uint)mDevice.BoardSerial, mDevice.DeviceName, mSubsystemType, mElement);
+				driverHandle.LoadTableLayout((uint)mDevice.BoardSerial, mDevice.DeviceName, mSubsystemType, mElement);
 			}
 			catch (Exception)
 			{
@@ -256,7 +256,7 @@ namespace OpenLayers.Base
 
 			// Registration with the device comes after every step that can throw, so a constructor
 			// that fails never leaves this subsystem in the device's list.
-			int mIndex = mDevice.Subsystems.Add(this);
+			mDevice.Subsystems.Add(this);
 
 			// Before this line the field still holds its default of 0, which matches no States
 			// value, so IsInConfigurableRange is false during construction.

@@ -133,7 +133,7 @@ namespace OpenLayers.DeviceCollection {
 			// A synchronous stop blocks until bufferDoneSignal is set, which means this call waits
 			// for the final buffer-done.
 			if (!AsynchronousStop) {
-				bool _bool = bufferDoneSignal.WaitOne();
+				bufferDoneSignal.WaitOne();
 			}
 
 			log.EndScope(StringTable.ReadString(1006));
@@ -362,14 +362,14 @@ namespace OpenLayers.DeviceCollection {
 						// The channel with the lower physical number is added first, so the list
 						// is in ascending physical order whichever board the requested channel
 						// sits on.
-						int i = this.ChannelList.Add ( dbEntry );
-						int j = this.ChannelList.Add ( entry );
+						this.ChannelList.Add ( dbEntry );
+						this.ChannelList.Add ( entry );
 					} else {
-						int i = this.ChannelList.Add ( entry );
+						this.ChannelList.Add ( entry );
 						ChannelList.Add ( dbEntry );	
 					}
 				} else {
-					int i = this.ChannelList.Add ( entry );
+					this.ChannelList.Add ( entry );
 				}
 				mOverlappedError = null;
 				this.Config();
@@ -455,7 +455,7 @@ namespace OpenLayers.DeviceCollection {
 		{
 			// The completed buffer is kept, and the waiting GetOneBuffer call is released.
 			mOlBuffTemp = e.OlBuffer;
-			bool b = mFirstBufferCompleted.Set();
+			mFirstBufferCompleted.Set();
 		}		
 
 		#endregion

@@ -123,7 +123,7 @@ namespace OpenLayers.DeviceCollection
             ChannelListEntry listEntry = new ChannelListEntry(mDevSubsystem.SupportedChannels[physicalChannelNumber]);
             // Goes through Add(ChannelListEntry), which also adds the matching entry to the
             // subsystem list and updates the per-subsystem count.
-            int nIndex =  this.Add(listEntry);
+            this.Add(listEntry);
 
 			// Begin and end scope use different string ids.
 			mLogger.EndScope(StringTable.ReadString(3213));

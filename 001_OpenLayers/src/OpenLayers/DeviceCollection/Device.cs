@@ -134,7 +134,7 @@ namespace OpenLayers.DeviceCollection
                     // becomes part of the collection.
                     uCollectionId = eDev.DiagReadReg(DiagRegDeviceCollectionId, 4);
                 }
-                catch(Exception ex)
+                catch(Exception)
                 {
                     continue;
                 }

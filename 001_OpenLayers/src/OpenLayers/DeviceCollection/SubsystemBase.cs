@@ -61,7 +61,7 @@ namespace OpenLayers.DeviceCollection
                         // Boards are appended in CollectionDevices order, so index i here is the
                         // board index used by MasterIndex, SubsystemChannelCounts and every master
                         // lookup. The list must stay in this order, with nothing inserted.
-                        int index = mDevSubsystems.Add(analogInputSubsystem);
+                        mDevSubsystems.Add(analogInputSubsystem);
                     }
                     break;
 
@@ -87,7 +87,7 @@ namespace OpenLayers.DeviceCollection
                         }    
                         analogOutputSubsystem.AsynchronousStop = true;
                     
-                        int index = mDevSubsystems.Add(analogOutputSubsystem);
+                        mDevSubsystems.Add(analogOutputSubsystem);
                     }
                     break;
             }
@@ -119,7 +119,7 @@ namespace OpenLayers.DeviceCollection
 
             // The subsystem is registered with the device before the forwarder exists; Dispose
             // undoes this through RemoveSubsystem.
-            int index2 = mDevice.Subsystems.Add(this);
+            mDevice.Subsystems.Add(this);
 
             // The forwarder is created only after all boards are collected, because the handlers
             // hooked below are bound to it.
