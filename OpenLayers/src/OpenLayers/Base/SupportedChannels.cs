@@ -108,12 +108,9 @@ namespace OpenLayers.Base
                                 if (m_SupportedChannels[thermocoupleChannel].IOType ==
                                     IOType.Rtd)
                                 {
-                                    //convert the base type
-                                    m_SupportedChannels[thermocoupleChannel].
-                                        RTDType = (RTDType)new EnumConverter(typeof(RTDType)).
-                                        ConvertFromString(temperatureSensorConfigInfo.
-                                        sensorConfigEntryList[thermocoupleChannel].rtdType.
-                                        ToString());
+                                    m_SupportedChannels[thermocoupleChannel].RTDType =
+                                        temperatureSensorConfigInfo.sensorConfigEntryList[
+                                        thermocoupleChannel].rtdType;
 
                                     m_SupportedChannels[thermocoupleChannel].RtdACoefficient =
                                         temperatureSensorConfigInfo.sensorConfigEntryList[
