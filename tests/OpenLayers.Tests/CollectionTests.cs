@@ -127,6 +127,18 @@ public class CollectionTests
             ai.Abort();
             Assert.True(stopped.WaitOne(Wait), "QueueStopped after Abort");
             Assert.Equal(SubsystemBase.States.ConfiguredForContinuous, ai.State);
+
+            // With SynchronousBufferDone the dispatcher thread hands back every buffer, then raises QueueDone.
+            ai.BufferQueue.FreeAllQueuedBuffers();
+            while (done.TryTake(out _)) { }
+            var queueDone = new ManualResetEvent(false);
+            ai.QueueDoneEvent += (s, e) => queueDone.Set();
+            ai.SynchronousBufferDone = true;
+            for (int i = 0; i < 3; i++) ai.BufferQueue.QueueBuffer(new OlBuffer(70, ai));
+            ai.Config();
+            ai.Start();
+            for (int i = 0; i < 3; i++) Assert.True(done.TryTake(out _, Wait), "BufferDone");
+            Assert.True(queueDone.WaitOne(Wait), "QueueDone after the last buffer");
         }
     }
 

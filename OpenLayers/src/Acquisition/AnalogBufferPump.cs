@@ -140,7 +140,7 @@ namespace Acquisition
 		internal void AbortWorkers()
 		{
 			// A worker that calls this method cannot abort itself. When that happens the
-			// dispatcher is also left running.
+			// dispatcher is also left running. The dispatcher, when it calls, is not aborted either.
 			Thread thisThread = Thread.CurrentThread;
 
 			bool flag = true;
@@ -162,7 +162,7 @@ namespace Acquisition
 
 			if(((AnalogSubsystem)Subsystem).SynchronousBufferDone)
 			{
-				if(flag && dispatcherThread != null)
+				if(flag && dispatcherThread != null && !dispatcherThread.Equals(thisThread))
 				{
 					if (dispatcherThread.IsAlive)
 					{
@@ -421,7 +421,7 @@ namespace Acquisition
 				// up with the slowest channel. It then flushes whatever is still queued.
 				while(Subsystem.BufferQueue.Queue.GetCount() > 0)
 				{
-					if(completedBufferCount >= lowest)
+					if(completedBufferCount >= lowest && Subsystem.BufferQueue.Queue.GetCount() > 0)
 					{
 						AbortWorkers();
 						// The target adds the remaining queue length to the current count, so

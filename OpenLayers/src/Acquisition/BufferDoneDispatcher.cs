@@ -55,7 +55,9 @@ namespace Acquisition {
                     } // end while
 
                     //checks if InputBuffers.count=0 and isStop because IbufferDone could be still processing
-                    if(count==0 && pump.drainComplete) {
+                    // The count is read again after the flag: the interleaver queues the last event
+                    // before it sets the flag, so that event is seen here.
+                    if(pump.drainComplete && eventQueue.Count==0) {
                         pump.NotifyGeneralEvent();
                         stopRequested = true;
                     }

@@ -103,18 +103,22 @@ namespace Acquisition {
 
                                 // On the queued path the general stop event is left to the
                                 // dispatcher thread, which raises it only after every queued event
-                                // is delivered. drainComplete tells it to do so.
+                                // is delivered. drainComplete tells it to do so, and is set before
+                                // the signal that wakes it for the last event.
                                 if(((AnalogSubsystem)subsystem).SynchronousBufferDone) {//queue the buffer for SBufferDone Event
                                     lock(pump.eventQueue.SyncRoot) {
                                         pump.eventQueue.Enqueue(new BufferDoneEventArgs(completed,subsystem));
+                                        if(bufferQueue.Queue.GetCount()==0) {
+                                            if(!pump.Active) {
+                                                pump.drainComplete = true;
+                                                stopRequested = true;
+                                            }
+                                        }
                                         pump.SignalSynchronousWorker(); //signal the sbufferdone thread
                                     } //end lock
-                                    if(bufferQueue.Queue.GetCount()==0) {
-                                        if(!pump.Active) {
-                                            pump.drainComplete = true;
-                                            stopRequested = true;
-                                        }
-                                    }
+                                    // As on the direct path, the workers are woken for the next
+                                    // target buffer; one may already hold its source buffer.
+                                    pump.SignalWorkers();
 
                                 }
                                 else {
