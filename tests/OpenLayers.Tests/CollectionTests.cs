@@ -93,6 +93,9 @@ public class CollectionTests
             ai.ChannelList.Add(2);
             Assert.Equal(ErrorCode.InvalidChannel, Code(ai.Config));       // channel numbers must not decrease
             Assert.Equal(ErrorCode.InvalidChannel, Code(() => ai.ChannelList.Add(7)));
+            ai.ChannelList[2] = new ChannelListEntry(ai.SupportedChannels[6]);   // replaces channel 2 of Unit A
+            Assert.Equal(new[] { 1, 2 }, ai.ChannelList.SubsystemChannelCounts);
+            Assert.Equal(new[] { 1, 2 }, boards.Select(b => b.ChannelList.Count));
             ai.ChannelList.Clear();
             for (int c = 0; c < 7; c++) ai.ChannelList.Add(c);
             ai.BufferQueue.QueueBuffer(new OlBuffer(10, ai));

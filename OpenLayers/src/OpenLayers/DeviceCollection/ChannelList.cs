@@ -78,9 +78,11 @@ namespace OpenLayers.DeviceCollection
 					OpenLayers.Base.ChannelListEntry subsystemChannelListEntry = new OpenLayers.Base.ChannelListEntry(supportedChannelInfo);
 
 					// ListPosition -1 marks an entry not yet in its subsystem list, so it is
-					// appended there. Otherwise the subsystem entry at that position is replaced.
+					// appended there, after the entry it replaces has left its subsystem list and
+					// count. Otherwise the subsystem entry at that position is replaced.
 					if (value.ListPosition == -1)
 					{
+						OnRemove(index, this[index]);
 						value.ListPosition = subsystem.ChannelList.Add(subsystemChannelListEntry);
 					}
 					else
@@ -93,8 +95,8 @@ namespace OpenLayers.DeviceCollection
 					throw new OlException(new OlError((ErrorCode)olEx.ErrorCode), mDevSubsystem);
 				}
 
-				// The count is raised even when the assignment replaces an existing entry. The
-				// replaced entry is not counted down here.
+				// The count is raised even when the assignment replaces an existing entry. A new
+				// entry's replaced entry was counted down by OnRemove above.
 				mPhysChansPerSubsystem[NEWsubsystemType]++;
 
 				this.List[index] = value;
