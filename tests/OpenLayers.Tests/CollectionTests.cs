@@ -101,6 +101,9 @@ public class CollectionTests
             ai.BufferQueue.QueueBuffer(new OlBuffer(10, ai));
             Assert.Equal(ErrorCode.BufferSizeNotMultiple, Code(ai.Config));
             ai.BufferQueue.FreeAllQueuedBuffers();
+            // Unit A takes its 60000 samples, Unit B refuses 80000 (FIFO 64 K): Unit A's child is taken back.
+            Assert.Equal(ErrorCode.InvalidBufferSize, Code(() => ai.BufferQueue.QueueBuffer(new OlBuffer(140000, ai))));
+            Assert.All(boards, b => Assert.Equal(0, b.BufferQueue.QueuedCount));
 
             ai.DataFlow = DataFlow.SingleValue;
             ai.Config();

@@ -155,8 +155,8 @@ namespace OpenLayers.DeviceCollection
 				}
 
 				// Children are queued on the subsystems before the parent joins this queue. If a
-				// child fails to queue, the parent is not enqueued, but children already queued by
-				// the loop stay queued.
+				// child fails to queue, the parent is not enqueued, and children already queued by
+				// the loop are taken back.
 				AllocateAndQueue(inBuffer);
 
 				mBufferQueue.Enqueue(inBuffer);
@@ -295,8 +295,28 @@ namespace OpenLayers.DeviceCollection
 				}
 				catch (OpenLayers.Base.OlException olEx)
 				{
-					// Children queued earlier in this loop stay queued when a later subsystem
-					// fails.
+					// Children queued earlier in this loop are taken back out of their subsystem
+					// queues when a later subsystem fails, so the queues stay in step.
+					for (int prior = 0; prior < index; prior++)
+					{
+						OpenLayers.Base.OlBuffer child = inBuffer.buffers[prior];
+						if (child != null && child.State == OpenLayers.Base.OlBuffer.BufferState.Queued)
+						{
+							OpenLayers.Base.BufferQueue childQueue = ((OpenLayers.Base.SubsystemBase)mDevSubsystem.mDevSubsystems[prior]).BufferQueue;
+							lock (childQueue.Buffers.SyncRoot)
+							{
+								object[] kept = childQueue.Buffers.ToArray();
+								childQueue.Buffers.Clear();
+								foreach (object queued in kept)
+								{
+									if (queued != child)
+										childQueue.Buffers.Enqueue(queued);
+								}
+							}
+							childQueue.WritePosition = child.listOffset;
+							child.CurrentState = OpenLayers.Base.OlBuffer.BufferState.Idle;
+						}
+					}
 					throw new OlException(new OlError((ErrorCode)olEx.ErrorCode), mDevSubsystem);
 				}
 			}
