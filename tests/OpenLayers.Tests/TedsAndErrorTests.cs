@@ -84,4 +84,21 @@ public class TedsAndErrorTests
         }
         Assert.Equal(ErrorCode.InvalidError, OlError.GetErrorCode("no such error"));
     }
+
+    // An exception that crosses a remoting boundary is serialized; the copy keeps its code.
+    [Fact]
+    public void Exceptions_keep_their_code_through_serialization()
+    {
+        static T RoundTrip<T>(T e)
+        {
+            var f = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var m = new MemoryStream();
+            f.Serialize(m, e);
+            m.Position = 0;
+            return (T)f.Deserialize(m);
+        }
+        Assert.Equal(ErrorCode.InvalidGain, RoundTrip(new OlException(new OlError(ErrorCode.InvalidGain))).ErrorCode);
+        Assert.Equal(OpenLayers.DeviceCollection.ErrorCode.InvalidGain,
+            RoundTrip(new OpenLayers.DeviceCollection.OlException(new OpenLayers.DeviceCollection.OlError(OpenLayers.DeviceCollection.ErrorCode.InvalidGain))).ErrorCode);
+    }
 }

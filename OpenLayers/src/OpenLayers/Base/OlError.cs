@@ -196,14 +196,17 @@ namespace OpenLayers.Base {
         // This constructor is needed for serialization.
         public OlException(System.Runtime.Serialization.SerializationInfo si, System.Runtime.Serialization.StreamingContext context)
             : base(si, context) {
-            // Only the message is restored, with a prefix added; error and subsystem are not.
+            // The message is restored with a prefix added, and the error from its code; the
+            // subsystem is not.
             ErrMessage = Acquisition.StringTable.ReadString(6348) + si.GetString(Acquisition.StringTable.ReadString(6264));
+            error = new OlError((ErrorCode)si.GetInt32("OleErrorCode"));
         }
 
         void System.Runtime.Serialization.ISerializable.GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) {
             base.GetObjectData(info, context);
-            // Stored under the same key the serialization constructor reads.
+            // Stored under the same keys the serialization constructor reads.
             info.AddValue(Acquisition.StringTable.ReadString(6264), ErrMessage);
+            info.AddValue("OleErrorCode", (int)error.Code);
         }
 
         /// <summary>

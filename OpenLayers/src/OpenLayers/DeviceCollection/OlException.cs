@@ -55,8 +55,9 @@ namespace OpenLayers.DeviceCollection
 		public OlException(SerializationInfo si, StreamingContext context) : base(si, context)
 		{
 			// After deserialization the message gets a log prefix, so it differs from the one
-			// sent; error and subsystem are left null, so ErrorCode would throw.
+			// sent; the error is rebuilt from its code and the subsystem is left null.
 			ErrMessage = "OLE Exception thrown: " + si.GetString("OleMessage");
+			error = new OlError((ErrorCode)si.GetInt32("OleErrorCode"));
 		}
 
 		#endregion
@@ -67,9 +68,10 @@ namespace OpenLayers.DeviceCollection
 		void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
-			// Only the message text is serialized, under the key read back by the deserializing
-			// constructor.
+			// The message text and the error code are serialized, under the keys read back by the
+			// deserializing constructor.
 			info.AddValue("OleMessage", ErrMessage);
+			info.AddValue("OleErrorCode", (int)error.Code);
 		}
 		#endregion
 
