@@ -158,6 +158,8 @@ public class DeviceTests
             Assert.Equal(new[] { Read(7, 1), Read(0, 2), Read(6, 8) }, Scan(ai));
             l.Insert(0, 1).Gain = 2;
             Assert.Equal(new[] { Read(1, 2), Read(7, 1), Read(0, 2), Read(6, 8) }, Scan(ai));
+            var copy = new ChannelList(l);
+            Assert.Equal(new[] { 1, 7, 0, 6 }, Enumerable.Range(0, copy.Count).Select(i => copy[i].PhysicalChannelNumber));
         }
     }
 

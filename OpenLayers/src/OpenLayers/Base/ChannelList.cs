@@ -67,6 +67,8 @@ namespace OpenLayers.Base
 				vChannelList[j].usSynchDioValue = rhs.vChannelList[j].usSynchDioValue;
 				gains[j] = rhs.gains[j];
 			}
+			// The entries themselves are shared with rhs, so the indexer finds what Count reports.
+			InnerList.AddRange(rhs.InnerList);
 		}
 
 		private static Logger logger = new Logger("ChannelList");
